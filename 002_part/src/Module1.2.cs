@@ -1,0 +1,1068 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Resources;
+using System.Runtime.Versioning;
+using System.Runtime.ConstrainedExecution;
+using System.Security.Permissions;
+using Microsoft.VisualC;
+using System.Security;
+using System.Drawing;
+using System.Windows.Forms;
+#pragma warning disable
+internal partial class Module1
+{
+    internal unsafe static Color clb(CLCDWarningLEDDesigner* pThis, uint crColor)
+    {
+        // Win32 COLORREF values are compared by ARGB, so a color read from a COLORREF never equals
+        // the named Fuchsia/Aqua entries. It is mapped to Magenta or Cyan instead, which share the
+        // same RGB values but are different named colors.
+        Color converted = ColorTranslator.FromWin32((int)crColor);
+        Color color = converted;
+        Color fuchsia = Color.Fuchsia;
+        if (converted == fuchsia)
+        {
+            color = Color.Magenta;
+        }
+        Color aqua = Color.Aqua;
+        if (color == aqua)
+        {
+            color = Color.Cyan;
+        }
+        return color;
+    }
+
+    internal unsafe static AFX_MSGMAP* cld(CLCDWarningLEDDesigner* pThis)
+    {
+        return cle();
+    }
+
+    /// <summary>
+    /// Dialog init: the base init and the call on the CWnd run before the managed designer's
+    /// buttons are wired. The shared delegate proxy is created lazily, only while its GCHandle
+    /// target is null.
+    /// </summary>
+    internal unsafe static int clf(CLCDWarningLEDDesigner* pThis)
+    {
+        cls((Microsoft.VisualC.MFC.fd*)pThis);
+        dcn((CWnd*)pThis, 0);
+        ValviDor.Windows.Forms.LCDDash.WarningLightDesigner warningLightDesigner =
+            cly((fc*)((nint)pThis + 264));
+        fb* proxyHandle = (fb*)((nint)pThis + 276);
+        // Both handlers use one proxy object held in the GCHandle at offset 276. The null check
+        // runs before each use, so the proxy is created once and reused.
+        if (clp(proxyHandle) == null)
+        {
+            clo(proxyHandle, new CLCDWarningLEDDesigner.delegate_proxy_type(pThis));
+        }
+        CLCDWarningLEDDesigner.delegate_proxy_type okProxy = clp(proxyHandle);
+        warningLightDesigner.uxOK.Click += new EventHandler(okProxy.OnOKClick);
+        if (clp(proxyHandle) == null)
+        {
+            clo(proxyHandle, new CLCDWarningLEDDesigner.delegate_proxy_type(pThis));
+        }
+        CLCDWarningLEDDesigner.delegate_proxy_type cancelProxy = clp(proxyHandle);
+        warningLightDesigner.uxCancel.Click += new EventHandler(cancelProxy.OnCancelClick);
+        // Returning 1 follows the OnInitDialog convention of letting the framework set the default
+        // focus.
+        return 1;
+    }
+
+    internal unsafe static void clh(CLCDWarningLEDDesigner* pThis, object sender, EventArgs e)
+    {
+        dez((CDialog*)pThis);
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static void clj(fc* pSrc)
+    {
+        // Frees the GCHandle stored in the slot and zeroes the slot. Calling this twice on the
+        // same slot would free a zero handle, so each slot must be freed at most once.
+        IntPtr ptr = new IntPtr(*(void**)(pSrc));
+        GCHandle handle = (GCHandle)ptr;
+        handle.Free();
+        *(int*)pSrc = 0;
+    }
+
+    [DebuggerStepThrough]
+    [SecuritySafeCritical]
+    internal unsafe static fb* clm(fb* pDest)
+    {
+        // Allocates an empty handle with a null target. The slot owns this handle until the
+        // matching free routine releases it.
+        IntPtr value = (IntPtr)GCHandle.Alloc(null);
+        *(void**)pDest = value.ToPointer();
+        return pDest;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static void cln(fb* pSrc)
+    {
+        IntPtr ptr = new IntPtr(*(void**)(pSrc));
+        GCHandle handle = (GCHandle)ptr;
+        handle.Free();
+        *(int*)pSrc = 0;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static fb* clo(fb* pDest, CLCDWarningLEDDesigner.delegate_proxy_type t)
+    {
+        // Only replaces the handle's target. The slot must already hold an allocated handle from
+        // the allocation routine.
+        IntPtr ptr = new IntPtr(*(void**)(pDest));
+        GCHandle handle = (GCHandle)ptr;
+        handle.Target = t;
+        return pDest;
+    }
+
+    [SecuritySafeCritical]
+    internal unsafe static CLCDWarningLEDDesigner.delegate_proxy_type clp(fb* pSrc)
+    {
+        IntPtr ptr = new IntPtr(*(void**)(pSrc));
+        GCHandle handle = (GCHandle)ptr;
+        return (CLCDWarningLEDDesigner.delegate_proxy_type)handle.Target;
+    }
+
+    [SecuritySafeCritical]
+    internal unsafe static CLCDWarningLEDDesigner.delegate_proxy_type clq(fb* pDest)
+    {
+        IntPtr ptr = new IntPtr(*(void**)(pDest));
+        GCHandle handle = (GCHandle)ptr;
+        return (CLCDWarningLEDDesigner.delegate_proxy_type)handle.Target;
+    }
+
+    internal unsafe static AFX_MSGMAP* clu(Microsoft.VisualC.MFC.fd* pThis)
+    {
+        return clt();
+    }
+
+    [DebuggerStepThrough]
+    [SecuritySafeCritical]
+    internal unsafe static fc* clw(fc* pDest)
+    {
+        IntPtr value = (IntPtr)GCHandle.Alloc(null);
+        *(void**)pDest = value.ToPointer();
+        return pDest;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static fc* clx(fc* pDest, ValviDor.Windows.Forms.LCDDash.WarningLightDesigner t)
+    {
+        IntPtr ptr = new IntPtr(*(void**)(pDest));
+        GCHandle handle = (GCHandle)ptr;
+        handle.Target = t;
+        return pDest;
+    }
+
+    [SecuritySafeCritical]
+    internal unsafe static ValviDor.Windows.Forms.LCDDash.WarningLightDesigner cly(fc* pSrc)
+    {
+        IntPtr ptr = new IntPtr(*(void**)(pSrc));
+        GCHandle handle = (GCHandle)ptr;
+        return (ValviDor.Windows.Forms.LCDDash.WarningLightDesigner)handle.Target;
+    }
+
+    internal unsafe static void cmd(void* _S1, uint _S1max, void* _S2, uint _N)
+    {
+        // memcpy_s result codes: 0 is success, 80 (STRUNCATE) is also accepted, 12 (ENOMEM) raises
+        // a memory exception, and 22/34 (EINVAL/ERANGE) or any other code raise an
+        // invalid-argument exception.
+        switch (memcpy_s(_S1, _S1max, _S2, _N))
+        {
+            case 0:
+            case 80:
+                break;
+            case 12:
+                AfxThrowMemoryException();
+                break;
+            case 22:
+            case 34:
+            {
+                AfxThrowInvalidArgException();
+                break;
+            }
+            default:
+                AfxThrowInvalidArgException();
+                break;
+        }
+    }
+
+    internal unsafe static _bstr_t* cml(_bstr_t* e, sbyte* s)
+    {
+        // Builds a 12-byte _bstr_t data block: the BSTR at +0, a cached narrow copy at +4
+        // (starting null), and a reference count at +8 (starting at 1).
+        _bstr_t.Data_t* ptr = (_bstr_t.Data_t*)@new(12u);
+        bool constructed = false;
+        _bstr_t.Data_t* value;
+        try
+        {
+            if (ptr != (_bstr_t.Data_t*)null)
+            {
+                *(int*)((nint)ptr + 4) = 0;
+                *(int*)((nint)ptr + 8) = 1;
+                *(int*)ptr = (int)dgv(s);
+                value = ptr;
+                constructed = true;
+            }
+            else
+            {
+                value = (_bstr_t.Data_t*)null;
+                constructed = true;
+            }
+        }
+        finally
+        {
+            // The block is deleted only when construction threw partway, so the allocation does
+            // not leak.
+            if (!constructed)
+            {
+                delete((void*)ptr);
+            }
+        }
+        *(int*)e = (int)value;
+        if (value == null)
+        {
+            // A failed allocation is reported as E_OUTOFMEMORY through the COM error path.
+            _com_issue_error(-2147024882);
+        }
+        return e;
+    }
+
+    internal unsafe static void cmm(_bstr_t* e)
+    {
+        // Releases one reference and clears the holder, so releasing the same holder again does
+        // nothing.
+        uint num = (uint)(*(int*)e);
+        if (num != 0u)
+        {
+            cmn((_bstr_t.Data_t*)num);
+            *(int*)e = 0;
+        }
+    }
+
+    internal unsafe static uint cmn(_bstr_t.Data_t* P0)
+    {
+        // When the reference count reaches zero, the BSTR, the narrow copy and the block itself
+        // are all freed. Nonzero counts leave the data shared.
+        uint num = (uint)InterlockedDecrement((int*)((nint)P0 + 8));
+        if (num == 0u && P0 != (_bstr_t.Data_t*)null)
+        {
+            uint num2 = (uint)(*(int*)P0);
+            if (num2 != 0u)
+            {
+                SysFreeString(num2);
+            }
+            uint num3 = (uint)(*(int*)((nint)P0 + 4));
+            if (num3 != 0u)
+            {
+                czx(num3);
+            }
+            delete((void*)P0);
+        }
+        return num;
+    }
+
+    internal unsafe static ushort cmo(_com_error* e)
+    {
+        int hresult = *(int*)((nint)e + 4);
+        int code;
+        // Adding 0x7FFBFE00 maps HRESULTs from 0x80040200 through 0x8004FFFF onto 0..65023. For
+        // example, 0x80040201 gives 1. Any HRESULT outside that range gives 0.
+        if ((uint)(hresult + 2147220992) <= 65023u)
+        {
+            code = (ushort)(hresult + 2147220992);
+        }
+        else
+        {
+            code = 0;
+        }
+        return (ushort)code;
+    }
+
+    internal unsafe static CObject* cne()
+    {
+        // The 1940-byte size must match the frame's native layout. If the constructor throws, the
+        // memory is released through the unwind delete.
+        CMainFrame* ptr = (CMainFrame*)@new(1940u);
+        bool constructed = false;
+        CMainFrame* value;
+        try
+        {
+            if (ptr != (CMainFrame*)null)
+            {
+                value = cnk(ptr);
+                constructed = true;
+            }
+            else
+            {
+                value = (CMainFrame*)null;
+                constructed = true;
+            }
+        }
+        finally
+        {
+            if (!constructed)
+            {
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&bzw), (void*)ptr);
+            }
+        }
+        return (CObject*)value;
+    }
+
+    internal unsafe static CRuntimeClass* cnf()
+    {
+        return dhf();
+    }
+
+    internal unsafe static AFX_MSGMAP* cni(CMainFrame* pThis)
+    {
+        return cnj();
+    }
+
+    internal unsafe static void cnm(CReBar* pThis)
+    {
+        dim((CControlBar*)pThis);
+    }
+
+    internal unsafe static int cnq(CMainFrame* pThis, tagCREATESTRUCTA* cs)
+    {
+        *(int*)((nint)cs + 32) = *(int*)((nint)cs + 32) & -262145;
+        int num;
+        if (dhk((CFrameWnd*)pThis, cs) != 0)
+        {
+            num = 1;
+        }
+        else
+        {
+            num = 0;
+        }
+        return num;
+    }
+
+    internal unsafe static void cnu(ha* pThis)
+    {
+        din((CNetChatWnd*)pThis);
+    }
+
+    internal unsafe static void cnv(hb* pThis)
+    {
+        dgw((CColorEdit*)pThis);
+    }
+
+    internal unsafe static void cnz(CMainFrame* pThis, CCmdUI* pCmdUI)
+    {
+        // The status-bar icon is reloaded only when the connection status changes. The value last
+        // shown is cached in azk, so UI-update polling does not load an icon on every idle pass.
+        int status = *(int*)((nint)g_pSystem + 1192);
+        if (status != azk)
+        {
+            int iconId;
+            if (status == 0)
+            {
+                // A status of 0 selects one resource icon, and every other status selects the
+                // second.
+                iconId = 130;
+            }
+            else
+            {
+                iconId = 185;
+            }
+            HICON__* icon = (HICON__*)LoadImageA(
+                (HINSTANCE__*)(*(int*)((nint)AfxGetModuleState() + 12)),
+                (sbyte*)(ushort)iconId, 1u, 0, 0, 0u);
+            int index = die((CStatusBar*)((nint)pThis + 272), 59004u);
+            // 1039 is SB_SETICON. It puts the icon in the status-bar pane found for indicator
+            // 59004.
+            SendMessageA((HWND__*)(*(int*)((nint)pThis + 304)), 1039u, (uint)index, (int)icon);
+            azk = status;
+        }
+    }
+
+    internal unsafe static void coj(CMainFrame* pThis)
+    {
+        CWinApp* app = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
+        // Opens the application's help file with HtmlHelp command 2. The other help handler below
+        // uses command 1.
+        HtmlHelpA((HWND__*)(*(int*)((nint)pThis + 32)), (sbyte*)(*(int*)((nint)app + 104)), 2u, 0u);
+    }
+
+    internal unsafe static void cok(CMainFrame* pThis)
+    {
+        CWinApp* app = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
+        HtmlHelpA((HWND__*)(*(int*)((nint)pThis + 32)), (sbyte*)(*(int*)((nint)app + 104)), 1u, 0u);
+    }
+
+    internal unsafe static uint coq(CMainFrame* pThis)
+    {
+        CToolBar* toolBar = (CToolBar*)((nint)pThis + 868);
+        CToolBarCtrl* pToolBarCtrl = (CToolBarCtrl*)toolBar;
+        // 1048 is TB_BUTTONCOUNT and 1034 is TB_ISBUTTONCHECKED. The scan returns the command ID
+        // of the first checked button, or 0 when none is checked.
+        int num = SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1048u, 0u, 0);
+        for (int i = 0; i < num; i++)
+        {
+            uint num2 = dhu(toolBar, i);
+            if (SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1034u, num2, 0) != 0)
+            {
+                return num2;
+            }
+        }
+        return 0u;
+    }
+
+    /// <summary>
+    /// A nonzero nID checks that button via TB_CHECKBUTTON (1026). An nID of 0 unchecks every
+    /// button that is currently checked.
+    /// </summary>
+    internal unsafe static void cor(CMainFrame* pThis, uint nID)
+    {
+        CToolBar* toolBar = (CToolBar*)((nint)pThis + 868);
+        CToolBarCtrl* pToolBarCtrl = (CToolBarCtrl*)toolBar;
+        if (nID != 0u)
+        {
+            SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1026u, nID, 1);
+            return;
+        }
+        int num = SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1048u, 0u, 0);
+        for (int i = 0; i < num; i++)
+        {
+            uint num2 = dhu(toolBar, i);
+            if (SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1034u, num2, 0) != 0)
+            {
+                SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1026u, num2, 0);
+            }
+        }
+    }
+
+    internal unsafe static void cot(CMainFrame* pThis)
+    {
+        dhm((CFrameWnd*)pThis);
+    }
+
+    internal unsafe static void cou(CMainFrame* pThis)
+    {
+        CActiveConnectionBar* connectionBar = (CActiveConnectionBar*)((nint)pThis + 1088);
+        // The connection bar is disabled while the modal authorization dialog runs, and re-enabled
+        // afterwards.
+        dhq(connectionBar, 0);
+        AuthorizationDialog((CWnd*)pThis);
+        dhq(connectionBar, 1);
+    }
+
+    internal unsafe static void cov(CMainFrame* pThis, CCmdUI* pCmdUI)
+    {
+    }
+
+    internal unsafe static int cpa(CMainFrame* pThis, uint wParam, int lParam)
+    {
+        dfo((HWND__*)(*(int*)((nint)pThis + 32)), (uint)(*(int*)__imp_uMsgUpdateMulticar), 0u, 1, 1, 0);
+        return 0;
+    }
+
+    internal unsafe static WDS.IClient* cpg(hd* e)
+    {
+        uint num = (uint)(*(int*)e);
+        // A null interface pointer raises E_POINTER before any dereference, so callers never
+        // receive null.
+        if (num == 0u)
+        {
+            _com_issue_error(-2147467261);
+        }
+        return (WDS.IClient*)num;
+    }
+
+    internal unsafe static WDS.IApplication* cph(gz* e)
+    {
+        uint num = (uint)(*(int*)e);
+        if (num == 0u)
+        {
+            _com_issue_error(-2147467261);
+        }
+        return (WDS.IApplication*)num;
+    }
+
+    internal unsafe static IErrorInfo* cpk(he* e)
+    {
+        uint num = (uint)(*(int*)e);
+        if (num == 0u)
+        {
+            _com_issue_error(-2147467261);
+        }
+        return (IErrorInfo*)num;
+    }
+
+    internal unsafe static CRuntimeClass* cpp()
+    {
+        return deo();
+    }
+
+    internal unsafe static void cpv(CTabGateway* pThis, CDataExchange* pDX)
+    {
+        deq((CTabDialog*)pThis, pDX);
+        // The DDX calls are made in dialog-exchange order. The two edit strings are limited to 8
+        // and 7 characters; longer input fails validation on save.
+        DDX_Control(pDX, 1376, (CWnd*)((nint)pThis + 156));
+        DDX_Control(pDX, 1366, (CWnd*)((nint)pThis + 272));
+        DDX_Control(pDX, 1104, (CWnd*)((nint)pThis + 388));
+        DDX_Control(pDX, 1105, (CWnd*)((nint)pThis + 764));
+        ATL.at* editText = (ATL.at*)((nint)pThis + 504);
+        DDX_Text(pDX, 1103, editText);
+        DDV_MaxChars(pDX, editText, 8);
+        DDX_Control(pDX, 1673, (CWnd*)((nint)pThis + 508));
+        ATL.at* secondEditText = (ATL.at*)((nint)pThis + 1520);
+        DDX_Text(pDX, 1711, secondEditText);
+        DDV_MaxChars(pDX, secondEditText, 7);
+        DDX_Control(pDX, 1711, (CWnd*)((nint)pThis + 1524));
+    }
+
+    internal unsafe static AFX_MSGMAP* cpw(CTabGateway* pThis)
+    {
+        return cpx();
+    }
+
+    internal unsafe static void cqb(CTabGateway* pThis, ATL.at* sModule)
+    {
+        CSystem* system = (CSystem*)((nint)g_pSystem + 8);
+        // The flag in the system object is consumed here. It is reset before the list at +148 is
+        // refreshed, so the refresh happens only once per set.
+        if (*(int*)system != 0)
+        {
+            *(int*)system = 0;
+            dak((ATL.ax*)((nint)pThis + 148));
+        }
+        djz((CTabDialog*)pThis, sModule);
+    }
+
+    internal unsafe static int cqf(CTabGateway* pThis, uint wParam, int lParam)
+    {
+        SetModified(1);
+        return 0;
+    }
+
+    internal unsafe static int cqg(CTabGateway* e, uint __unnamed000, int lParam)
+    {
+        cqd(e);
+        return 0;
+    }
+
+    internal unsafe static void cqk(CTabGateway* pThis)
+    {
+        SetModified(1);
+    }
+
+    internal static void cqr()
+    {
+        // Converts the last Win32 error into an HRESULT and throws it. A positive error becomes
+        // 0x8007xxxx (HRESULT_FROM_WIN32); for example, 5 becomes 0x80070005. Zero or negative
+        // values pass through unchanged.
+        uint error = GetLastError();
+        uint hresult;
+        if ((int)error <= 0)
+        {
+            hresult = error;
+        }
+        else
+        {
+            hresult = (error & 65535u) | 2147942400u;
+        }
+        bxp((int)hresult);
+    }
+
+    internal unsafe static void cqx(void* in_pVoid)
+    {
+        GdipFree(in_pVoid);
+    }
+
+    internal unsafe static void cqz(Gdiplus.Graphics* e)
+    {
+        GdipDeleteGraphics(*(void**)e);
+    }
+
+    internal unsafe static Gdiplus.Status cra(Gdiplus.Graphics* e, Gdiplus.Image* image, int x, int y)
+    {
+        Gdiplus.GpImage* nativeImage;
+        if (image != null)
+        {
+            // A null image is passed to GDI+ as a null native pointer, and GDI+ reports that as an
+            // error status.
+            nativeImage = *(Gdiplus.GpImage**)((nint)image + 4);
+        }
+        else
+        {
+            nativeImage = (Gdiplus.GpImage*)null;
+        }
+        Gdiplus.Status status = GdipDrawImageI(*(void**)e, nativeImage, x, y);
+        Gdiplus.Status result;
+        if (status != Gdiplus.Status.Ok)
+        {
+            // A failure status is also stored in the object's last-status field, so it can be read
+            // later. Ok is never stored.
+            checked
+            {
+                *(int*)((nint)e + 4) = (int)status;
+            }
+            result = status;
+        }
+        else
+        {
+            result = Gdiplus.Status.Ok;
+        }
+        return result;
+    }
+
+    internal unsafe static Gdiplus.Status cre(Gdiplus.Image* e, Gdiplus.ColorPalette* palette, int size)
+    {
+        Gdiplus.Status status = GdipGetImagePalette(*(void**)((nint)e + 4),
+            palette, size);
+        Gdiplus.Status result;
+        if (status != Gdiplus.Status.Ok)
+        {
+            checked
+            {
+                *(int*)((nint)e + 8) = (int)status;
+            }
+            result = status;
+        }
+        else
+        {
+            result = Gdiplus.Status.Ok;
+        }
+        return result;
+    }
+
+    internal unsafe static Gdiplus.Status cri(Gdiplus.Bitmap* e, Gdiplus.Rect* rect, uint flags, int format,
+        Gdiplus.BitmapData* lockedBitmapData)
+    {
+        Gdiplus.Status status = GdipBitmapLockBits(*(uint*)((nint)e + 4), rect,
+            flags, format, lockedBitmapData);
+        Gdiplus.Status result;
+        if (status != Gdiplus.Status.Ok)
+        {
+            checked
+            {
+                *(int*)((nint)e + 8) = (int)status;
+            }
+            result = status;
+        }
+        else
+        {
+            result = Gdiplus.Status.Ok;
+        }
+        return result;
+    }
+
+    internal unsafe static HDC__* crj(ATL.CImage.CDCCache* e)
+    {
+        ATL.CImage.CDCCache* slot = e;
+        int num = 0;
+        do
+        {
+            // Takes the first cached DC out of the four slots atomically, leaving the slot empty.
+            // If all slots are empty, a new memory DC is created.
+            HDC__* ptr = (HDC__*)InterlockedExchange((int*)slot, 0);
+            if (ptr != (HDC__*)null)
+            {
+                return ptr;
+            }
+            num++;
+            slot = (ATL.CImage.CDCCache*)((nint)slot + 4);
+        } while (num < 4);
+        return CreateCompatibleDC(null);
+    }
+
+    internal unsafe static void cro(ATL.CImage* e)
+    {
+        // All cached bitmap fields are reset before DeleteObject. The pitch fields at +32/+36 are
+        // reset to -1, which leaves the object in its empty state.
+        if (*(void**)((nint)e + 4) != null)
+        {
+            void* bitmapHandle = *(void**)((nint)e + 4);
+            checked
+            {
+                *(int*)((nint)e + 4) = 0;
+                *(int*)((nint)e + 8) = 0;
+                *(int*)((nint)e + 12) = 0;
+                *(int*)((nint)e + 16) = 0;
+                *(int*)((nint)e + 24) = 0;
+                *(int*)((nint)e + 20) = 0;
+                *(int*)((nint)e + 32) = -1;
+                *(int*)((nint)e + 36) = -1;
+                *(sbyte*)((nint)e + 29) = 0;
+                *(sbyte*)((nint)e + 28) = 0;
+            }
+            DeleteObject(bitmapHandle);
+        }
+    }
+
+    internal unsafe static void* crp(ATL.CImage* e)
+    {
+        return (void*)(*(void**)((nint)e + 8));
+    }
+
+    internal unsafe static int crq(ATL.CImage* e)
+    {
+        return *(int*)((nint)e + 16);
+    }
+
+    internal unsafe static int crr(ATL.CImage* e)
+    {
+        return *(int*)((nint)e + 20);
+    }
+
+    internal unsafe static int crs(ATL.CImage* e)
+    {
+        return *(int*)((nint)e + 12);
+    }
+
+    internal unsafe static CRuntimeClass* csd()
+    {
+        return dcr();
+    }
+
+    internal unsafe static void csi(CTabLCDisplay* pThis, CDataExchange* pDX)
+    {
+        deq((CTabDialog*)pThis, pDX);
+        DDX_Control(pDX, 1066, (CWnd*)((nint)pThis + 272));
+        DDX_Control(pDX, 1163, (CWnd*)((nint)pThis + 156));
+        DDX_Control(pDX, 1680, (CWnd*)((nint)pThis + 428));
+        DDX_Control(pDX, 1164, (CWnd*)((nint)pThis + 544));
+        DDX_Control(pDX, 1166, (CWnd*)((nint)pThis + 660));
+        DDX_Control(pDX, 1167, (CWnd*)((nint)pThis + 776));
+        DDX_Control(pDX, 1168, (CWnd*)((nint)pThis + 892));
+        DDX_Control(pDX, 1682, (CWnd*)((nint)pThis + 1124));
+        DDX_Control(pDX, 1683, (CWnd*)((nint)pThis + 1240));
+        DDX_Check(pDX, 1653, (int*)((nint)pThis + 1356));
+        DDX_Check(pDX, 1684, (int*)((nint)pThis + 1360));
+        DDX_Control(pDX, 1187, (CWnd*)((nint)pThis + 1364));
+        DDX_Check(pDX, 1188, (int*)((nint)pThis + 1480));
+        uint* editValue = (uint*)((nint)pThis + 1484);
+        DDX_Text(pDX, 1187, editValue);
+        // The edit value is limited to 0..40, and the byte value further down to 0..60.
+        // Out-of-range input makes the exchange fail.
+        DDV_MinMaxUInt(pDX, *editValue, 0u, 40u);
+        DDX_Text(pDX, 1728, (ATL.at*)((nint)pThis + 1488));
+        DDX_Control(pDX, 1687, (CWnd*)((nint)pThis + 1492));
+        DDX_Control(pDX, 1165, (CWnd*)((nint)pThis + 1008));
+        byte* ptr = (byte*)((nint)pThis + 1608);
+        DDX_Text(pDX, 1751, ptr);
+        DDV_MinMaxByte(pDX, *ptr, 0, 60);
+        DDX_Control(pDX, 1752, (CWnd*)((nint)pThis + 1612));
+        DDX_Check(pDX, 1750, (int*)((nint)pThis + 1728));
+    }
+
+    internal unsafe static AFX_MSGMAP* csj(CTabLCDisplay* pThis)
+    {
+        return csk();
+    }
+
+    internal unsafe static void csl(CTabLCDisplay* pThis, uint nSBCode, uint nPos, CScrollBar* pScrollBar)
+    {
+        if (pScrollBar != null)
+        {
+            // Only scroll messages from a child scrollbar control are handled. Window scrollbars
+            // arrive with a null pointer and are ignored.
+            csm(pThis, dkf((CWnd*)pScrollBar));
+            SetModified(1);
+        }
+    }
+
+    internal unsafe static void csq(ez* pThis)
+    {
+        dba((CObArray*)pThis);
+    }
+
+    internal unsafe static int css(CTabLCDisplay* pThis)
+    {
+        // 4100 is LVM_GETITEMCOUNT. The new item is inserted at the end and then selected.
+        int num = SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0);
+        CListCtrl* listCtrl = (CListCtrl*)((nint)pThis + 156);
+        int num2 = dkd(listCtrl, 1u, num, -1, 0u, 0u, 0, 0);
+        SelectListItem(listCtrl, num2);
+        return num2;
+    }
+
+    internal unsafe static void csu(CTabLCDisplay* pThis)
+    {
+        // 4146 is LVM_GETSELECTEDCOUNT. The first control is enabled only when exactly one item is
+        // selected. The next three need at least one item and a selection.
+        int num = (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4146u, 0u, 0) == 1) ? 1 : 0;
+        dao((CWnd*)((nint)pThis + 544), num);
+
+        int num2;
+        if (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0) != 0 &&
+            (uint)SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4146u, 0u, 0) > 0u)
+        {
+            num2 = 1;
+        }
+        else
+        {
+            num2 = 0;
+        }
+        dao((CWnd*)((nint)pThis + 660), num2);
+        dao((CWnd*)((nint)pThis + 776), num2);
+        dao((CWnd*)((nint)pThis + 892), num2);
+        // Adding items is enabled only while the list holds fewer than 10.
+        int num3 = (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0) < 10) ? 1 : 0;
+        dao((CWnd*)((nint)pThis + 1008), num3);
+        int num4 = dkl(g_pSystem, (ATL.at*)((nint)pThis + 148), null);
+        dao((CWnd*)((nint)pThis + 1364), num4);
+        dao(dam((CWnd*)pThis, 1188), num4);
+        int num5 = (int)daq((CWnd*)pThis, 1684);
+        dao(dam((CWnd*)pThis, 1729), num5);
+        int num6 = (int)daq((CWnd*)pThis, 1750);
+        dao(dam((CWnd*)pThis, 1751), num6);
+    }
+
+    internal unsafe static void csy(CTabLCDisplay* pThis, tagNMHDR* pNMHDR, int* pResult)
+    {
+        csu(pThis);
+        csx(pThis);
+        *pResult = 0;
+    }
+
+    internal unsafe static void csz(CTabLCDisplay* pThis, tagNMHDR* pNMHDR, int* pResult)
+    {
+        // The item index in the notification is -1 when no item was hit, so that case is skipped.
+        if (*(int*)((nint)pNMHDR + 12) > -1)
+        {
+            cst(pThis);
+        }
+        *pResult = 0;
+    }
+
+    internal unsafe static void ctd(CTabLCDisplay* pThis)
+    {
+        csu(pThis);
+        SetModified(1);
+    }
+
+    internal unsafe static void ctf(CTabLCDisplay* pThis)
+    {
+        int check = (int)daq((CWnd*)pThis, 1188);
+        // If the box is checked but the system check with this window fails, the box is unchecked
+        // again and nothing is marked modified.
+        if (check != 0 && dkl(g_pSystem, (ATL.at*)((nint)pThis + 148), (CWnd*)pThis) == 0)
+        {
+            dap((CWnd*)pThis, 1188, 0u);
+            return;
+        }
+        dao((CWnd*)((nint)pThis + 1364), check);
+        SetModified(1);
+    }
+
+    internal unsafe static void ctj(CTabLCDisplay* pThis)
+    {
+        csu(pThis);
+        SetModified(1);
+    }
+
+    internal unsafe static void* ctk(ATL._ATL_SAFE_ALLOCA_IMPL.au* _this,
+        uint nRequestedSize)
+    {
+        uint num = 0u;
+        // The 8-byte node header is added only when the sum cannot overflow. Otherwise an
+        // arithmetic-overflow HRESULT is thrown.
+        if (uint.MaxValue - nRequestedSize >= 8u)
+        {
+            num = nRequestedSize + 8u;
+        }
+        else
+        {
+            bxp(-2147024362);
+        }
+        ATL._ATL_SAFE_ALLOCA_IMPL.au.CAtlSafeAllocBufferNode* ptr =
+            (ATL._ATL_SAFE_ALLOCA_IMPL.au.CAtlSafeAllocBufferNode*)malloc(num);
+        if (ptr == null)
+        {
+            return null;
+        }
+        *(int*)ptr = *(int*)_this;
+        *(int*)_this = (int)ptr;
+        return (void*)((nint)ptr + 8);
+    }
+
+    internal unsafe static void ctm(ATL.ay* e)
+    {
+        char* buffer = *(char**)e;
+        // Only heap buffers are freed. The inline buffer at +4 is part of the object.
+        if ((nint)buffer != (nint)e + 4)
+        {
+            free((void*)buffer);
+        }
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static fu* ctp(fu* pDest, ValviDor.Windows.Forms.LCDDash.Template t)
+    {
+        IntPtr ptr = new IntPtr(*(void**)(pDest));
+        GCHandle handle = (GCHandle)ptr;
+        handle.Target = t;
+        return pDest;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static void ctq(hs* pSrc)
+    {
+        IntPtr ptr = new IntPtr(*(void**)(pSrc));
+        GCHandle handle = (GCHandle)ptr;
+        handle.Free();
+        *(int*)pSrc = 0;
+    }
+
+    [SecuritySafeCritical]
+    internal unsafe static LCDScreen.CLCDScreenWrapper ctr(hs* pSrc)
+    {
+        IntPtr ptr = new IntPtr(*(void**)pSrc);
+        GCHandle handle = (GCHandle)ptr;
+        return (LCDScreen.CLCDScreenWrapper)handle.Target;
+    }
+
+    internal unsafe static void cts(ATL.ay* pStringOut, sbyte* psz, uint nCodePage)
+    {
+        // A null source gives a null output without allocating anything.
+        if (psz == null)
+        {
+            *(int*)pStringOut = 0;
+            return;
+        }
+        // The length includes the terminator, so the converted string is null-terminated.
+        int num = lstrlenA(psz) + 1;
+        ctv((char**)pStringOut, num, (char*)((nint)pStringOut + 4), 128);
+        if (MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)pStringOut, num) == 0)
+        {
+            // On ERROR_INSUFFICIENT_BUFFER (122) the required size is queried and the conversion
+            // is retried once. Any other failure, or a failed retry, throws.
+            if (GetLastError() == 122u)
+            {
+                int num2 = MultiByteToWideChar(nCodePage, 0u, psz, num, null, 0);
+                ctv((char**)pStringOut, num2, (char*)((nint)pStringOut + 4), 128);
+                if (MultiByteToWideChar(nCodePage, 0u, psz, num,
+                    *(char**)pStringOut, num2) != 0)
+                {
+                    return;
+                }
+            }
+            cqr();
+        }
+    }
+
+    internal unsafe static int ctu(uint* ptResult, uint tLeft, uint tRight)
+    {
+        // Returns the arithmetic-overflow HRESULT without writing the result if the sum would
+        // wrap. Returns 0 on success.
+        if (uint.MaxValue - tLeft < tRight)
+        {
+            return -2147024362;
+        }
+        *ptResult = tLeft + tRight;
+        return 0;
+    }
+
+    internal unsafe static void ctv(char** ppBuff, int nLength, char* pszFixedBuffer, int nFixedBufferLength)
+    {
+        if (ppBuff == null)
+        {
+            bxp(-2147024809);
+        }
+        if (nLength < 0)
+        {
+            bxp(-2147024809);
+        }
+        if (pszFixedBuffer == null)
+        {
+            bxp(-2147024809);
+        }
+        char* current = *ppBuff;
+        // If the buffer is already on the heap, it is grown with _recalloc. If the request fits
+        // the fixed buffer, the heap buffer is freed and the fixed buffer is used instead.
+        if (current != pszFixedBuffer)
+        {
+            if (nLength > nFixedBufferLength)
+            {
+                char* ptr = (char*)_recalloc((void*)current, (uint)nLength, 2u);
+                if (ptr == null)
+                {
+                    bxp(-2147024882);
+                }
+                *ppBuff = ptr;
+            }
+            else
+            {
+                free((void*)current);
+                *ppBuff = pszFixedBuffer;
+            }
+        }
+        else if (nLength > nFixedBufferLength)
+        {
+            *ppBuff = (char*)calloc((uint)nLength, 2u);
+        }
+        else
+        {
+            *ppBuff = pszFixedBuffer;
+        }
+        // A null buffer after any path means an allocation failed, and E_OUTOFMEMORY is thrown.
+        if (*ppBuff == null)
+        {
+            bxp(-2147024882);
+        }
+    }
+
+    internal unsafe static CRuntimeClass* ctz()
+    {
+        return dcr();
+    }
+
+    internal unsafe static void cue(Microsoft.VisualC.MFC.hw* pThis)
+    {
+        dcp((CWnd*)pThis);
+    }
+
+    internal unsafe static void cug(CTemplateSelectorForm* e, CDataExchange* pDX)
+    {
+    }
+
+    internal unsafe static AFX_MSGMAP* cuh(CTemplateSelectorForm* e)
+    {
+        return cui();
+    }
+
+    internal unsafe static void cuk(CTemplateSelectorForm* pThis, object sender, EventArgs e)
+    {
+        ValviDor.Windows.Forms.LCDDash.TemplateSelector selector = cvb((hu*)((nint)pThis + 264));
+        // The selected template is stored before the dialog closes with IDOK (1), so the caller
+        // reads it after DoModal returns. Cancel closes with IDCANCEL (2) and stores nothing.
+        ctp((fu*)((nint)pThis + 276), selector.SelectedTemplate);
+        dct((CDialog*)pThis, 1);
+    }
+
+    internal unsafe static void cul(CTemplateSelectorForm* pThis, object sender, EventArgs e)
+    {
+        dct((CDialog*)pThis, 2);
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal unsafe static void cum(hu* pSrc)
+    {
+        IntPtr ptr = new IntPtr(*(void**)(pSrc));
+        GCHandle handle = (GCHandle)ptr;
+        handle.Free();
+        *(int*)pSrc = 0;
+    }
+
+    [DebuggerStepThrough]
+    [SecuritySafeCritical]
+    internal unsafe static ht* cup(ht* pDest)
+    {
+        IntPtr value = (IntPtr)GCHandle.Alloc(null);
+        *(void**)pDest = value.ToPointer();
+        return pDest;
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Windows.Forms;
+
+namespace ValviDor.Windows.Forms
+{
+    /// <summary>
+    /// Typing jumps to the first item that starts with the keys typed so far; a pause of TIMEOUT
+    /// milliseconds starts a new search.
+    /// </summary>
+    public class ComboBoxSearch : ComboBox
+    {
+        private Timer timer;
+        private string searchText;
+        private const int TIMEOUT = 1500;
+
+        public ComboBoxSearch()
+        {
+            // create timer
+            timer = new Timer();
+            timer.Interval = TIMEOUT;           
+            timer.Enabled = false;
+            timer.Tick += new EventHandler(timer_Tick);
+        }
+
+        void timer_Tick(object sender, EventArgs e)
+        {
+            // reset search text
+            searchText = string.Empty;
+        }
+
+        protected override void OnKeyPress(KeyPressEventArgs e)
+        {
+            // add next character to search text
+            if (!char.IsControl(e.KeyChar))
+            {
+                // add char to search text
+                searchText += e.KeyChar.ToString();
+
+                // Restarting the timer on every key press keeps the search text alive while the
+                // user keeps typing.
+                timer.Stop();
+
+                int searchIndex = this.FindString(searchText);
+                if (searchIndex > -1)
+                    this.SelectedIndex = searchIndex;
+
+                timer.Start();
+                // Marking the key as handled stops the base combo box from doing its own
+                // single-character selection.
+                e.Handled = true;
+            }
+            
+            base.OnKeyPress(e);
+        }
+    }
+}
