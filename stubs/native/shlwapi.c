@@ -49,3 +49,35 @@ char *PathRemoveBackslash(char *path)
         strcpy(path, result);
     return result;
 }
+
+/* Hue to one RGB channel (0..240 scale) between the two magic numbers m1 and m2. */
+static int hue_to_rgb(int m1, int m2, int hue)
+{
+    if (hue < 0)
+        hue += 240;
+    if (hue > 240)
+        hue -= 240;
+    if (hue < 40)
+        return m1 + ((m2 - m1) * hue + 20) / 40;
+    if (hue < 120)
+        return m2;
+    if (hue < 160)
+        return m1 + ((m2 - m1) * (160 - hue) + 20) / 40;
+    return m1;
+}
+
+/* Converts hue, luminance and saturation (each 0..240) to a COLORREF 0x00BBGGRR. */
+unsigned int ColorHLSToRGB(unsigned short hue, unsigned short lum, unsigned short sat)
+{
+    int r, g, b, m1, m2;
+    if (sat == 0) {
+        r = g = b = lum * 255 / 240;
+    } else {
+        m2 = lum <= 120 ? (lum * (240 + sat) + 120) / 240 : lum + sat - (lum * sat + 120) / 240;
+        m1 = 2 * lum - m2;
+        r = (hue_to_rgb(m1, m2, hue + 80) * 255 + 120) / 240;
+        g = (hue_to_rgb(m1, m2, hue) * 255 + 120) / 240;
+        b = (hue_to_rgb(m1, m2, hue - 80) * 255 + 120) / 240;
+    }
+    return (unsigned int)r | ((unsigned int)g << 8) | ((unsigned int)b << 16);
+}
