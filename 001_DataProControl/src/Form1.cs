@@ -80,7 +80,9 @@ namespace DataProControl
                 // The key stays open after the base key is disposed because the change
                 // notification is bound to its handle. It is closed in FormClosing.
                 rkey = key.OpenSubKey(@"SOFTWARE\Stack Limited", false);
-                if (rkey != null)
+                // The change watch needs the Windows registry: elsewhere RegistryKey.Handle is not
+                // implemented.
+                if (rkey != null && Environment.OSVersion.Platform == PlatformID.Win32NT)
                     if (RegNotifyChangeKeyValue(rkey.Handle, true, REG_NOTIFY_CHANGE_LAST_SET, evChange.SafeWaitHandle, true) == ERROR_SUCCESS)
                         worker.RunWorkerAsync(this);
             }

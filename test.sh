@@ -1,0 +1,10 @@
+#!/usr/bin/env bash
+# Builds everything and runs all tests under Mono (in xvfb-run, for the WinForms tests).
+set -euo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+dotnet build ValviDor.sln -c Release
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: *//')
+runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+tests=(tests/*/bin/Release/*.Tests.dll)
+xvfb-run -a mono "$runner" "${tests[@]}" -parallel none -xml TestResults.xml "$@"
