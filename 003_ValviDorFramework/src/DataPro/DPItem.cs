@@ -304,7 +304,7 @@ namespace ValviDor.Framework.DataPro
         }
         public enum SectionType
         {
-            Unknown,
+            Unknown, NoType = Unknown,
             Channels, Scalings, Recorder, Inputs, CanMessages, Views, Tests, Events,
             Process, Outputs, Calcs, Messages, BitChannels, Transmitter, Switches, SysEvents
         }

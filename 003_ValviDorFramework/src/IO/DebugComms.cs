@@ -11,4 +11,20 @@ namespace ValviDor.Framework.IO
 
 	// Define an event handler delegate
 	public delegate void DebugCommsEventHandler(object sender, DebugCommsEventArgs e);
+
+	/// <summary>
+	/// Carries one traced communications event: its direction and the packet or message as text.
+	/// </summary>
+	public class DebugCommsEventArgs : EventArgs
+	{
+		public DebugCommsEventArgs(DebugCommsType type, string text)
+		{
+			Type = type;
+			Text = text;
+		}
+
+		public DebugCommsType Type { get; private set; }
+
+		public string Text { get; private set; }
+	}
 }
