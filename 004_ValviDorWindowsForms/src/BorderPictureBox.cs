@@ -44,12 +44,12 @@ namespace ValviDor.Windows.Forms
         public int BorderWidth
         {
             get { return _borderWidth; }
-            // None of these setters calls Invalidate, so a change shows only at the next repaint.
             set
             {
                 if (_borderWidth != value)
                 {
                     _borderWidth = value;
+                    Invalidate();
                 }
             }
         }
@@ -66,6 +66,7 @@ namespace ValviDor.Windows.Forms
                 if (_borderColor.ToArgb() != value.ToArgb())
                 {
                     _borderColor = value;
+                    Invalidate();
                 }
             }
         }
@@ -80,6 +81,7 @@ namespace ValviDor.Windows.Forms
                 if (_showBorder != value)
                 {
                     _showBorder = value;
+                    Invalidate();
                 }
             }
         }
@@ -94,6 +96,7 @@ namespace ValviDor.Windows.Forms
                 if (_showLabel != value)
                 {
                     _showLabel = value;
+                    Invalidate();
                 }
             }
         }
@@ -108,6 +111,7 @@ namespace ValviDor.Windows.Forms
                 if (_label != value)
                 {
                     _label = value;
+                    Invalidate();
                 }
             }
         }

@@ -40,6 +40,7 @@ namespace ValviDor.Windows.Forms
             // The snapshot is taken before any change so Update handlers can compare against
             // Previous.
             Previous = this;
+            ChangedField = CameraSetupField.Coordinates;
             if (!_inRect.Equals(inRect))
             {
                 _inRect = inRect;
@@ -73,6 +74,7 @@ namespace ValviDor.Windows.Forms
         public void Rotation(bool mirror, bool flip)
         {
             Previous = this;
+            ChangedField = CameraSetupField.Mirror;
             if (!_mirror.Equals(mirror))
             {
                 _mirror = mirror;
@@ -90,18 +92,18 @@ namespace ValviDor.Windows.Forms
         }
 
         /// <summary>
-        /// The InRect, OutRect, Flip and Mirror setters neither snapshot Previous nor call Update.
+        /// The InRect, OutRect, Flip and Mirror setters go through Coordinates and Rotation.
         /// </summary>
         public Rectangle InRect
         {
             get { return _inRect; }
-            set { _inRect = value; }
+            set { Coordinates(value, _outRect); }
         }
 
         public Rectangle OutRect
         {
             get { return _outRect; }
-            set { _outRect = value; }
+            set { Coordinates(_inRect, value); }
         }
 
         public bool Enable
@@ -110,6 +112,7 @@ namespace ValviDor.Windows.Forms
             set
             {
                 Previous = this;
+                ChangedField = CameraSetupField.Enable;
                 _enable = value;
                 if (DoUpdate && Update != null)
                 {
@@ -124,6 +127,7 @@ namespace ValviDor.Windows.Forms
             set
             {
                 Previous = this;
+                ChangedField = CameraSetupField.Priority;
                 _priority = value;
                 if (DoUpdate && Update != null)
                 {
@@ -135,13 +139,13 @@ namespace ValviDor.Windows.Forms
         public bool Flip
         {
             get { return _flip; }
-            set { _flip = value; }
+            set { Rotation(_mirror, value); }
         }
 
         public bool Mirror
         {
             get { return _mirror; }
-            set { _mirror = value; }
+            set { Rotation(value, _flip); }
         }
 
         public bool Border
@@ -150,6 +154,7 @@ namespace ValviDor.Windows.Forms
             set
             {
                 Previous = this;
+                ChangedField = CameraSetupField.Border;
                 _border = value;
                 if (DoUpdate && Update != null)
                 {

@@ -27,15 +27,17 @@ namespace ValviDor.Windows.Forms
 
           /// <summary>
           /// Hue runs in steps of 20 (12 hues) and luminance from 160 to 230 in steps of 10 (8
-          /// levels), giving at most 96 colors at full saturation. A length from 97 to 100 passes
-          /// the check but overruns the array. A negative length throws when the array is created.
+          /// levels), giving at most 96 colors at full saturation. A negative length throws when the
+          /// array is created.
           /// </summary>
           public static Color[] CreateDistinctColorArray(int length)
         {
-            if (length > 100)
+            if (length > 96)
                 throw new ArgumentOutOfRangeException();
 
             Color[] arr = new Color[length];
+            if (length == 0)
+                return arr;
 
             int i = 0;
             for (int l = 160; l < 240; l += 10)

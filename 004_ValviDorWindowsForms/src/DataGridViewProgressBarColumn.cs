@@ -197,11 +197,8 @@ namespace ValviDor.Windows.Forms
             string text = string.Format("{0}%", percentage);
 
             // fill background
-            if (percentage != 100)
-            {
-                GradientFill.Fill(graphics, barBounds, Color.White, cellStyle.ForeColor, GradientFill.FillDirection.TopToBottom);
-            }
-            else if (this.ShowComplete)
+            GradientFill.Fill(graphics, barBounds, Color.White, cellStyle.ForeColor, GradientFill.FillDirection.TopToBottom);
+            if (percentage == 100 && this.ShowComplete)
             {
                 text = "Complete";
             }

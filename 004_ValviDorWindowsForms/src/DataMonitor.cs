@@ -456,13 +456,13 @@ namespace ValviDor.Windows.Forms
 
                     // Fraction of the range. For example, Value 30 with Minimum 0 and Maximum 60
                     // fills half the bar and prints 50%.
-                    float width = rcText.Width * ((float)pb.Value / (float)(pb.Maximum - pb.Minimum));
+                    float width = rcText.Width * ((float)(pb.Value - pb.Minimum) / (float)(pb.Maximum - pb.Minimum));
                     rcText.Width = (int)Math.Ceiling(width);
                     GradientFill.Fill(graphics, rcText, Color.White,
                         Color.FromArgb(0, 255, 0), GradientFill.FillDirection.TopToBottom);
 
                     string percent = string.Format("{0}%",
-                        Math.Round(((float)pb.Value / (float)(pb.Maximum - pb.Minimum) * 100.0f)));
+                        Math.Round(((float)(pb.Value - pb.Minimum) / (float)(pb.Maximum - pb.Minimum) * 100.0f)));
                     // The percentage is centred across the whole bar cell, not just the filled
                     // part.
                     TextRenderer.DrawText(graphics, percent, base.Font,
@@ -828,7 +828,7 @@ namespace ValviDor.Windows.Forms
         {
             this.SuspendLayout();
             this.AutoScaleDimensions = new SizeF(6F, 13F);
-            this.AutoScaleMode = AutoScaleMode.Font;
+            this.AutoScaleMode = AutoScaleMode.None;
             this.Name = "DataMonitor";
             this.Size = new Size(144, 132);
             this.ResumeLayout(false);

@@ -270,8 +270,8 @@ namespace ValviDor.Windows.Forms
 
             while (min > 0)
             {
-                // Rounding to 7 places absorbs floating-point error in the remainder.
-                if ((Math.Round(Math.IEEERemainder(min, this.aspectRatio), 7).Equals(0)))
+                // Rounding to 4 places absorbs the error of the float ratio in the remainder.
+                if ((Math.Round(Math.IEEERemainder(min, this.aspectRatio), 4).Equals(0)))
                 {
                     newRect.Width = min;
                     newRect.Height = (int)(newRect.Width / aspectRatio);
@@ -393,10 +393,12 @@ namespace ValviDor.Windows.Forms
                 bounds.X += offset.Width;
                 bounds.Y += offset.Height;
                 // If the move is refused, advancing the anchor discards this step, so the frame
-                // does not jump once the pointer comes back inside.
+                // does not jump once the pointer comes back inside, and the broadcast step is
+                // empty, so the other selected frames stay put too.
                 if (!clipRectangle.IsEmpty && !ParentContains(bounds))
                 {
                     dragBoxFromMouseDown.Offset(offset.Width, offset.Height);
+                    offset = Size.Empty;
                 }
             }
 
@@ -453,7 +455,7 @@ namespace ValviDor.Windows.Forms
         protected virtual void EndResizeChild(Cursor newCursor)
         {
             dragBoxFromMouseDown = Rectangle.Empty;
-            Cursor.Clip = Screen.PrimaryScreen.Bounds;
+            Cursor.Clip = Rectangle.Empty;
             Cursor = newCursor;
 
             ResizeChild(DragMode.None, Size.Empty, true, true);

@@ -20,9 +20,9 @@ namespace ValviDor.Windows.Forms
 		public event PropertyChangedEventHandler PropertyChanged;
 
 		/// <summary>
-		/// Only FloatNumber's setter raises PropertyChanged; the other properties report through
-		/// their own ...Changed events. An empty name, the default, by convention means all
-		/// properties changed.
+		/// Number (through OnNumberChanged) and FloatNumber raise PropertyChanged; the other
+		/// properties report through their own ...Changed events. An empty name, the default, by
+		/// convention means all properties changed.
 		/// </summary>
 		private void NotifyPropertyChanged(string propertyName = "")
 		{
@@ -204,6 +204,17 @@ namespace ValviDor.Windows.Forms
 		protected virtual void OnNumberChanged(EventArgs e)
 		{
             NumberChanged?.Invoke(this, e);
+			NotifyPropertyChanged("Number");
+		}
+
+		/// <summary>
+		/// Typed or pasted text bypasses the Text setter, so the change is reported here.
+		/// </summary>
+		protected override void OnTextChanged(EventArgs e)
+		{
+			base.OnTextChanged(e);
+			if (Modified)
+				OnNumberChanged(e);
 		}
 
 		/// <summary>
@@ -791,8 +802,8 @@ namespace ValviDor.Windows.Forms
 				//if the data type is single or double, allow user to limit range but only if needed
 				if( (typeCode == NumericTextBoxType.Single) || (typeCode == NumericTextBoxType.Double) )
 				{
-					if( (double) userMin > minFloat ) minFloat = (double) userMin;
-					if( (double) userMax < maxFloat ) maxFloat = (double) userMax;
+					if( userMin != Decimal.MinValue && (double) userMin > minFloat ) minFloat = (double) userMin;
+					if( userMax != Decimal.MaxValue && (double) userMax < maxFloat ) maxFloat = (double) userMax;
 				}
 				//else allow user to limit range if needed
 				else

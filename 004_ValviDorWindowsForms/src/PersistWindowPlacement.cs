@@ -100,9 +100,8 @@ namespace ValviDor.Windows.Forms
             // We'll use RECTs in relative terms to be more ie:
             // Resolution-independent
             RectangleF MonitorLimits = SystemInformation.WorkingArea;
-            // When the form closes maximized these are the maximized bounds, so that size is
-            // stored as the restore size too.
-            RectangleF FormBounds = target.Bounds;
+            // When the form closes maximized, its restore bounds are stored.
+            RectangleF FormBounds = target.WindowState == FormWindowState.Maximized ? target.RestoreBounds : target.Bounds;
             
             // Check the form is not minimized
             if (target.WindowState == FormWindowState.Minimized)

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.ComponentModel;
 using Microsoft.Win32;
@@ -22,6 +23,8 @@ namespace ValviDor.Windows.Forms
         private RecentFileList fileList = new RecentFileList();
         private int maxPathLength = MAX_PATH_LENGTH;
         private const string MRU_PREFIX = "__RecentFileMenuItem";
+        // The menu item whose DropDownOpening builds the list
+        private ToolStripMenuItem ownerMenuItem;
 
         /// <summary>
         /// Occurs when the recent file item is clicked.
@@ -49,6 +52,7 @@ namespace ValviDor.Windows.Forms
             set
             {
                 fileList.MaxSize = value;
+                LoadRecentFileList();
             }
         }
 
@@ -96,10 +100,10 @@ namespace ValviDor.Windows.Forms
             // failing.
             RegistryKey key = Application.UserAppDataRegistry.CreateSubKey(REG_SUB_KEY);
             fileList.Clear();
-            foreach (string valName in key.GetValueNames())
+            foreach (string valName in key.GetValueNames().OrderBy(GetFileIndex))
             {
-                // Only string values with a number in their name are loaded; order follows the
-                // registry's enumeration of value names, not that number.
+                // Only string values with a number in their name are loaded, in the order of that
+                // number.
                 if (!String.IsNullOrEmpty(valName) && key.GetValueKind(valName) == RegistryValueKind.String
                     && GetFileIndex(valName) > -1)
                 {
@@ -223,11 +227,14 @@ namespace ValviDor.Windows.Forms
         // of the recent file list
         protected override void OnOwnerChanged(EventArgs e)
         {
-            // Subscribing on every owner change can attach more than one handler to the same
-            // parent.
-            if (!DesignMode && OwnerItem is ToolStripMenuItem)
+            // The handler moves from the old parent to the new one. The parent is read through the
+            // owning drop-down, because Mono raises this before OwnerItem is set.
+            if (ownerMenuItem != null)
+                ownerMenuItem.DropDownOpening -= new EventHandler(parent_DropDownOpening);
+            ownerMenuItem = (Owner as ToolStripDropDown)?.OwnerItem as ToolStripMenuItem;
+            if (!DesignMode && ownerMenuItem != null)
             {
-                (OwnerItem as ToolStripMenuItem).DropDownOpening += 
+                ownerMenuItem.DropDownOpening += 
                     new EventHandler(parent_DropDownOpening);
             }
             base.OnOwnerChanged(e);

@@ -53,6 +53,9 @@ namespace ValviDor.Windows.Forms
         {
             // Update font size
             UpdateFont();
+            // A smaller grid must still hold the caret, which the selector paints.
+            caret = new Coordinate((ushort)Math.Min(caret.Row, _gridSettings.Rows - 1),
+                (ushort)Math.Min(caret.Column, _gridSettings.Columns - 1));
 
             if (GridChanged != null)
                 GridChanged(this, e);
@@ -267,6 +270,16 @@ namespace ValviDor.Windows.Forms
                 if (_gridSettings.Rows != value.Rows)
                 {
                     _gridSettings.Rows = value.Rows;
+                    IsChanged = true;
+                }
+                if (_gridSettings.Alpha != value.Alpha)
+                {
+                    _gridSettings.Alpha = value.Alpha;
+                    IsChanged = true;
+                }
+                if (_gridSettings.DeciBars != value.DeciBars)
+                {
+                    _gridSettings.DeciBars = value.DeciBars;
                     IsChanged = true;
                 }
                 if (!_gridSettings.Location.Equals(value.Location))
@@ -905,7 +918,7 @@ namespace ValviDor.Windows.Forms
         }
 
         // Draws an entire overlay text item
-        private void DrawTextItem(Graphics graphics, OverlayTextItem item,
+        private void DrawTextItem(Graphics graphics, IOverlayTextItem item,
             Point offset)
         {
             if (string.IsNullOrEmpty(item.Text))
@@ -1296,9 +1309,8 @@ namespace ValviDor.Windows.Forms
             DrawGroupSelection(e.Graphics);
 
             // Draw individual text items
-            foreach (OverlayTextItem item in _overlay)
+            foreach (IOverlayTextItem item in _overlay)
             {
-                // The loop casts each item, so every entry in the list must be an OverlayTextItem.
                 // DrawOutlineChar replaces the clip with one cell per character, which is why the
                 // grid clip is set again afterwards.
                 DrawTextItem(e.Graphics, item, _gridSettings.Location);
@@ -1471,8 +1483,8 @@ namespace ValviDor.Windows.Forms
                         {
                             // The box runs from the press point to the pointer. SelectItemGroup
                             // keeps only items whose whole rectangle lies inside it.
-                            dragGroup = new Rectangle(mouseDown,
-                                new Size(e.X - mouseDown.X, e.Y - mouseDown.Y));
+                            dragGroup = Rectangle.FromLTRB(Math.Min(mouseDown.X, e.X), Math.Min(mouseDown.Y, e.Y),
+                                Math.Max(mouseDown.X, e.X), Math.Max(mouseDown.Y, e.Y));
                             SelectItemGroup();
                             Refresh();
                         }
