@@ -145,6 +145,7 @@ namespace ValviDor.Framework.DataPro {
 			if(src is InputItem) {
 				InputItem other = src as InputItem;
 				this.Peak = other.Peak;
+				this.Input = other.Input;
 			}
 		}
 
@@ -169,6 +170,11 @@ namespace ValviDor.Framework.DataPro {
 
 		#region Properties
 		public string Peak { get; set; }
+
+		/// <summary>
+		/// The input token of typed inputs; none for CAN_INPUT and INTERNAL.
+		/// </summary>
+		public string Input { get; set; }
 		#endregion
 
 		#region Methods
@@ -203,13 +209,13 @@ namespace ValviDor.Framework.DataPro {
 			// tokens, so shorter lines throw here instead of returning false.
 			if(tokens[0] == "CAN_INPUT") Peak = tokens[2]; // don't care
 			else if(tokens[0] == "INTERNAL") Peak = "NONE"; // don't care
-			else Peak = tokens[3];
+			else { Input = tokens[2]; Peak = tokens[3]; }
 			return true;
 		}
 
 		public override string ToString() {
 			return string.Format(CultureInfo.InvariantCulture,
-				"{0} {1} {2} {3}", Keyword(), Name, Peak, Comment).Trim();
+				"{0} {1} {2} {3}", Keyword(), string.IsNullOrEmpty(Input) ? Name : Name + " " + Input, Peak, Comment).Trim();
 		}
 		#endregion
 	}
@@ -417,9 +423,12 @@ namespace ValviDor.Framework.DataPro {
 
 		public ulong DataBitMap {
 			get {
-				// Mask of BitCount ones at the absolute StartBit. Example: BitCount 3, StartBit 5
-				// gives 0xE0.
-				return Convert.ToUInt64(Math.Pow(2, BitCount) - 1) << StartBit;
+				// Every absolute bit whose offset in the CAN channel, counted in that channel's own
+				// byte order, lies inside the mask. Example: Intel, BitCount 3, StartBit 5 gives 0xE0.
+				ulong map = 0;
+				for(int bit = 0; bit < 64; bit++)
+					if((byte)(StartBitMethod(this, true, (byte)bit) - RelStartBit) < BitCount) map |= 1ul << bit;
+				return map;
 			}
 		}
 		#endregion

@@ -500,16 +500,16 @@ namespace ValviDor.Framework.DataPro
 			string name = scaling.Name;
 			scaling.Rescale(ut);
 
-			ViewItem view = this.Views[channelName] as ViewItem;
-			if (view == null ||						  //not in list of Views
-				string.Compare(view.ScalingName, name, true) != 0)	//not used by View
-				return (scaling);
-
-			view.ScalingName = scaling.Name;
-			view.Picture = scaling.GetPicture(view.Picture);
+			ViewItem view = this.Views?[channelName] as ViewItem;
+			if (view != null &&						  //in list of Views
+				string.Compare(view.ScalingName, name, true) == 0)	//used by View
+			{
+				view.ScalingName = scaling.Name;
+				view.Picture = scaling.GetPicture(view.Picture);
+			}
 
 			//update any variable calibrations from source "Out"
-			foreach (CalibPoint point in scaling._calib)
+			foreach (CalibPoint point in scaling._calib ?? new CalibPoint[0])
 			{
 				CalibPoint calibPoint = point;
 				CalibValue cv = calibPoint.Out;
@@ -540,12 +540,12 @@ namespace ValviDor.Framework.DataPro
 					{
 						if (loc != Locale.US && !scaling.Units.IsUnitType(UnitType.Celsius))
 						{
-							scaling.Rescale(UnitType.Celsius);
+							this.Rescale(scaling.ChannelName, UnitType.Celsius);
 							changed = true;
 						}
 						else if (loc == Locale.US && !scaling.Units.IsUnitType(UnitType.Fahrenheit))
 						{
-							scaling.Rescale(UnitType.Fahrenheit);
+							this.Rescale(scaling.ChannelName, UnitType.Fahrenheit);
 							changed = true;
 						}
 					}
@@ -553,12 +553,12 @@ namespace ValviDor.Framework.DataPro
 					{
 						if (loc != Locale.EC && !scaling.Units.IsUnitType(UnitType.PoundsPerSquareInch))
 						{
-							scaling.Rescale(UnitType.PoundsPerSquareInch);
+							this.Rescale(scaling.ChannelName, UnitType.PoundsPerSquareInch);
 							changed = true;
 						}
 						else if (loc == Locale.EC && !scaling.Units.IsUnitType(UnitType.Bar))
 						{
-							scaling.Rescale(UnitType.Bar);
+							this.Rescale(scaling.ChannelName, UnitType.Bar);
 							changed = true;
 						}
 					}
@@ -566,12 +566,12 @@ namespace ValviDor.Framework.DataPro
 					{
 						if (loc != Locale.EC && !scaling.Units.IsUnitType(UnitType.MilesPerHour))
 						{
-							scaling.Rescale(UnitType.MilesPerHour);
+							this.Rescale(scaling.ChannelName, UnitType.MilesPerHour);
 							changed = true;
 						}
 						else if (loc == Locale.EC && !scaling.Units.IsUnitType(UnitType.KilometersPerHour))
 						{
-							scaling.Rescale(UnitType.KilometersPerHour);
+							this.Rescale(scaling.ChannelName, UnitType.KilometersPerHour);
 							changed = true;
 						}
 					}

@@ -231,6 +231,7 @@ namespace ValviDor.Framework.DataPro
 			channel.Name					= newName;
 			input.Name						= newName;
 			scaling.ChannelName				= newName;
+			scaling.Name					= scaling.AssembleScalingName();
 			newItem.Name					= newName;
 
 			Channels.Add(channel);																				// Update all dependant sections to account for the new name.
@@ -371,7 +372,7 @@ namespace ValviDor.Framework.DataPro
 		/// </summary>
 		/// <param name="items"></param>
 		/// <param name="ID"></param>
-		private void AddUniqueID(SectionList items, int ID)
+		private int AddUniqueID(SectionList items, int ID)
 		{
 			foreach (BaseItem bItem in items) {
 
@@ -383,17 +384,16 @@ namespace ValviDor.Framework.DataPro
 				// If a bit channel, check to see if it contains bit channels and add unique IDs recursively.
 				if (bItem is CanChannelItem && this.IsBitChannel(bItem.Name)) {
 					BitChannelItem bcItem							= this.GetBitChannel(bItem.Name);
-					// The bit channel's masks continue counting from this channel's ID. ID is
-					// passed by value, so the numbers here do not advance the siblings' count.
-					AddUniqueID(bcItem.Items, ID);
+					// The bit channel's masks continue counting from this channel's ID.
+					ID												= AddUniqueID(bcItem.Items, ID);
 				}
 
 				if (bItem.Items != null) {
-					// Child lists number from 0 again, so IDs are unique only within one list.
-					// They are not unique across the file.
-					AddUniqueID(bItem.Items, 0);			// Start channel at 0
+					// Child lists continue the count, so IDs are unique across the file.
+					ID								= AddUniqueID(bItem.Items, ID);
 				}
 			}
+			return ID;
 		}
 
 		public override bool Write(StreamWriter writer, bool noComments)
@@ -418,6 +418,7 @@ namespace ValviDor.Framework.DataPro
 			// The template only gets a bit channel section when bit channels exist, so an empty
 			// BitChannels section is not written.
 			GatewayFile.CreateGatewayTemplate(gwFile, bitChannels);
+			gwFile.InsertRange(gwFile.Count - 1, FindAll(item => item is StatementItem && item.ToString().StartsWith("CANGWBAUD")));	// Keep the gateway baud rate
 
 			// Sorting is done in place on this file's own lists. Write therefore also reorders the
 			// data held in memory.
@@ -503,18 +504,18 @@ namespace ValviDor.Framework.DataPro
 		/// <summary>
 		/// Set the default byte format based on the first CAN channel's format.
 		/// </summary>
-		private void SetDefaultByteFormat(SectionList items)
+		private bool SetDefaultByteFormat(SectionList items)
 		{
 			foreach (BaseItem bItem in items) {
 				if (bItem is CanChannelItem) {
 					CanChannelItem ch	            = bItem as CanChannelItem;
 					this.DefaultFormat	            = ch.Format;
-					break;
+					return true;
 				}
-				// Recurses into child lists. A channel found deeper down sets the format, but the
-				// loop here keeps running and later items may overwrite it.
-				if (bItem.Items != null) this.SetDefaultByteFormat(bItem.Items);
+				// Recurses into child lists and stops at the first channel found there.
+				if (bItem.Items != null && this.SetDefaultByteFormat(bItem.Items)) return true;
 			}
+			return false;
 		}
 
 		public override bool Read(StreamReader reader)
@@ -541,7 +542,7 @@ namespace ValviDor.Framework.DataPro
 				GatewayFile.RecursiveSort(BitChannels);
 			}
 
-			AddUniqueID(CanMessages, 0);									// Add new unique ID to CAN Channels and bit channels (IDs from 0, each message is independant)
+			AddUniqueID(CanMessages, 0);									// Add new unique ID to CAN Channels and bit channels (IDs from 1, unique across the messages)
 			// Extended becomes true when any message read from the file is extended.
 			Extended					= false;							// Check if the preexisting data fields use extended. If not, all new messages are set to Extended by default
 
@@ -714,6 +715,7 @@ namespace ValviDor.Framework.DataPro
 						this.GetNextUniqueID(bcItem.Items, ref nextID);
 					}
 				}
+				if (bItem.Items != null) this.GetNextUniqueID(bItem.Items, ref nextID);	// IDs are unique across the messages
 			}
 			return (++nextID);
 		}
@@ -727,7 +729,7 @@ namespace ValviDor.Framework.DataPro
 			int ID							= 0;
 			// The ID is taken before the channel is added, so the new channel's own UniqueID
 			// cannot raise the result.
-			ID								= GetNextUniqueID(parent.Items, ref ID);
+			ID								= GetNextUniqueID(CanMessages, ref ID);
 
 			// Add the channel to the parent
 			parent.Items.Add(chItem);
@@ -747,10 +749,10 @@ namespace ValviDor.Framework.DataPro
 		public void AddBitChannel(BitChannelItem bcItem, BitMaskItem bmItem, BaseItem parent)
 		{
 			int ID							= 0;
-			// The ID is taken from the parent's items, not from bcItem's masks. That search still
+			// The ID is taken from all CAN messages, not from bcItem's masks. That search still
 			// reaches existing masks through GetBitChannel for any parent channel that is already
 			// a bit channel.
-			ID								= GetNextUniqueID(parent.Items, ref ID);		// Clone next available ID. Note that BitMaskItem is PART of the bitchannel (not independant)
+			ID								= GetNextUniqueID(CanMessages, ref ID);		// Clone next available ID. Note that BitMaskItem is PART of the bitchannel (not independant)
 
 			// Add bitchannel to the bitchannel section and add unique id. (bit channel is existing, new bit channel or clone
 			bcItem.Items.Add(bmItem);

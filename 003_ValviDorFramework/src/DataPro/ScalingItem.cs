@@ -786,11 +786,10 @@ namespace ValviDor.Framework.DataPro
 
         private UInt16 InputValueToUInt16(int val, byte bitCount)
         {
-            UInt16 retVal = Convert.ToUInt16(val);
+            UInt16 retVal = (InputSignType != SignType.Unsigned && val < 0) ? (UInt16)0 : Convert.ToUInt16(val);
             if (InputSignType == SignType.Signed && val < 0)
             {
-                // Convert.ToUInt16 throws OverflowException for values outside 0..65535, so inputs
-                // must already fit. Negative signed values wrap, so for 16 bits -3 becomes 65533.
+                // Negative signed values wrap, so for 16 bits -3 becomes 65533.
                 // Under sign-bit, 0 maps to the sign bit alone.
                 retVal = Convert.ToUInt16(val + (1 << bitCount));
             }
@@ -1175,7 +1174,7 @@ namespace ValviDor.Framework.DataPro
 
         private double BackABDivX(double value)
         {
-            if (value == 0.0)
+            if (BackAXPlusB(value) == 0.0)
                 throw new DivideByZeroException();
 
             return _factorA * _factorB / BackAXPlusB(value);
@@ -1192,7 +1191,7 @@ namespace ValviDor.Framework.DataPro
 
         private double BackADivX(double value)
         {
-            if (value == 0.0)
+            if (BackAXPlusB(value) == 0.0)
                 throw new DivideByZeroException();
 
             return _factorA * 11520.0 / (_factorB * BackAXPlusB(value));
@@ -1253,8 +1252,8 @@ namespace ValviDor.Framework.DataPro
             }
 
             output *= _factor;
-            // Decimal places come from |log10(factor)|. 0.01 gives 2 digits, and 1 gives 0.
-            int digits = Convert.ToInt32(Math.Abs(Math.Log10(_factor)));
+            // Decimal places come from -log10(factor). 0.01 gives 2 digits, and 1 or more gives 0.
+            int digits = Convert.ToInt32(Math.Max(0, -Math.Log10(_factor)));
 
             return output.ToString("F" + digits.ToString())
                 + (showUnits ? " " + Units.ToString() : string.Empty);
@@ -1521,7 +1520,7 @@ namespace ValviDor.Framework.DataPro
             // preserve prior length
             if (leftOverChars < 0)
                 pictureString = pictureString.Insert(0, sc_id.Substring(0, sc_id.Length + leftOverChars));
-            else if (leftOverChars > 0)
+            else
             {
                 pictureString = pictureString.Insert(0, new string('_', leftOverChars));
                 pictureString = pictureString.Insert(0, sc_id);
@@ -1543,11 +1542,12 @@ namespace ValviDor.Framework.DataPro
             double Max = _units.Convert(ut, MaxOutValue);
             double newFactor = 1.0;
             // The factor is chosen so the converted min and max fit in 16 bits (Int16 when
-            // signed). Later calls only move it toward 1, within the first result.
-            AdjustFactor(Min, ref newFactor, true);
+            // signed). Later calls only move it toward 1, within the first result, which comes
+            // from the maximum when the minimum is 0.
+            AdjustFactor(Min != 0 ? Min : Max, ref newFactor, true);
             AdjustFactor(Max, ref newFactor, false);
 
-            double[] outlist = new double[_calib.Length];
+            double[] outlist = new double[_calib?.Length ?? 0];
             if (_type != ScalingType.NoScale)
             {
                 // A two-point AB/X velocity scaling is treated as a wheel speed and rescaled

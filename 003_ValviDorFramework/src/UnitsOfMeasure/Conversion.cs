@@ -31,6 +31,7 @@ namespace ValviDor.Framework.UnitsOfMeasure
                     return value;
                 case UnitType.KiloRevolutionsPerMinute:
                     return toBase ? (value * 1000.0d) : (value / 1000.0d);
+                case UnitType.RevolutionsPerSecond:
                 case UnitType.Hertz:
                     // One hertz is one revolution per second, so 1 Hz is 60 rpm and 60 rpm is 1
                     // Hz.
@@ -312,8 +313,8 @@ namespace ValviDor.Framework.UnitsOfMeasure
         }
 
         /// <summary>
-        /// Base unit is degrees per metre. 3.28 is taken as feet per metre, so 1 °/ft gives 1 /
-        /// 3.28 ≈ 0.305 °/m.
+        /// Base unit is degrees per metre. 3.28 is taken as feet per metre, so 1 °/ft gives 3.28
+        /// °/m.
         /// </summary>
         public static Double Gradient(UnitType ut, Double value, Boolean toBase)
         {
@@ -322,7 +323,7 @@ namespace ValviDor.Framework.UnitsOfMeasure
                 case UnitType.DegreesPerMetre:
                     return value;
                 case UnitType.DegreesPerFoot:
-                    return toBase ? (value / 3.28d) : (value * 3.28d);
+                    return toBase ? (value * 3.28d) : (value / 3.28d);
                 default:
                     throw new ArgumentOutOfRangeException("ut");
             }
