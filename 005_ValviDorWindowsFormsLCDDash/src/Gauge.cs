@@ -19,7 +19,7 @@ namespace ValviDor.Windows.Forms.LCDDash
 	[Serializable]
 	public class Gauge : DigitalGauge
 	{
-		public readonly Range Marker;
+		public Range Marker;
 
 		[Description("Sets properties for a gauge marker.")]
 		[Category("Appearance")]
@@ -147,6 +147,11 @@ namespace ValviDor.Windows.Forms.LCDDash
 		/// </summary>
 		protected virtual void SetDialface()
 		{
+			// A gauge rebuilt from saved settings has no range property, so it has nothing to match.
+			if(string.IsNullOrEmpty(RangePropertyName))
+			{
+				return;
+			}
 			string artworkColorKey = GetAssetListKey(RangePropertyValue);
 			// With no artwork key or no channel there is nothing to match, so the current state is
 			// left as it is.

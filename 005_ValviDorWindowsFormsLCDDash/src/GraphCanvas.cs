@@ -10,6 +10,7 @@ namespace ValviDor.Windows.Forms.LCDDash
     /// <summary>
     /// Graph plot whose y-axis range is edited directly. Its line color is hidden from the grid.
     /// </summary>
+    [Serializable]
     public class GraphCanvas : GraphPlot
     {
         public GraphCanvas(string ImagePath) : base(ImagePath)
@@ -89,11 +90,10 @@ namespace ValviDor.Windows.Forms.LCDDash
         Browsable(false)]
         public override string Channel
         {
-            // Reads return the title (Label), not the stored channel. Writes still go through the
-            // channel-list check in DigitalGauge.
+            // Writes go through the channel-list check in DigitalGauge.
             get
             {
-                return Label;
+                return base.Channel;
             }
             set
             {

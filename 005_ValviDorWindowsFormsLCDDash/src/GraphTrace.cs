@@ -39,8 +39,8 @@ namespace ValviDor.Windows.Forms.LCDDash {
     [Category("Appearance")]
     [DisplayName("Text Color")]
     [Description("The text color of the digital value.")]
-    [Editor(typeof(CustomControl.ColorSubsetEditor), typeof(UITypeEditor))]
-    [TypeConverter(typeof(CustomControl.ColorListConverter))]
+    [Editor(typeof(ColorSubsetEditor), typeof(UITypeEditor))]
+    [TypeConverter(typeof(ColorListConverter))]
     [Browsable(false)]
     public override string TextColor { get; set; }
 
@@ -56,8 +56,8 @@ namespace ValviDor.Windows.Forms.LCDDash {
     [Category("Appearance")]
     [DisplayName("BackColor")]
     [Description("The background color of the graph plot.")]
-    [Editor(typeof(CustomControl.ColorDialogEditor), typeof(UITypeEditor))]
-    [TypeConverter(typeof(CustomControl.ColorDialogConverter))]
+    [Editor(typeof(ColorDialogEditor), typeof(UITypeEditor))]
+    [TypeConverter(typeof(ColorDialogConverter))]
     [Browsable(false)]
     public override Color BackColor { get; set; }
 
@@ -67,7 +67,7 @@ namespace ValviDor.Windows.Forms.LCDDash {
     /// </summary>
     [Category("Data")]
     [Description("The channel connected to this graph.")]
-    [TypeConverter(typeof(CustomControl.ChannelListConverter))]
+    [TypeConverter(typeof(ChannelListConverter))]
     public override string Channel {
       get { return base.Channel; }
       set {

@@ -7,6 +7,7 @@ using System.Drawing.Design;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
+using ValviDor.Drawing;
 
 namespace ValviDor.Windows.Forms.LCDDash
 {

@@ -120,9 +120,10 @@ namespace ValviDor.Windows.Forms.LCDDash
             // find any components under click point
             DisplayComponent hitgauge = null;
             Point pos = ee.Location;
-            //adjust for scaled picturebox/component graphics if needed
-            pos.X = (int)((float)pos.X * (float)uxLCD.Image.Width / uxLCD.Width);
-            pos.Y = (int)((float)pos.Y * (float)uxLCD.Image.Height / uxLCD.Height);
+            //adjust for the zoomed (scaled and centred) picturebox image
+            float scale = Math.Min((float)uxLCD.Width / uxLCD.Image.Width, (float)uxLCD.Height / uxLCD.Image.Height);
+            pos.X = (int)((pos.X - (uxLCD.Width - uxLCD.Image.Width * scale) / 2) / scale);
+            pos.Y = (int)((pos.Y - (uxLCD.Height - uxLCD.Image.Height * scale) / 2) / scale);
 
             // create the list in reverse such that top surfaces have the highest click priority
             for (int n = _template.Components.Count - 1; n >= 0; n--)

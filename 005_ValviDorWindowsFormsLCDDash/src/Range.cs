@@ -27,10 +27,10 @@ namespace ValviDor.Windows.Forms.LCDDash
 			get { return (Minimum == Maximum); }
 		}
 
-		[Description("Sets or gets the maximum value in the range")]
+		[Description("Sets or gets the minimum value in the range")]
 		public float Minimum { get; set; }
 
-		[Description("Sets or gets the minimum value in the range")]
+		[Description("Sets or gets the maximum value in the range")]
 		public float Maximum { get; set; }
 
 		public void Set( float min, float max )

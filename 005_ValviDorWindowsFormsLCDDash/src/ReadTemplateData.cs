@@ -2,8 +2,6 @@
 namespace ValviDor.Windows.Forms.LCDDash
 {
     using System.Windows.Forms;
-    using ValviDor.Software.File;
-    using ValviDor.Steering;
     using ValviDor.Windows.Forms;
 
 

@@ -4,7 +4,6 @@ namespace ValviDor.Windows.Forms.LCDDash
     using System;
     using System.Windows.Forms;
     using System.Collections.Generic;
-    using ValviDor.Steering;
     using ValviDor.Drawing.Integration;
 
     /// <summary>
@@ -71,10 +70,11 @@ namespace ValviDor.Windows.Forms.LCDDash
                 bool isDecreasing = band.startRpm > band.endRpm;
                 if (band.mode == ShiftLightMode.Progressive)
                 {
+                    this.FlashTimer.Enabled = false;
                     // Progressive action. Turn on bar again and again
                     // only if value is major or equal to band
                     int stepsCount = this.lcdDashFascia1.ShiftLightCollection.Length;
-                    if (ProgressiveMode == ProgressiveMode.Linear)
+                    if (ProgressiveMode == ProgressiveMode.LeftToRight)
                     {
                         // Span is shared evenly across the lights. For example, Span 1000 over 10
                         // lights gives 100, so light i lights at startRpm + 100*i.

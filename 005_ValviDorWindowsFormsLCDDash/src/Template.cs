@@ -10,6 +10,7 @@ using System.Xml;
 using System.IO;
 using System.Globalization;
 using System.Runtime.Serialization.Formatters.Binary;
+using ValviDor.Drawing;
 
 namespace ValviDor.Windows.Forms.LCDDash
 {
@@ -946,7 +947,7 @@ namespace ValviDor.Windows.Forms.LCDDash
             {
                 throw new Exception("No template loaded");
             }
-            string fileName = this.TemplateFile.Replace(".xml", ".png");
+            string fileName = Path.ChangeExtension(this.TemplateFile, ".png");
             Bitmap bitmap = new Bitmap(this.ScreenSize.Width, this.ScreenSize.Height);
             try
             {

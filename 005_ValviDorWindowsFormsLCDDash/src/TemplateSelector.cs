@@ -92,6 +92,8 @@ namespace ValviDor.Windows.Forms.LCDDash {
       this.templates.Clear();
       this.imgList.Images.Clear();
       this.uxTemplateListView.Groups.Clear();
+      this.uxTemplateListView.Items.Clear();
+      this.availableCount = 0;
 
       // This runs after the image list is cleared and before any thumbnail arrives. Changing
       // ImageSize or ColorDepth on a populated ImageList drops its images.

@@ -6,6 +6,7 @@ namespace ValviDor.Windows.Forms.LCDDash {
   using System.Windows.Forms.Integration;
   using System.Windows.Input;
   using System.Windows.Media;
+  using ValviDor.Drawing;
 
   using Drawing = System.Drawing;
 
@@ -150,7 +151,7 @@ namespace ValviDor.Windows.Forms.LCDDash {
       }
 
       // If the LED is not specified for either type - hide it
-      if (!lcdDashFascia1.SelectedCollection[0].Contains(led) || !lcdDashFascia1.SelectedCollection[1].Contains(led)) {
+      if (!lcdDashFascia1.SelectedCollection[0].Contains(led) && !lcdDashFascia1.SelectedCollection[1].Contains(led)) {
         led.Power = false;
       }
 
