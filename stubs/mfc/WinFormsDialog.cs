@@ -1,0 +1,69 @@
+// Stand-in for MFC's modal dialog (CDialog::DoModal, EndDialog, OnCancel, UpdateData) and for the
+// afxwinforms template CWinFormsDialog<T> (Microsoft.VisualC.MFC.fq, gf, fd): instead of a Win32 dialog
+// hosting the managed control, a WinForms Form hosts it. The Form is kept through a GCHandle in the
+// dialog's m_hWnd slot (+32); the control goes into the dialog's gcroot slot at +264.
+using System;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using ValviDor.Windows.Forms.LCDDash;
+
+internal partial class Module1
+{
+    private sealed class DialogWindow : Form
+    {
+        /// <summary>The EndDialog result; closing the window otherwise counts as IDCANCEL (2).</summary>
+        internal int ModalResult = 2;
+    }
+
+    /// <summary>
+    /// CWinFormsDialog&lt;T&gt;::OnInitDialog: creates the managed control into the (allocated) gcroot slot
+    /// at +264 and a window sized to it.
+    /// </summary>
+    internal unsafe static int WinFormsDialogOnInitDialog<TControl>(void* dialog) where TControl : Control, new()
+    {
+        TControl control = new TControl();
+        GCHandle slot = (GCHandle)(IntPtr)(*(int*)((nint)dialog + 264));
+        slot.Target = control;
+        DialogWindow window = new DialogWindow { Text = control.Text, ClientSize = control.Size };
+        window.Controls.Add(control);
+        *(int*)((nint)dialog + 32) = (int)(IntPtr)GCHandle.Alloc(window);
+        return 1;
+    }
+
+    /// <summary>CDialog::DoModal: runs the dialog's OnInitDialog, shows the window modally and returns the EndDialog result.</summary>
+    internal unsafe static int DoModal<TDialog>(TDialog* dialog, delegate*<TDialog*, int> onInitDialog) where TDialog : unmanaged
+    {
+        onInitDialog(dialog);
+        GCHandle handle = (GCHandle)(IntPtr)(*(int*)((nint)dialog + 32));
+        using (DialogWindow window = (DialogWindow)handle.Target)
+        {
+            window.ShowDialog();
+            handle.Free();
+            *(int*)((nint)dialog + 32) = 0;
+            return window.ModalResult;
+        }
+    }
+
+    /// <summary>CWinFormsDialog&lt;LCDDesigner&gt;::OnInitDialog.</summary>
+    internal unsafe static int cdb(Microsoft.VisualC.MFC.fq* dialog) => WinFormsDialogOnInitDialog<LCDDesigner>(dialog);
+
+    /// <summary>CWinFormsDialog&lt;ShiftLightTester&gt;::OnInitDialog.</summary>
+    internal unsafe static int ckb(Microsoft.VisualC.MFC.gf* dialog) => WinFormsDialogOnInitDialog<ShiftLightTester>(dialog);
+
+    /// <summary>CWinFormsDialog&lt;WarningLightDesigner&gt;::OnInitDialog.</summary>
+    internal unsafe static int cls(Microsoft.VisualC.MFC.fd* dialog) => WinFormsDialogOnInitDialog<WarningLightDesigner>(dialog);
+
+    /// <summary>CWnd::UpdateData: the WinForms-hosting dialogs that call it exchange no data (empty DoDataExchange).</summary>
+    internal unsafe static int dcn(CWnd* wnd, int bSaveAndValidate) => 1;
+
+    /// <summary>CDialog::EndDialog: keeps the result for DoModal and closes the window.</summary>
+    internal unsafe static void dct(CDialog* dialog, int nResult)
+    {
+        DialogWindow window = (DialogWindow)((GCHandle)(IntPtr)(*(int*)((nint)dialog + 32))).Target;
+        window.ModalResult = nResult;
+        window.Close();
+    }
+
+    /// <summary>CDialog::OnCancel.</summary>
+    internal unsafe static void dez(CDialog* dialog) => dct(dialog, 2);
+}
