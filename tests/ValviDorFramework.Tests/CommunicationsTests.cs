@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using ValviDor.Framework.DataPro;
 using ValviDor.Framework.IO;
 using Xunit;
 
@@ -59,7 +57,7 @@ namespace ValviDorFramework.Tests
         [Fact]
         public void RequestGetsItsReplyAndATimeOutWhenNoneComes()
         {
-            var instrument = new Instrument(200) { TransportLayer = new LoopbackTransport() };
+            var instrument = new Instrument(500) { TransportLayer = new LoopbackTransport() };
             var trace = new List<DebugCommsType>();
             instrument.DebugCommsEvent += (sender, e) => trace.Add(e.Type);
             Assert.True(instrument.Open());
@@ -72,7 +70,7 @@ namespace ValviDorFramework.Tests
             data = new byte[] { 9 };
             var watch = Stopwatch.StartNew();
             Assert.Equal(ErrorCodes.STATUS_RESPONSE_TIMEOUT, instrument.Request(0x02, ref data));
-            Assert.InRange(watch.ElapsedMilliseconds, 150, 5000);
+            Assert.InRange(watch.ElapsedMilliseconds, 400, 5000);
             Assert.Equal(new byte[] { 9 }, data);
             Assert.Contains("Timed out", Assert.Throws<Exception>(() => instrument.Request(0x02, ref data, true)).Message);
 
@@ -173,21 +171,6 @@ namespace ValviDorFramework.Tests
             buffer[4] ^= 1;
             size = buffer.Length;
             Assert.False(SimplePacketizer.Unpack(buffer, ref size, data));
-        }
-
-        [Fact]
-        public void FolderIsCreatedWithOrWithoutTrailingSeparator()
-        {
-            string bare = "";
-            Assert.True(DataProFolders.GetFolder(DPFolder.Views, ref bare, 3));
-            Assert.True(Directory.Exists(bare));
-            Assert.EndsWith("Views", bare);
-            string path = "ignored";
-            Assert.True(DataProFolders.GetFolder(DPFolder.Views, ref path, 0));
-            Assert.Equal(bare + Path.DirectorySeparatorChar, path);
-            string appData = "";
-            Assert.True(DataProFolders.GetFolder(DPFolder.AppData, ref appData, 2));
-            Assert.StartsWith(appData, bare);
         }
     }
 }

@@ -189,5 +189,20 @@ DONE";
             Assert.False(scaling.Parse("SCALING A AX+B 0 100 2 0 0"));
             Assert.False(scaling.Parse("SCALING A AX+B x 100"));
         }
+
+        [Fact]
+        public void FolderIsCreatedWithOrWithoutTrailingSeparator()
+        {
+            string bare = "";
+            Assert.True(DataProFolders.GetFolder(DPFolder.Views, ref bare, 3));
+            Assert.True(Directory.Exists(bare));
+            Assert.EndsWith("Views", bare);
+            string path = "ignored";
+            Assert.True(DataProFolders.GetFolder(DPFolder.Views, ref path, 0));
+            Assert.Equal(bare + Path.DirectorySeparatorChar, path);
+            string appData = "";
+            Assert.True(DataProFolders.GetFolder(DPFolder.AppData, ref appData, 2));
+            Assert.StartsWith(appData, bare);
+        }
     }
 }
