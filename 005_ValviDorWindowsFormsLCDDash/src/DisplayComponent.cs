@@ -298,7 +298,10 @@ namespace ValviDor.Windows.Forms.LCDDash
 			foreach (Asset asset in Assets)
 			{
 				Rectangle rc = DrawAsset(asset, g);
-				bounds = bounds.IsEmpty ? rc : (rc.IsEmpty ? bounds : Rectangle.Union(bounds, rc));
+				if (rc.Width > 0 && rc.Height > 0)
+				{
+					bounds = bounds.IsEmpty ? rc : Rectangle.Union(bounds, rc);
+				}
 			}
 			if (IsSelectable)
 			{
