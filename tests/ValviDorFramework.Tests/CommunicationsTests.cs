@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -22,6 +23,7 @@ namespace ValviDorFramework.Tests
             public bool IsOpen { get; set; }
             public bool Open() { return IsOpen = true; }
             public void Close() { IsOpen = false; }
+            public void Push(byte[] packet) { DataReceived(this, new TransportDataReceivedEventArgs(packet, packet.Length)); }
             public bool Send(byte[] data, int offset, int count)
             {
                 if (data[offset + 3] == ECHO)
@@ -38,6 +40,9 @@ namespace ValviDorFramework.Tests
             public Instrument(int timeout) : base(new DVR2Packetizer()) { rxTimeout = timeout; }
             public ushort Request(byte cmd, ref byte[] data, bool raise = false) { return SendMessage(cmd, ref data, raise); }
             protected override void OnSimulateReceive(ref DVR2Message msg, byte[] data) { msg.Data = Enumerable.Reverse(data).ToArray(); }
+            public readonly BlockingCollection<DVR2Message> OutOfBand = new BlockingCollection<DVR2Message>();
+            protected override void OnOOBMessageReceived(DVR2Message msg) { OutOfBand.Add(msg); }
+            public void Monitor() { StartReceiveMonitor(); }
         }
 
         static byte[] Dvr2Reply(byte cmd, byte status, byte[] data)
@@ -83,6 +88,25 @@ namespace ValviDorFramework.Tests
             instrument.Close();
             Assert.False(instrument.IsOpen);
             Assert.Equal(ErrorCodes.STATUS_PORT_NOT_OPEN, instrument.Request(ECHO, ref data));
+        }
+
+        [Fact]
+        public void OutOfBandMessagesReachTheReceiveMonitor()
+        {
+            var transport = new LoopbackTransport();
+            var instrument = new Instrument(500) { TransportLayer = transport };
+            instrument.Open();
+            instrument.Monitor();
+            Assert.Throws<Exception>(() => instrument.Monitor());
+            transport.Push(Dvr2Reply(0x30, 1, new byte[] { 5 }).Concat(Dvr2Reply(0x31, 2, new byte[0])).ToArray());
+            DVR2Message msg;
+            Assert.True(instrument.OutOfBand.TryTake(out msg, 5000));
+            Assert.Equal(new byte[] { 5 }, msg.Data);
+            Assert.True(instrument.OutOfBand.TryTake(out msg, 5000));
+            Assert.Equal(0x31, msg.Command);
+            instrument.Close();
+            transport.Push(Dvr2Reply(0x32, 1, new byte[0]));
+            Assert.False(instrument.OutOfBand.TryTake(out msg, 100));
         }
 
         [Fact]
