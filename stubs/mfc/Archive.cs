@@ -157,7 +157,10 @@ internal partial class Module1
         byte[] text = new byte[unicode ? length * 2 : length];
         fixed (byte* p = text)
         {
-            ar->Read(p, (uint)text.Length);
+            if (text.Length != 0)
+            {
+                ar->Read(p, (uint)text.Length);
+            }
         }
 
         SetString(str, unicode ? Encoding.Default.GetBytes(Encoding.Unicode.GetString(text)) : text);
