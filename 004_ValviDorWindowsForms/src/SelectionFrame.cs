@@ -189,8 +189,8 @@ namespace ValviDor.Windows.Forms
 			{
 				Rectangle r = clipRectangle;
 				// A hidden frame equals the child, so the clip is shrunk to keep the child as far
-				// from the clip edge as a visible frame would.
-				if(hideFrame)
+				// from the clip edge as a visible frame would. An empty clip stays empty.
+				if(hideFrame && !r.IsEmpty)
 					r.Inflate(-7, -7);
 
 				AutoFit(ref newRect, r);

@@ -51,11 +51,11 @@ namespace ValviDor.Windows.Forms
         /// </summary>
         protected virtual void OnGridChanged(EventArgs e)
         {
-            // Update font size
-            UpdateFont();
             // A smaller grid must still hold the caret, which the selector paints.
             caret = new Coordinate((ushort)Math.Min(caret.Row, _gridSettings.Rows - 1),
                 (ushort)Math.Min(caret.Column, _gridSettings.Columns - 1));
+            // Update font size
+            UpdateFont();
 
             if (GridChanged != null)
                 GridChanged(this, e);
