@@ -143,10 +143,10 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 			props["Label"].SetValue(tacho, "Engine");
 			Assert.Equal("Engine", tacho.Label);
 
+			Assert.True(TypeDescriptor.GetProperties(t.Get<BarGauge>("Fuel"))["GaugeRange"].IsReadOnly);
 			PropertyDescriptorCollection battery = TypeDescriptor.GetProperties(t.Get<SpecificBarGauge>("Battery"));
-			Assert.True(battery["Channel"].IsReadOnly);
+			Assert.True(battery["Channel"].IsReadOnly);               // its own ReadOnly attribute
 			Assert.False(battery["GaugeRange"].IsReadOnly);
-			Assert.True(TypeDescriptor.GetProperties(t.Get<DigitalGauge>("Speed"))["Label"].IsReadOnly == false);
 		}
 	}
 }
