@@ -345,8 +345,8 @@ namespace ValviDor.Windows.Forms.LCDDash
 		}
 
 		/// <summary>
-		/// Draws one asset through the gauge it belongs to: its image (rotated about PivotCenter
-		/// for a pivot asset), then its text, or its DrawFunction. Returns the area drawn.
+		/// Draws one asset through the gauge it belongs to: its image (rotated about its pivot
+		/// point for a pivot asset or option), then its text, or its DrawFunction. Returns the area drawn.
 		/// </summary>
 		Rectangle DrawAsset(Asset asset, Graphics g)
 		{
@@ -372,9 +372,13 @@ namespace ValviDor.Windows.Forms.LCDDash
 						rc.Size = image.Size;
 					}
 					GraphicsState state = g.Save();
-					if (asset.Pivot)
+					// An image option read with its own PivotPoint turns about that point.
+					AssetOptions options = null;
+					Point pivot = gauge.GetAssetOptionsByFile(ref options, file) ? options.AssetList.Values.First(o => o.ImageFile == file).PivotCenter : Point.Empty;
+					if (asset.Pivot || !pivot.IsEmpty)
 					{
-						float x = rc.X + asset.PivotCenter.X, y = rc.Y + asset.PivotCenter.Y;
+						pivot = pivot.IsEmpty ? asset.PivotCenter : pivot;
+						float x = rc.X + pivot.X, y = rc.Y + pivot.Y;
 						g.TranslateTransform(x, y);
 						g.RotateTransform(gauge.GetRotationAngle(asset));
 						g.TranslateTransform(-x, -y);

@@ -35,7 +35,7 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 			Assert.Equal(Color.Cyan, tacho.Selector.MaskColor);
 			Asset pointer = tacho.Asset("PointerColor");
 			Assert.True(pointer.Pivot);
-			Assert.Equal(new Point(4, 0), pointer.PivotCenter);
+			Assert.Equal(new Point(4, 0), tacho.OptionList["PointerColor"].AssetList["Red"].PivotCenter);
 			Asset reading = tacho.Asset("Reading");
 			Assert.True(reading.IsValueLabel && reading.IsUnitLabel && !reading.IsChannelLabel);
 			Assert.Equal(StringAlignment.Center, reading.Alignment);
