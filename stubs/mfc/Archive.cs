@@ -202,9 +202,8 @@ internal partial class Module1
         }
     }
 
-    private static readonly List<byte[]> strings = new List<byte[]> { new byte[1] };
-
-    private static readonly List<GCHandle> pinnedStrings = new List<GCHandle> { GCHandle.Alloc(strings[0], GCHandleType.Pinned) };
+    /// <summary>The string table: pinned, 0-terminated byte strings; entry 0 is the empty string.</summary>
+    private static readonly List<GCHandle> strings = new List<GCHandle> { GCHandle.Alloc(new byte[1], GCHandleType.Pinned) };
 
     /// <summary>Stores the bytes (plus a terminating 0) in the string's table entry, creating one if needed.</summary>
     private unsafe static void SetString(ATL.at* str, byte[] text)
@@ -216,22 +215,20 @@ internal partial class Module1
         if (index == 0)
         {
             *(int*)str = strings.Count;
-            strings.Add(terminated);
-            pinnedStrings.Add(pinned);
+            strings.Add(pinned);
         }
         else
         {
-            pinnedStrings[index].Free();
-            strings[index] = terminated;
-            pinnedStrings[index] = pinned;
+            strings[index].Free();
+            strings[index] = pinned;
         }
     }
 
     /// <summary>CSimpleStringT::GetLength.</summary>
-    internal unsafe static int dac(ATL.ax* str) => strings[*(int*)str].Length - 1;
+    internal unsafe static int dac(ATL.ax* str) => ((byte[])strings[*(int*)str].Target).Length - 1;
 
     /// <summary>CSimpleStringT::GetString.</summary>
-    internal unsafe static sbyte* dab(ATL.ax* str) => (sbyte*)pinnedStrings[*(int*)str].AddrOfPinnedObject();
+    internal unsafe static sbyte* dab(ATL.ax* str) => (sbyte*)strings[*(int*)str].AddrOfPinnedObject();
 
     /// <summary>CSimpleStringT::Empty.</summary>
     internal unsafe static void dak(ATL.ax* str)
