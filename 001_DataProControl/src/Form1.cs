@@ -196,6 +196,8 @@ namespace DataProControl
 
         private void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
+            // A notification reports one change only: arm it again for the next one.
+            RegNotifyChangeKeyValue(rkey.Handle, true, REG_NOTIFY_CHANGE_LAST_SET, evChange.SafeWaitHandle, true);
             (e.UserState as Form1).ReadRegistry();
         }
 
