@@ -117,6 +117,7 @@ namespace ValviDorFramework.Tests
             byte[] data = { 1, 2, 3 };
             Assert.Equal(ErrorCodes.STATUS_OK, instrument.Request(0x05, ref data));
             Assert.Equal(new byte[] { 3, 2, 1 }, data);
+            instrument.Close();
         }
 
         [Fact]

@@ -33,6 +33,7 @@ VOLTS FUELP 4 NONE
 CAN_INPUT OILT NONE
 [VIEWS]
 VIEW OILP OILP-0.01psi _P-OILP_##0.00
+VIEW OILT OILT-degC _T-OILT_##0
 DONE";
 
         internal static T Load<T>(string text) where T : DefinitionFile, new()
@@ -92,18 +93,28 @@ DONE";
             Assert.Equal(6895, value);
             Assert.False(def.Localize(Locale.EC));
 
-            // A NO_SCALING temperature rescales too.
+            // A NO_SCALING temperature has no points to carry a new unit: it and its view stay as they are.
             Assert.True(def.Localize(Locale.US));
             ScalingItem oilt = def.GetScaling("OILT");
-            Assert.Equal("OILT-0.01degF", oilt.Name);
-            Assert.Equal(32.0, oilt.MinOutValue, 6);
-            Assert.Equal(302.0, oilt.MaxOutValue, 6);
+            Assert.Equal("OILT-degC", oilt.Name);
+            Assert.Equal(150.0, oilt.MaxOutValue, 6);
+            Assert.Equal("_T-OILT_##0", ((ViewItem)def.Views["OILT"]).Picture);
 
             ScalingItem copy = def.RescaleItem("RPM", UnitType.KiloRevolutionsPerMinute);
             Assert.Equal("RPM-0.001krpm", copy.Name);
             Assert.Equal(20.0, copy.Scale(65535), 6);
             Assert.Equal("RPM-rpm", def.GetScaling("RPM").Name);
             Assert.Throws<Exception>(() => def.Rescale("RPM", UnitType.Bar));
+        }
+
+        [Fact]
+        public void ViewPictureKeepsItsIdWhenTheFormatGrows()
+        {
+            var def = Load<DefinitionFile>("NEW_DEFINITION\n[CHANNELS]\nCHANNEL VEL\n[SCALINGS]\nSCALING VEL-0.1mph AX+B 0 2000 2 0 0 10000 2000\n[VIEWS]\nVIEW VEL VEL-0.1mph _V-VEL_##0.0\nDONE");
+            Assert.True(def.Localize(Locale.EC));
+            Assert.Equal("_V-VE_##0.00", ((ViewItem)def.Views["VEL"]).Picture);
+            Assert.True(def.Localize(Locale.UK));
+            Assert.Equal("_V-VE_##0.00", ((ViewItem)def.Views["VEL"]).Picture);
         }
 
         [Fact]
@@ -170,8 +181,11 @@ DONE";
             Assert.Equal(new[] { 0, 100, -32768, -100 }, s._calib.Select(p => p.Out.Value));
 
             s.InputSignType = ScalingItem.SignType.SignBit;
-            s.SetComplexPoints(new double[] { -100, 100 }, new double[] { -10, 10 }, 16);
+            s.SetComplexPoints(new double[] { -100, 0, 100 }, new double[] { -10, 0, 10 }, 16);
             Assert.Contains(32868, s._calib.Select(p => p.In.Value));
+            // Raw 0 is +0, as GetSlopeOffset and UInt16ToInputValue read it.
+            Assert.Equal(0.0, s.Scale(0), 9);
+            Assert.Equal(5.0, s.Scale(50), 9);
 
             s.InputSignType = ScalingItem.SignType.Unsigned;
             Assert.Throws<OverflowException>(() => s.SetComplexPoints(new double[] { -100, 100 }, new double[] { -10, 10 }, 16));

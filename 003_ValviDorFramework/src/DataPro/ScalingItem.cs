@@ -790,10 +790,9 @@ namespace ValviDor.Framework.DataPro
             if (InputSignType == SignType.Signed && val < 0)
             {
                 // Negative signed values wrap, so for 16 bits -3 becomes 65533.
-                // Under sign-bit, 0 maps to the sign bit alone.
                 retVal = Convert.ToUInt16(val + (1 << bitCount));
             }
-            else if (InputSignType == SignType.SignBit && val <= 0)
+            else if (InputSignType == SignType.SignBit && val < 0)
             {
                 retVal = Convert.ToUInt16(Math.Abs(val) + (1 << (bitCount - 1)));
             }
@@ -1519,7 +1518,7 @@ namespace ValviDor.Framework.DataPro
 
             // preserve prior length
             if (leftOverChars < 0)
-                pictureString = pictureString.Insert(0, sc_id.Substring(0, sc_id.Length + leftOverChars));
+                pictureString = pictureString.Insert(0, sc_id.Substring(0, Math.Max(0, sc_id.Length + leftOverChars - 1)) + "_");
             else
             {
                 pictureString = pictureString.Insert(0, new string('_', leftOverChars));
@@ -1537,6 +1536,8 @@ namespace ValviDor.Framework.DataPro
         {
             if (!_units.IsUnitQuantity(ut))
                 throw new Exception("Cannot rescale due to quantity mismatch");
+            if (_type == ScalingType.NoScale)
+                return;
 
             double Min = _units.Convert(ut, MinOutValue);
             double Max = _units.Convert(ut, MaxOutValue);

@@ -121,7 +121,8 @@ namespace ValviDor.Framework.IO
             // events that will never be signalled again.
             StopReceiveMonitor();
             StopOutOfBoundsSimulator();
-            port.Close();
+            if (port != null)
+                port.Close();
         }
 
         /// <summary>
