@@ -44,7 +44,7 @@ internal static unsafe class Program
 
     private static CLCDScreenArray* NewScreenArray()
     {
-        CLCDScreenArray* screens = (CLCDScreenArray*)Module1.Zero(Module1.@new(60), 60);
+        CLCDScreenArray* screens = (CLCDScreenArray*)Module1.@new(60);
         Module1.ConstructScreenArray(screens);
         return screens;
     }
@@ -124,7 +124,7 @@ internal static unsafe class Program
     /// <summary>The designer form block: the dialog, the gcroots of the designer (+264), proxy (+272) and template (+276).</summary>
     private static int DesignerDialog()
     {
-        CLCDDesignerForm* form = (CLCDDesignerForm*)Module1.Zero(Module1.@new(280), 280);
+        CLCDDesignerForm* form = (CLCDDesignerForm*)Module1.@new(280);
         nint f = (nint)form;
         Module1.InitDesignerHandle((fs*)(f + 264));
         Module1.InitDesignerProxyHandle((fv*)(f + 272));
@@ -146,7 +146,7 @@ internal static unsafe class Program
     /// <summary>The selector form block: the gcroots of the selector (+264) and of the chosen template (+276).</summary>
     private static int TemplateSelectorDialog()
     {
-        CTemplateSelectorForm* form = (CTemplateSelectorForm*)Module1.Zero(Module1.@new(280), 280);
+        CTemplateSelectorForm* form = (CTemplateSelectorForm*)Module1.@new(280);
         nint f = (nint)form;
         *(int*)(f + 264) = (int)(IntPtr)GCHandle.Alloc(null);
         Module1.InitTemplateHandle((fu*)(f + 276));

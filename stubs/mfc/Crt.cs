@@ -1,13 +1,13 @@
 // Stand-in for the C/C++ runtime that the native designer program links (operator new/delete, malloc,
 // free, calloc, memcpy_s, _atexit_m, the C++ unwind helper) and the ATL/MFC/COM exception raisers.
-// Memory comes from the process heap through Marshal (malloc/free on Mono); the raisers throw the
-// matching .NET exception.
+// Memory comes from the process heap through Marshal (malloc/free on Mono), cleared by operator new and
+// calloc; the raisers throw the matching .NET exception.
 using System;
 using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
-    internal unsafe static void* @new(uint size) => (void*)Marshal.AllocHGlobal((IntPtr)size);
+    internal unsafe static void* @new(uint size) => Zero(malloc(size), size);
 
     internal unsafe static void delete(void* p) => Marshal.FreeHGlobal((IntPtr)p);
 

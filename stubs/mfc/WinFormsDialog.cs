@@ -1,7 +1,8 @@
 // Stand-in for MFC's modal dialog (CDialog::DoModal, EndDialog, OnCancel, UpdateData) and for the
 // afxwinforms template CWinFormsDialog<T> (Microsoft.VisualC.MFC.fq, gf, fd): instead of a Win32 dialog
-// hosting the managed control, a WinForms Form hosts it. The Form is kept through a GCHandle in the
-// dialog's m_hWnd slot (+32); the control goes into the dialog's gcroot slot at +264.
+// hosting the managed control, a WinForms Form hosts it, and like the dialog it ends only through
+// EndDialog. The Form is kept through a GCHandle in the dialog's m_hWnd slot (+32); the control goes
+// into the dialog's gcroot slot at +264.
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -11,8 +12,31 @@ internal partial class Module1
 {
     private sealed class DialogWindow : Form
     {
-        /// <summary>The EndDialog result; closing the window otherwise counts as IDCANCEL (2).</summary>
-        internal int ModalResult = 2;
+        /// <summary>The dialog, whose OnCancel a close from the title bar goes through.</summary>
+        internal IntPtr Dialog;
+
+        /// <summary>The EndDialog result; null while the dialog runs.</summary>
+        internal int? ModalResult;
+
+        /// <summary>Only EndDialog ends the dialog: a button's DialogResult does not close the window.</summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            e.Cancel = ModalResult == null;
+            base.OnFormClosing(e);
+        }
+
+        /// <summary>WM_CLOSE (the title bar's close box) before EndDialog goes through CDialog::OnCancel.</summary>
+        protected override unsafe void WndProc(ref Message m)
+        {
+            if (m.Msg == 0x0010 && ModalResult == null)
+            {
+                dez((CDialog*)Dialog);
+            }
+            else
+            {
+                base.WndProc(ref m);
+            }
+        }
     }
 
     /// <summary>
@@ -24,7 +48,7 @@ internal partial class Module1
         TControl control = new TControl();
         GCHandle slot = (GCHandle)(IntPtr)(*(int*)((nint)dialog + 264));
         slot.Target = control;
-        DialogWindow window = new DialogWindow { Text = control.Text, ClientSize = control.Size };
+        DialogWindow window = new DialogWindow { Dialog = (IntPtr)dialog, Text = control.Text, ClientSize = control.Size };
         window.Controls.Add(control);
         *(int*)((nint)dialog + 32) = (int)(IntPtr)GCHandle.Alloc(window);
         return 1;
@@ -40,7 +64,7 @@ internal partial class Module1
             window.ShowDialog();
             handle.Free();
             *(int*)((nint)dialog + 32) = 0;
-            return window.ModalResult;
+            return window.ModalResult.Value;
         }
     }
 

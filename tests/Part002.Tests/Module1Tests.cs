@@ -22,7 +22,7 @@ public unsafe class Module1Tests
 
     private static CLCDScreenArray* NewScreenArray()
     {
-        CLCDScreenArray* screens = (CLCDScreenArray*)Module1.Zero(Module1.@new(60), 60);
+        CLCDScreenArray* screens = (CLCDScreenArray*)Module1.@new(60);
         Module1.ConstructScreenArray(screens);
         return screens;
     }
@@ -104,38 +104,60 @@ public unsafe class Module1Tests
         };
         Func<uint, string> screensAt = version =>
         {
+            // The heap hands the freed block out again: the screen array gets a block that held other bytes.
+            byte* used = (byte*)Module1.@new(60);
+            for (int i = 0; i < 60; i++)
+            {
+                used[i] = 0xEE;
+            }
+
+            Module1.delete(used);
             nint loaded = (nint)NewScreenArray();
             Load(screensFile, version, ar => Module1.SerializeScreenArray((CLCDScreenArray*)loaded, (CArchive*)ar));
-            return string.Join(" ", *(int*)(loaded + 20), *(int*)(loaded + 36), Text(loaded + 44), *(int*)(loaded + 52));
+            return string.Join(" ", *(int*)(loaded + 20), *(int*)(loaded + 36), Text(loaded + 44), *(short*)(loaded + 48), *(int*)(loaded + 52));
         };
 
         Assert.Equal(0f, graphAt(88));
         Assert.Equal(1.5f, graphAt(89));
-        Assert.Equal("1 8  0", screensAt(49));
-        Assert.Equal("9 8  0", screensAt(54));
-        Assert.Equal("9 12  0", screensAt(65));
-        Assert.Equal("9 12 Race 0", screensAt(90));
-        Assert.Equal("9 12 Race 4", screensAt(91));
+        Assert.Equal("1 8  10 0", screensAt(49));
+        Assert.Equal("9 8  10 0", screensAt(54));
+        Assert.Equal("9 12  10 0", screensAt(65));
+        Assert.Equal("9 12 Race 10 0", screensAt(90));
+        Assert.Equal("9 12 Race 10 4", screensAt(91));
     }
+
+    private static readonly string TemplateFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Template");
 
     private static Template ExampleTemplate()
     {
-        string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Template");
         Template template = new Template();
-        template.ReadTemplate(Path.Combine(folder, "Images"), Directory.GetFiles(folder, "*.xml").First());
+        template.ReadTemplate(Path.Combine(TemplateFolder, "Images"), Directory.GetFiles(TemplateFolder, "*.xml").First());
         return template;
     }
 
-    /// <summary>Presses a button of the dialog's control once the modal loop runs.</summary>
-    private static void PressSoon(Func<Button> button)
+    /// <summary>
+    /// Once the modal loop runs, presses the button of the dialog's control that button gives (null: not yet).
+    /// Only EndDialog ends the dialog, so one still open a tick after the press is ended with 0.
+    /// </summary>
+    private static Timer PressSoon(nint dialog, Func<Button> button)
     {
+        Button pressed = null;
         Timer timer = new Timer { Interval = 100 };
         timer.Tick += (sender, e) =>
         {
-            timer.Stop();
-            button().PerformClick();
+            if (pressed != null)
+            {
+                timer.Stop();
+                Module1.dct((CDialog*)dialog, 0);
+            }
+            else
+            {
+                pressed = button();
+                pressed?.PerformClick();
+            }
         };
         timer.Start();
+        return timer;
     }
 
     [Theory]
@@ -143,15 +165,17 @@ public unsafe class Module1Tests
     [InlineData(true, 1)]
     public void DesignerDialogEditsTheTemplateAndEndsWithTheButtonsResult(bool ok, int expected)
     {
-        nint f = (nint)Module1.Zero(Module1.@new(280), 280);
+        nint f = (nint)Module1.@new(280);
         Module1.InitDesignerHandle((fs*)(f + 264));
         Module1.InitDesignerProxyHandle((fv*)(f + 272));
         Module1.InitTemplateHandle((fu*)(f + 276));
         Template template = ExampleTemplate();
         Module1.ctp((fu*)(f + 276), template);
-        PressSoon(() => ok ? Module1.GetDesigner((fs*)(f + 264)).uxOK : Module1.GetDesigner((fs*)(f + 264)).uxCancel);
+        using (PressSoon(f, () => ok ? Module1.GetDesigner((fs*)(f + 264)).uxOK : Module1.GetDesigner((fs*)(f + 264)).uxCancel))
+        {
+            Assert.Equal(expected, Module1.DoModal<CLCDDesignerForm>((CLCDDesignerForm*)f, &Module1.DesignerFormOnInitDialog));
+        }
 
-        Assert.Equal(expected, Module1.DoModal<CLCDDesignerForm>((CLCDDesignerForm*)f, &Module1.DesignerFormOnInitDialog));
         Assert.Same(template, Module1.GetDesigner((fs*)(f + 264)).Template);
     }
 
@@ -163,34 +187,43 @@ public unsafe class Module1Tests
         TemplateSelector selector = Module1.cvb((hu*)((nint)form + 264));
         selector.uxCreate.Click += (sender, e) => Module1.cuk((CTemplateSelectorForm*)selectorForm, sender, e);
         selector.uxClose.Click += (sender, e) => Module1.cul((CTemplateSelectorForm*)selectorForm, sender, e);
+        selector.LoadTemplates(Path.Combine(TemplateFolder, "Images"), TemplateFolder);
         return 1;
     }
 
     [Fact]
-    public void TemplateSelectorStoresTheSelectionOnCreateOnly()
+    public void TemplateSelectorStoresTheClickedTemplateOnCreateOnly()
     {
-        Template previous = ExampleTemplate();
-        Func<bool, (int, Template)> run = create =>
+        Template previous = new Template { Name = "previous" };
+        Func<bool, (int, string)> run = create =>
         {
-            nint f = selectorForm = (nint)Module1.Zero(Module1.@new(280), 280);
+            nint f = selectorForm = (nint)Module1.@new(280);
             *(int*)(f + 264) = (int)(IntPtr)GCHandle.Alloc(null);
             Module1.InitTemplateHandle((fu*)(f + 276));
             Module1.ctp((fu*)(f + 276), previous);
             TemplateSelector selector() => Module1.cvb((hu*)(f + 264));
-            // Nothing is listed, so Create (enabled here) stores a null selection.
-            PressSoon(() => create ? Enable(selector().uxCreate) : selector().uxClose);
-            int result = Module1.DoModal<CTemplateSelectorForm>((CTemplateSelectorForm*)f, &SelectorOnInitDialog);
-            return (result, Module1.GetTemplate((fu*)(f + 276)));
+            Button clickListedThenCreate()
+            {
+                // A click on a listed template selects it, which enables Create.
+                ListView list = selector().Controls.OfType<ListView>().First();
+                if (list.Items.Count == 0)
+                {
+                    return null;
+                }
+
+                list.Items[0].Selected = true;
+                return selector().uxCreate;
+            }
+
+            using (PressSoon(f, () => create ? clickListedThenCreate() : selector().uxClose))
+            {
+                int result = Module1.DoModal<CTemplateSelectorForm>((CTemplateSelectorForm*)f, &SelectorOnInitDialog);
+                return (result, Module1.GetTemplate((fu*)(f + 276)).Name);
+            }
         };
 
-        Assert.Equal((1, (Template)null), run(true));
-        Assert.Equal((2, previous), run(false));
-    }
-
-    private static Button Enable(Button button)
-    {
-        button.Enabled = true;
-        return button;
+        Assert.Equal((1, "Example Dash"), run(true));
+        Assert.Equal((2, "previous"), run(false));
     }
 
     [Fact]
