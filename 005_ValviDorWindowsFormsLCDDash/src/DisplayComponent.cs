@@ -22,6 +22,10 @@ namespace ValviDor.Windows.Forms.LCDDash
 
 		readonly string imagePath;
 
+		// Mono's libgdiplus is not safe when two threads draw text at once (templates are drawn
+		// on their own BackgroundWorkers), so assets are drawn one at a time.
+		static readonly object drawLock = new object();
+
 		public readonly IDictionary<string, DisplayComponent> Gauges = new Dictionary<string, DisplayComponent>();
 		public readonly List<Asset> Assets = new List<Asset>();
 		public readonly Dictionary<string, AssetOptions> OptionList = new Dictionary<string, AssetOptions>();
@@ -36,12 +40,14 @@ namespace ValviDor.Windows.Forms.LCDDash
 
 		/// <summary>
 		/// The image folder and the channels are restored before the settings, so that setters
-		/// which look them up accept the saved values.
+		/// which look them up accept the saved values. The settings are applied twice, so that
+		/// values a later setter resets (a Scope's limits, by its Units) stand.
 		/// </summary>
 		protected DisplayComponent(SerializationInfo info, StreamingContext context)
 		{
 			imagePath = info.GetString("ImagePath");
 			ChannelList.AddRange((List<Channel>)info.GetValue("ChannelList", typeof(List<Channel>)));
+			Helper.DeserializeObject(this, info);
 			Helper.DeserializeObject(this, info);
 		}
 
@@ -297,7 +303,11 @@ namespace ValviDor.Windows.Forms.LCDDash
 			Rectangle bounds = Rectangle.Empty;
 			foreach (Asset asset in Assets)
 			{
-				Rectangle rc = DrawAsset(asset, g);
+				Rectangle rc;
+				lock (drawLock)
+				{
+					rc = DrawAsset(asset, g);
+				}
 				if (rc.Width > 0 && rc.Height > 0)
 				{
 					bounds = bounds.IsEmpty ? rc : Rectangle.Union(bounds, rc);
@@ -382,6 +392,25 @@ namespace ValviDor.Windows.Forms.LCDDash
 						g.TranslateTransform(x, y);
 						g.RotateTransform(gauge.GetRotationAngle(asset));
 						g.TranslateTransform(-x, -y);
+					}
+					// A bar gauge's bar reaches only as far as its range option maps Value: from the
+					// left edge (HRect), from the bottom edge (VRect), or as a pie sweep (Arc).
+					BarGauge bar = gauge as BarGauge;
+					if (bar != null && asset.PropertyName == "BarColor" && options != null)
+					{
+						float start = options.GetRotationAngle(options.AbsoluteRange.ValueRange.Minimum), extent = options.GetRotationAngle(bar.Value);
+						using (GraphicsPath path = new GraphicsPath())
+						{
+							if (bar.BarType == BarType.Arc)
+							{
+								path.AddPie(rc, start + 90, extent - start);
+							}
+							else
+							{
+								path.AddRectangle(bar.BarType == BarType.VRect ? new RectangleF(rc.X, rc.Bottom - extent, rc.Width, extent) : new RectangleF(rc.X, rc.Y, extent, rc.Height));
+							}
+							g.SetClip(path, CombineMode.Intersect);
+						}
 					}
 					g.DrawImage(image, rc);
 					g.Restore(state);

@@ -1047,6 +1047,8 @@ namespace ValviDor.Windows.Forms.LCDDash
                     DisplayComponent comp = Components.Find(delegate(DisplayComponent item) { return item.Name.Equals(desComponent.Name) && item.GetType() == desComponent.GetType(); });
                     if (comp != null)
                     {
+                        // Twice, so that values a later setter resets (a Scope's limits, by its Units) stand.
+                        Helper.CopyPropertyValues(desComponent, comp);
                         Helper.CopyPropertyValues(desComponent, comp);
                     }
                 }

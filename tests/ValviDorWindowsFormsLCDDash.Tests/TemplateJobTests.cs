@@ -92,6 +92,15 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 			Assert.Contains(Enumerable.Range(37, 8), y => Dash.Near(b.GetPixel(140, y), 0, 255, 255, 60));  // cyan selector circle
 			Assert.True(tacho.Surface.IsVisible(140, 160));
 			Assert.False(tacho.Surface.IsVisible(400, 80));
+
+			// Fuel's bar (x 300..499, "0,100:0,200") ends 2 pixels per percent from its left edge.
+			BarGauge fuel = t.Get<BarGauge>("Fuel");
+			foreach (int value in new[] { 45, 62 })
+			{
+				fuel.Value = value;
+				b = t.Draw();
+				Assert.Equal(300 + value * 2, 1 + Enumerable.Range(300, 200).Last(x => Dash.Near(b.GetPixel(x, 190), 40, 200, 60, 4)));
+			}
 		}
 
 		[Fact]
@@ -156,7 +165,10 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 			tacho.Label = "Engine";
 			t.Get<DigitalGauge>("Speed").Channel = "GroundSpeed";
 			t.Get<DigitalGauge>("Speed").TextColor = "Lime";
-			t.Get<GraphCanvas>("Canvas").Units = "mph";
+			GraphCanvas canvas = t.Get<GraphCanvas>("Canvas");
+			canvas.Units = "mph";                    // limits 0..200 of the Speed channel
+			canvas.MaxVal = 150;
+			canvas.MinVal = 10;
 			t.Get<GraphPlot>("Graph").Channel = "RPM";
 			t.Get<Plot>("Plot").Rate = 25;
 
@@ -177,6 +189,8 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 			Assert.Equal("GroundSpeed", u.Get<DigitalGauge>("Speed").Channel);
 			Assert.Equal("Lime", u.Get<DigitalGauge>("Speed").TextColor);
 			Assert.Equal("mph", u.Get<GraphCanvas>("Canvas").Units);
+			Assert.Equal(150, u.Get<GraphCanvas>("Canvas").MaxVal);
+			Assert.Equal(10, u.Get<GraphCanvas>("Canvas").MinVal);
 			Assert.Equal("RPM", u.Get<GraphPlot>("Graph").Channel);
 			Assert.Equal(25, u.Get<Plot>("Plot").Rate);
 
@@ -187,19 +201,24 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 		[Fact]
 		public void TemplateSelector_ListsEachTemplateOnceAndSelectsIt()
 		{
+			// Two templates in the folder: each is read and drawn on its own thread.
+			string dir = Path.Combine(Path.GetTempPath(), "lcddash-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			File.Copy(Dash.Xml, Path.Combine(dir, "Dash.xml"));
+			File.WriteAllText(Path.Combine(dir, "Dash2.xml"), File.ReadAllText(Dash.Xml).Replace("\"Example Dash\"", "\"Example Dash 2\""));
 			var selector = new TemplateSelector();
 			using (Form form = Dash.Show(selector, new Size(886, 488)))
 			{
 				ListView list = selector.Controls.OfType<ListView>().Single();
 				TextBox count = selector.Controls.OfType<TextBox>().Single();
-				selector.LoadTemplates(Dash.Images, Dash.Dir);
-				Dash.Pump(() => list.Items.Count > 0);
-				selector.LoadTemplates(Dash.Images, Dash.Dir);
-				Dash.Pump(() => list.Items.Count > 0);
+				selector.LoadTemplates(Dash.Images, dir);
+				Dash.Pump(() => list.Items.Count > 1);
+				selector.LoadTemplates(Dash.Images, dir);
+				Dash.Pump(() => list.Items.Count > 1);
 				Dash.Pump(() => false, 500);
 
-				Assert.Equal(1, list.Items.Count);
-				Assert.Equal("1", count.Text);
+				Assert.Equal(2, list.Items.Count);
+				Assert.Equal("2", count.Text);
 				Assert.Equal("Examples", list.Items[0].Group.Name);
 				list.Items[0].Selected = true;
 				Dash.Pump(() => selector.uxCreate.Enabled, 2000);
@@ -208,6 +227,7 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 				Assert.True(selector.uxCreate.Enabled);
 				Assert.Throws<ArgumentException>(() => selector.LoadTemplates(Dash.Images, Path.Combine(Dash.Dir, "none")));
 			}
+			Directory.Delete(dir, true);
 		}
 
 		[Fact]
