@@ -92,18 +92,37 @@ namespace ValviDor.Windows.Forms
         }
 
         /// <summary>
-        /// The InRect, OutRect, Flip and Mirror setters go through Coordinates and Rotation.
+        /// The InRect and OutRect setters report a Coordinates change but keep the value as set,
+        /// without the clamping of Coordinates; Flip and Mirror go through Rotation.
         /// </summary>
         public Rectangle InRect
         {
             get { return _inRect; }
-            set { Coordinates(value, _outRect); }
+            set
+            {
+                Previous = this;
+                ChangedField = CameraSetupField.Coordinates;
+                _inRect = value;
+                if (DoUpdate && Update != null)
+                {
+                    Update(CameraID, CameraSetupField.Coordinates);
+                }
+            }
         }
 
         public Rectangle OutRect
         {
             get { return _outRect; }
-            set { Coordinates(_inRect, value); }
+            set
+            {
+                Previous = this;
+                ChangedField = CameraSetupField.Coordinates;
+                _outRect = value;
+                if (DoUpdate && Update != null)
+                {
+                    Update(CameraID, CameraSetupField.Coordinates);
+                }
+            }
         }
 
         public bool Enable

@@ -30,6 +30,10 @@ namespace ValviDor.Windows.Forms
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
+            // Mono's ComboBox ignores Handled and jumps to the next item starting with the key, so
+            // the base runs first and the search below has the last word.
+            base.OnKeyPress(e);
+
             // add next character to search text
             if (!char.IsControl(e.KeyChar))
             {
@@ -45,12 +49,10 @@ namespace ValviDor.Windows.Forms
                     this.SelectedIndex = searchIndex;
 
                 timer.Start();
-                // Marking the key as handled stops the base combo box from doing its own
-                // single-character selection.
+                // Marking the key as handled stops the native combo box (Windows) from doing its
+                // own single-character selection.
                 e.Handled = true;
             }
-            
-            base.OnKeyPress(e);
         }
     }
 }

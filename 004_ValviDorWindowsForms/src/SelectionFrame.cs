@@ -308,16 +308,19 @@ namespace ValviDor.Windows.Forms
 
 		private void control_MouseMove(object sender, MouseEventArgs e)
 		{
+			// Under Mono a child just moved into its frame gets moves in the old parent's or the
+			// frame's coordinates, some with no real motion, so the pointer's own position is used.
+			Point pt = ((Control)sender).PointToClient(MousePosition);
 			if(dragMode == DragMode.Move)
 			{
 				// The drag box is centred on the press point. With a 4x4 drag size, a press at
 				// (20,20) and a move to (25,22) give an offset of (5,2).
-				Size offset = new Size (e.X - (dragBoxFromMouseDown.X + dragBoxFromMouseDown.Width/2),
-					e.Y - (dragBoxFromMouseDown.Y + dragBoxFromMouseDown.Height/2));
+				Size offset = new Size (pt.X - (dragBoxFromMouseDown.X + dragBoxFromMouseDown.Width/2),
+					pt.Y - (dragBoxFromMouseDown.Y + dragBoxFromMouseDown.Height/2));
 				ResizeChild(dragMode, offset, true, false);
 			}
 			else if ((e.Button & MouseButtons.Left) == MouseButtons.Left && dragBoxFromMouseDown != Rectangle.Empty
-				&& dragBoxFromMouseDown.Contains(e.Location) == false)
+				&& dragBoxFromMouseDown.Contains(pt) == false)
 			{
 				Cursor = Cursors.Arrow;
 				dragMode = DragMode.Move;

@@ -95,7 +95,9 @@ namespace ValviDorWindowsForms.Tests
             combo.Items.AddRange(new object[] { "Alpha", "Beta", "Bravo", "Charlie" });
             using (Host.Show(combo))
             {
-                Host.Type(combo, "br");
+                Host.Type(combo, "b");
+                Assert.Equal("Beta", combo.SelectedItem);
+                Host.Type(combo, "r");
                 Assert.Equal("Bravo", combo.SelectedItem);
             }
         }
@@ -112,12 +114,12 @@ namespace ValviDorWindowsForms.Tests
                 Assert.Equal(CameraSetupField.Mirror, camera.ChangedField);
                 Assert.False(CameraSetup.Previous.Mirror);
                 camera.Flip = true;
-                camera.InRect = new System.Drawing.Rectangle(0, 0, 640, 480);
                 camera.OutRect = new System.Drawing.Rectangle(0, 0, 800, 600);
+                camera.InRect = new System.Drawing.Rectangle(0, 0, 640, 480);
                 camera.Enable = true;
                 Assert.Equal(new[] { "3 Mirror", "3 Mirror", "3 Coordinates", "3 Coordinates", "3 Enable" }, calls);
                 Assert.Equal(CameraSetupField.Enable, camera.ChangedField);
-                Assert.Equal(new System.Drawing.Size(640, 480), camera.OutRect.Size);
+                Assert.Equal(new System.Drawing.Size(800, 600), camera.OutRect.Size);
                 Assert.True(camera.Flip);
             }
             finally

@@ -145,6 +145,38 @@ namespace ValviDorWindowsForms.Tests
             }
         }
 
+        // Drives the real pointer (xdotool under xvfb-run), then lets the form handle what follows.
+        static void Pointer(string actions)
+        {
+            using (var xdotool = System.Diagnostics.Process.Start("xdotool", actions))
+                xdotool.WaitForExit();
+            for (int i = 0; i < 30; i++)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
+        [Fact]
+        public void PointerClickSelectsInPlaceAndDragMovesByItsDistance()
+        {
+            var (surface, a, b, manager) = Surface();
+            using (Host.Show(surface))
+            {
+                Point at = a.PointToScreen(new Point(40, 20));
+                Pointer($"mousemove {at.X} {at.Y} mousedown 1");
+                Pointer("mouseup 1");
+                Assert.NotNull(manager[a]);
+                Assert.Equal(new Point(250, 20), manager.GetChildRectangle(a).Location);
+
+                at = b.PointToScreen(new Point(40, 20));
+                Pointer($"mousemove {at.X} {at.Y} mousedown 1");
+                Pointer($"mousemove {at.X + 10} {at.Y + 5}");
+                Pointer($"mousemove {at.X + 30} {at.Y + 20} mouseup 1");
+                Assert.Equal(new Point(50, 140), manager.GetChildRectangle(b).Location);
+            }
+        }
+
         [Fact]
         public void AspectLockedCornerResizeKeepsTheRatio()
         {
