@@ -198,7 +198,10 @@ namespace DataProControl
         {
             // A notification reports one change only: arm it again for the next one.
             RegNotifyChangeKeyValue(rkey.Handle, true, REG_NOTIFY_CHANGE_LAST_SET, evChange.SafeWaitHandle, true);
+            // As at start, the change handlers fired by loading the controls write nothing back.
+            initializing = true;
             (e.UserState as Form1).ReadRegistry();
+            initializing = false;
         }
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)

@@ -372,9 +372,10 @@ internal partial class Module1
             {
                 iconId = 185;
             }
+            // 0x8000 is LR_SHARED: each icon is loaded once and its handle reused on every change.
             HICON__* icon = (HICON__*)LoadImageA(
                 (HINSTANCE__*)(*(int*)((nint)AfxGetModuleState() + 12)),
-                (sbyte*)(ushort)iconId, 1u, 0, 0, 0u);
+                (sbyte*)(ushort)iconId, 1u, 0, 0, 0x8000u);
             int index = die((CStatusBar*)((nint)pThis + 272), 59004u);
             // 1039 is SB_SETICON. It puts the icon in the status-bar pane found for indicator
             // 59004.
