@@ -129,7 +129,8 @@ namespace ValviDor.Windows.Forms {
         #region Methods
         protected override void OnPaint(PaintEventArgs e) {
             base.OnPaint(e);
-            e.Graphics.FillRectangle(new SolidBrush(BackColor), ClientRectangle);
+            using (SolidBrush brush = new SolidBrush(BackColor))
+                e.Graphics.FillRectangle(brush, ClientRectangle);
             // Falls back to a sunken 3D border when visual styles are not available.
             if (TextBoxRenderer.IsSupported)
                 TextBoxRenderer.DrawTextBox(e.Graphics, ClientRectangle, System.Windows.Forms.VisualStyles.TextBoxState.Normal);
@@ -281,32 +282,33 @@ namespace ValviDor.Windows.Forms {
         }
 
         private void SpinUp(ushort increment) {
-            ushort newVal = 0;
+            int newVal = 0;
             switch (selPart) {
                 case SelectedPart.Hour:
                     newVal = (ushort)(Hours + increment);
-                    while (new TimeSpan(newVal, Minutes, Seconds) > _maxTime)
+                    // If no value down to zero is within MaxTime, the part is left unchanged.
+                    while (newVal >= 0 && new TimeSpan(newVal, Minutes, Seconds) > _maxTime)
                         newVal--;
 
-                    if (newVal >= 0) Hours = newVal;
+                    if (newVal >= 0) Hours = (ushort)newVal;
                     break;
                 case SelectedPart.Minute:
                     newVal = (ushort)(Minutes + increment);
                     // Minutes and seconds are capped at 59 before the MaxTime check; hours have no
                     // cap of their own.
                     if (newVal > 59) newVal = 59;
-                    while (new TimeSpan(Hours, newVal, Seconds) > _maxTime)
+                    while (newVal >= 0 && new TimeSpan(Hours, newVal, Seconds) > _maxTime)
                         newVal--;
 
-                    if (newVal >= 0) Minutes = newVal;
+                    if (newVal >= 0) Minutes = (ushort)newVal;
                     break;
                 case SelectedPart.Second:
                     newVal = (ushort)(Seconds + increment);
                     if (newVal > 59) newVal = 59;
-                    while (new TimeSpan(Hours, Minutes, newVal) > _maxTime)
+                    while (newVal >= 0 && new TimeSpan(Hours, Minutes, newVal) > _maxTime)
                         newVal--;
 
-                    if (newVal >= 0) Seconds = newVal;
+                    if (newVal >= 0) Seconds = (ushort)newVal;
                     break;
                 default:
                     break;
