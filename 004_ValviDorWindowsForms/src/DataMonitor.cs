@@ -434,7 +434,8 @@ namespace ValviDor.Windows.Forms
                     rcText.Y += (rcText.Height - this.Font.Height) / 2;
                     rcText.Height = this.Font.Height;
 
-                    graphics.FillRectangle(new SolidBrush((Color)cache[key]), rcText);
+                    using (SolidBrush brush = new SolidBrush((Color)cache[key]))
+                        graphics.FillRectangle(brush, rcText);
                 }
                 else if (cache[key] is ProgressBar)
                 {
@@ -475,7 +476,8 @@ namespace ValviDor.Windows.Forms
                     rcText.Height = this.Font.Height;
 
                     ColorText colTxt = (ColorText)cache[key];
-                    graphics.FillRectangle(new SolidBrush(colTxt.BkColor), rcText);
+                    using (SolidBrush brush = new SolidBrush(colTxt.BkColor))
+                        graphics.FillRectangle(brush, rcText);
                     TextFormatFlags fmt = colTxt.Format;
                     fmt |= TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter;
                     TextRenderer.DrawText(graphics, colTxt.Text, base.Font, rcText, colTxt.ForeColor,
@@ -488,9 +490,11 @@ namespace ValviDor.Windows.Forms
                         Rectangle imgPos = rcText;
                         imgPos.Width = imgPos.Height;
                         imgPos.Inflate(-imgPos.Height / 10, -imgPos.Height / 10);
-                        ImageAttributes ia = new ImageAttributes();
-                        ia.SetColorKey(Color.White, Color.White);
-                        graphics.DrawImage(colTxt.Picture, imgPos, 0, 0, colTxt.Picture.Width, colTxt.Picture.Height, GraphicsUnit.Pixel, ia);
+                        using (ImageAttributes ia = new ImageAttributes())
+                        {
+                            ia.SetColorKey(Color.White, Color.White);
+                            graphics.DrawImage(colTxt.Picture, imgPos, 0, 0, colTxt.Picture.Width, colTxt.Picture.Height, GraphicsUnit.Pixel, ia);
+                        }
                     }
                 }
             }
@@ -665,9 +669,11 @@ namespace ValviDor.Windows.Forms
             maps[1].OldColor = Color.Black;
             maps[1].NewColor = this.ForeColor;
 
-            ImageAttributes attrib = new ImageAttributes();
-            attrib.SetRemapTable(maps);
-            graphics.DrawImage(imgSize, rcBtn, 0, 0, rcBtn.Width, rcBtn.Height, GraphicsUnit.Pixel, attrib);
+            using (ImageAttributes attrib = new ImageAttributes())
+            {
+                attrib.SetRemapTable(maps);
+                graphics.DrawImage(imgSize, rcBtn, 0, 0, rcBtn.Width, rcBtn.Height, GraphicsUnit.Pixel, attrib);
+            }
         }
         #endregion
 
@@ -769,6 +775,9 @@ namespace ValviDor.Windows.Forms
                 // change height of each text line.
                 if (_cols == 4)
                     colHeight = rcData.Height / auxHeight;
+                // Rows under a pixel high are drawn with no height, so no row is hit.
+                if (colHeight == 0)
+                    return;
 
                 // determine our item
                 int curIndex = (e.Y - rcData.Y) / colHeight;

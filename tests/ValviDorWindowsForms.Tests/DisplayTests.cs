@@ -86,6 +86,28 @@ namespace ValviDorWindowsForms.Tests
             }
         }
 
+        class Gauges : IMonitorObject
+        {
+            public string A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P;
+            public bool Valid { get; set; }
+            public void FormatString(string name, uint flags, ref object value) { }
+            public bool IsHidden(string name) { return false; }
+        }
+
+        // Sixteen fields in a data area 7 pixels high: every row is under a pixel high.
+        [Fact]
+        public void DataMonitorClickWithMoreFieldsThanPixels()
+        {
+            var monitor = new DataMonitor { Size = new Size(200, 10) };
+            using (Host.Show(monitor))
+            {
+                monitor.DataObject = new Gauges();
+                Application.DoEvents();
+                Host.Click(monitor, new Point(50, 5));
+                Assert.Equal(-1, monitor.SelectedIndex);
+            }
+        }
+
         // An overlay item type of the caller's own.
         class Label : VideoOverlay.IOverlayTextItem
         {

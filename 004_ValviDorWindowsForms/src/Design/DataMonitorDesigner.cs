@@ -31,6 +31,16 @@ namespace ValviDor.Windows.Forms.Design
 			}
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			IComponentChangeService service = disposing ? GetService(typeof(IComponentChangeService)) as IComponentChangeService : null;
+			if (service != null)
+			{
+				service.ComponentChanged -= new ComponentChangedEventHandler(OnComponentChanged);
+			}
+			base.Dispose(disposing);
+		}
+
 		private void OnComponentChanged(object sender, ComponentChangedEventArgs e)
 		{
 			// Changes to other components on the design surface are ignored.
