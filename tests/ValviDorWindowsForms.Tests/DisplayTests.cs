@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using ValviDor.Drawing;
 using ValviDor.Windows.Forms;
@@ -237,6 +239,18 @@ namespace ValviDorWindowsForms.Tests
             Assert.Equal("0xFF010203", ColorEx.Name(Color.FromArgb(1, 2, 3)));
             Assert.Equal(ColorEx.Amber, new ColorConverterEx().ConvertFrom("Amber"));
             Assert.Equal(Color.Red, ColorEx.FromName("Red"));
+
+            // Designer text is in invariant form, whatever the machine's list separator.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(Color.FromArgb(255, 128, 0), new ColorConverterEx().ConvertFromInvariantString("255, 128, 0"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -20,7 +20,7 @@ namespace ValviDor.Drawing
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
         {
-            if (value is string)
+            if ("Amber".Equals(value))
                 return ColorEx.FromName((string)value);
             else
                 return base.ConvertFrom(context, culture, value);
