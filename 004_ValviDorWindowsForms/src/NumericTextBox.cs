@@ -297,12 +297,12 @@ namespace ValviDor.Windows.Forms
 
 			if (allowHex)
 				{
-				// Decimal.ToInt64 in the hex error message below throws OverflowException for
-				// values outside the Int64 range, so the limits are narrowed first. The narrowed
+				// Decimal.ToInt64 and ToUInt64 in the hex error message below throw OverflowException
+				// outside Int64.MinValue..UInt64.MaxValue, so the limits are narrowed first. The narrowed
 				// values stay stored, so MinValue and MaxValue report them until NumberType is set
 				// again.
 				minValue = Math.Max(minValue, new decimal(Int64.MinValue));
-				maxValue = Math.Min(maxValue, new decimal(Int64.MaxValue));
+				maxValue = Math.Min(maxValue, new decimal(UInt64.MaxValue));
 				}
 
 			errString = "";
@@ -397,7 +397,7 @@ namespace ValviDor.Windows.Forms
 
 					case NumericTextBoxType.Decimal:
 						//on Decimal.Parse, text cannot be empty, null is allowed
-						valid = decimal.TryParse( text, out decimalval );
+						valid = decimal.TryParse( text, NumberStyles.Number | NumberStyles.AllowExponent, null, out decimalval );
 						break;
 				}
 				// Single and Double are checked against the double limits; decimalval stays 0 for
@@ -423,7 +423,9 @@ namespace ValviDor.Windows.Forms
 				{
 					// Limits are printed as 64-bit values, so a negative limit shows in two's
 					// complement: a limit of -128 appears as 0xFFFFFFFFFFFFFF80.
-					errString = string.Format("Number must be between 0x{0:X} and 0x{1:X}", Decimal.ToInt64(minValue), Decimal.ToInt64(maxValue));
+					errString = string.Format("Number must be between 0x{0:X} and 0x{1:X}",
+						minValue > Int64.MaxValue ? (object)Decimal.ToUInt64(minValue) : Decimal.ToInt64(minValue),
+						maxValue > Int64.MaxValue ? (object)Decimal.ToUInt64(maxValue) : Decimal.ToInt64(maxValue));
 				}				
 				else
 				{
@@ -557,7 +559,7 @@ namespace ValviDor.Windows.Forms
 						case NumericTextBoxType.Decimal:
 						default:
 							//if valid text return value else return 0
-							return Decimal.Parse( this.Text );
+							return Decimal.Parse( this.Text, NumberStyles.Number | NumberStyles.AllowExponent );
 					}
 				}
 				return( this.MinValue );

@@ -67,6 +67,10 @@ namespace ValviDorWindowsForms.Tests
             Assert.False(Accepts(box, "0x1F"));
             box.Number = 255;
             Assert.Equal("FF", box.Text);
+
+            box = new NumericTextBox { NumberType = NumericTextBoxType.UInt64, AllowHex = true };
+            Assert.True(Accepts(box, "FFFFFFFFFFFFFFFF"));
+            Assert.Equal(18446744073709551615m, box.Number);
         }
 
         [Fact]
