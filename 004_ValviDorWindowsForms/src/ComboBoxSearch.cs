@@ -26,6 +26,7 @@ namespace ValviDor.Windows.Forms
         {
             // reset search text
             searchText = string.Empty;
+            timer.Stop();
         }
 
         protected override void OnKeyPress(KeyPressEventArgs e)

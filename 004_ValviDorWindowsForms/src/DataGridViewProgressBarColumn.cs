@@ -205,7 +205,7 @@ namespace ValviDor.Windows.Forms
 
 
             // draw text
-            if (ShowPercentage || this.ShowComplete)
+            if (ShowPercentage || (percentage == 100 && this.ShowComplete))
                 TextRenderer.DrawText(graphics,
                     text, cellStyle.Font, cellBounds, Color.Black,
                     Color.Transparent, TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter | TextFormatFlags.HorizontalCenter);
