@@ -59,6 +59,10 @@ DONE";
             int pmax;
             Assert.True(def.GetVariable("PMAX", out pmax));
             Assert.Equal(15000, pmax);
+            // Clearing a comment leaves none.
+            BaseItem rpm = def.Channels["RPM"];
+            rpm.CommentText = null;
+            Assert.Equal("RPM", rpm.DisplayName);
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".def");
             try
             {
@@ -105,6 +109,7 @@ DONE";
             Assert.Equal(20.0, copy.Scale(65535), 6);
             Assert.Equal("RPM-rpm", def.GetScaling("RPM").Name);
             Assert.Throws<Exception>(() => def.Rescale("RPM", UnitType.Bar));
+            Assert.Null(new DefinitionFile().Rescale("RPM", UnitType.KiloRevolutionsPerMinute));
         }
 
         [Fact]
@@ -202,6 +207,8 @@ DONE";
             var scaling = new ScalingItem(def.GetVariable);
             Assert.False(scaling.Parse("SCALING A AX+B 0 100 2 0 0"));
             Assert.False(scaling.Parse("SCALING A AX+B x 100"));
+            Assert.False(new InputItem().Parse("VOLTS OILP 3"));
+            Assert.False(new InputItem().Parse("CAN_INPUT OILT"));
         }
 
         [Fact]

@@ -49,7 +49,7 @@ namespace ValviDor.Framework.DataPro
         public virtual void Copy(BaseItem src)
         {
             Name = src.Name;
-            Comment = src.Comment;
+            Comment = src._comment;
             _keywordIndex = src._keywordIndex;
         }
         /// <summary>
@@ -68,10 +68,10 @@ namespace ValviDor.Framework.DataPro
             get { return CommentItem.Text(_comment); }
             set
             {
-                // Null or empty is stored raw so clearing the comment does not leave a lone
+                // Null or empty clears the comment, so clearing it does not leave a lone
                 // backslash.
                 if (string.IsNullOrEmpty(value))
-                    _comment = value;
+                    _comment = string.Empty;
                 else
                     _comment = CommentItem.MakeComment(value);
             }

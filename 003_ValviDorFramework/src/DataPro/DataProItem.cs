@@ -203,10 +203,9 @@ namespace ValviDor.Framework.DataPro {
 
 		public override bool Parse(string s) {
 			if(!base.Parse(s)) return false;
-			// INTERNAL lines need only the keyword and the name.
-			if(tokens.Length < 2) return false;
-			// Index 2 for CAN_INPUT and index 3 otherwise. The check above only guarantees two
-			// tokens, so shorter lines throw here instead of returning false.
+			// INTERNAL lines need only the keyword and the name; the peak is at index 2 for
+			// CAN_INPUT and at index 3 otherwise.
+			if(tokens.Length < (tokens[0] == "INTERNAL" ? 2 : tokens[0] == "CAN_INPUT" ? 3 : 4)) return false;
 			if(tokens[0] == "CAN_INPUT") Peak = tokens[2]; // don't care
 			else if(tokens[0] == "INTERNAL") Peak = "NONE"; // don't care
 			else { Input = tokens[2]; Peak = tokens[3]; }

@@ -439,7 +439,7 @@ namespace ValviDor.Framework.DataPro
 		}
 		public ScalingItem GetScaling(string channelName)
 		{
-			if (string.IsNullOrEmpty(channelName)) return(null);
+			if (string.IsNullOrEmpty(channelName) || this.Scalings == null) return(null);
 
 			ScalingItem scale = null;
 
