@@ -2,52 +2,44 @@
  * Native stand-in for the Windows shlwapi.dll (Windows Shell Lightweight Utility API), which is not
  * available on Linux. Built by the build with gcc as libshlwapi.so beside the binaries so that Mono
  * resolves DllImport("shlwapi.dll") to it. Only the functions the project calls are provided.
- * Strings arrive as UTF-8 (CharSet.Auto under Mono). A returned string is newly allocated memory
- * because Mono frees the string a P/Invoke call returns.
+ * Strings arrive as UTF-8 (CharSet.Auto under Mono). As on Windows, the path is edited in place
+ * and the pointer returned points into it. A trailing '/' counts as a separator as well as '\\',
+ * since under Mono the paths end in the Linux separator.
  */
-#include <stdlib.h>
 #include <string.h>
 
-static char *copy_with_room(const char *path, size_t extra)
+static int is_separator(char c)
 {
-    size_t len = path ? strlen(path) : 0;
-    char *result = (char *)malloc(len + extra + 1);
-    if (result == NULL)
-        return NULL;
-    if (len)
-        memcpy(result, path, len);
-    result[len] = '\0';
-    return result;
+    return c == '\\' || c == '/';
 }
 
-/* Adds a trailing backslash to the path when it has none; returns the resulting path. */
-char *PathAddBackslash(const char *path)
+/* Adds a trailing backslash to a path that does not end in a separator; returns the path's new end. */
+char *PathAddBackslash(char *path)
 {
-    char *result = copy_with_room(path, 1);
     size_t len;
-    if (result == NULL)
+    if (path == NULL)
         return NULL;
-    len = strlen(result);
-    if (len == 0 || result[len - 1] != '\\') {
-        result[len] = '\\';
-        result[len + 1] = '\0';
+    len = strlen(path);
+    if (len > 0 && !is_separator(path[len - 1])) {
+        path[len++] = '\\';
+        path[len] = '\0';
     }
-    return result;
+    return path + len;
 }
 
-/* Removes one trailing backslash from the path (not from a root such as "C:\" or "\"); returns the result. */
+/* Removes one trailing separator from the path (not from a root such as "C:\" or "/"); returns the
+   place of the path's last character. */
 char *PathRemoveBackslash(char *path)
 {
-    char *result = copy_with_room(path, 0);
     size_t len;
-    if (result == NULL)
+    if (path == NULL)
         return NULL;
-    len = strlen(result);
-    if (len > 1 && result[len - 1] == '\\' && !(len == 3 && result[1] == ':'))
-        result[len - 1] = '\0';
-    if (path != NULL)
-        strcpy(path, result);
-    return result;
+    len = strlen(path);
+    if (len == 0)
+        return path;
+    if (len > 1 && is_separator(path[len - 1]) && !(len == 3 && path[1] == ':'))
+        path[len - 1] = '\0';
+    return path + len - 1;
 }
 
 /* Hue to one RGB channel (0..240 scale) between the two magic numbers m1 and m2. */

@@ -221,6 +221,8 @@ DONE";
             string path = "ignored";
             Assert.True(DataProFolders.GetFolder(DPFolder.Views, ref path, 0));
             Assert.Equal(bare + Path.DirectorySeparatorChar, path);
+            Assert.True(DataProFolders.GetFolder(0, ref path, 2));
+            Assert.Equal(bare, path);
             string appData = "";
             Assert.True(DataProFolders.GetFolder(DPFolder.AppData, ref appData, 2));
             Assert.StartsWith(appData, bare);

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.IO;
+using System.Text;
 
 namespace ValviDor.Framework.DataPro
 {
@@ -32,14 +33,14 @@ namespace ValviDor.Framework.DataPro
         #region Functions
 
         /// <summary>
-        /// These shlwapi functions edit the buffer in place; declared with a string return, the
-        /// results are not kept by GetFolder.
+        /// These shlwapi functions edit the buffer in place and return a pointer into it, which
+        /// is not to be freed.
         /// </summary>
         [DllImport("shlwapi.dll", CharSet = CharSet.Auto)]
-        internal static extern string PathRemoveBackslash(string lpszPath);
+        internal static extern IntPtr PathRemoveBackslash(StringBuilder lpszPath);
 
         [DllImport("shlwapi.dll", CharSet = CharSet.Auto)]
-        internal static extern string PathAddBackslash(string lpszPath);
+        internal static extern IntPtr PathAddBackslash(StringBuilder lpszPath);
 
         #endregion
 
@@ -88,10 +89,13 @@ namespace ValviDor.Framework.DataPro
             // directory, otherwise as a file.
             if (GetFile(folder) == 0ul)
             {
+                // MAX_PATH (260), the buffer size these shlwapi functions ask for.
+                StringBuilder buffer = new StringBuilder(path, 260);
                 if ((flags & DPFF_NOBACKSLASH) == DPFF_NOBACKSLASH)
-                    PathRemoveBackslash(path);
+                    PathRemoveBackslash(buffer);
                 else
-                    PathAddBackslash(path);
+                    PathAddBackslash(buffer);
+                path = buffer.ToString();
                 return Directory.Exists(path);
             } 
             
