@@ -143,6 +143,11 @@ namespace ValviDorFramework.Tests
             Assert.False(dvr2.Unpack(buffer, ref size, out msg));
             Assert.Equal(5, size);
 
+            // A header whose length is below 2 is noise: the reply after it is still found.
+            buffer = new byte[] { DVR2Packetizer.SLAVE_ID, 0x01, 0x00 }.Concat(good).ToArray();
+            size = buffer.Length;
+            Assert.True(dvr2.Unpack(buffer, ref size, out msg));
+
             good[5] ^= 0xFF;
             size = good.Length;
             Assert.False(dvr2.Unpack(good, ref size, out msg));

@@ -255,6 +255,8 @@ namespace ValviDor.Framework.IO
                 abortEvent.Set();
                 // Busy-waits on the thread and spins a CPU core until MonitorRecvQueue returns.
                 do { } while (recvThread.IsAlive);
+                // The monitor may have reset the event before it was set here.
+                abortEvent.Reset();
             }
             recvThread = null;
         }

@@ -104,7 +104,8 @@ namespace ValviDor.Framework.IO
                     len = BitConverter.ToUInt16(Buffer, j);
                     Msg.Length = len; // includes status, cmd, data len!
                     // The wire length counts command and status, so 2 is subtracted to get the
-                    // data size; a length below 2 wraps this UInt16 to a very large value.
+                    // data size; a length below 2 wraps this UInt16 to a very large value, and such
+                    // a header is no packet.
                     len -= 2; // subtrac status and cmd len
                     j += 2;
                     // Example: wire length 6 gives 4 data bytes and a packet size of 4 + 9 = 13.
@@ -132,7 +133,7 @@ namespace ValviDor.Framework.IO
                             return true;
                         }
                     }
-                    else
+                    else if (Msg.Length >= 2)
                     {
                         // no need to carry on, if there aren't enough bytes left in the buffer
                         Msg = null;
@@ -140,7 +141,8 @@ namespace ValviDor.Framework.IO
                         // partial packet is kept for the next read.
                         break;
                     }
-                    // A header with a failed CRC is discarded and the scan moves to the next byte.
+                    // A header with a failed CRC or a length below 2 is discarded and the scan
+                    // moves to the next byte.
                     Msg = null;
                 }
             } // for(;;)
