@@ -35,7 +35,7 @@ namespace ValviDor.Framework.DataPro
         {
             _type = ScalingType.NoScale;
             _min = _max = 0;
-            _calib = null;
+            _calib = new CalibPoint[0];
             _getVar = null;
             _units = new Units(UnitType.UserDefined);
             _factor = 1;
@@ -862,6 +862,7 @@ namespace ValviDor.Framework.DataPro
                     if (p[i].Equals(p[i + 1]))
                     {
                         p.RemoveAt(i + 1);
+                        i--;
                         continue;
                     }
                 }
@@ -911,7 +912,7 @@ namespace ValviDor.Framework.DataPro
             for (; center > s[0] && center - s[0] < INFIN; center--)
             {
                 i[1] = UInt16ToInputValue(center, bitCount);
-                v = (int)Math.Round(lin.GetY(i[1]));
+                v = (int)Math.Round(t_s * i[1] + t_i);
                 lin.SetPoints(i[0], p1.Out.Value, i[1], v);
                 if (t_s == lin.Slope && t_i == lin.Intercept)
                 {
