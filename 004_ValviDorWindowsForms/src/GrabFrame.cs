@@ -270,8 +270,9 @@ namespace ValviDor.Windows.Forms
 
             while (min > 0)
             {
-                // Rounding to 4 places absorbs the error of the float ratio in the remainder.
-                if ((Math.Round(Math.IEEERemainder(min, this.aspectRatio), 4).Equals(0)))
+                // The float ratio is off by up to one part in 2^24, an error in the remainder that
+                // grows with the width, so the tolerance grows with it.
+                if (Math.Abs(Math.IEEERemainder(min, this.aspectRatio)) <= min * 1e-7)
                 {
                     newRect.Width = min;
                     newRect.Height = (int)(newRect.Width / aspectRatio);

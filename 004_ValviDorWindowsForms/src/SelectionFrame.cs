@@ -262,6 +262,7 @@ namespace ValviDor.Windows.Forms
 				if(newRect.Top < clip.Top)
 				{
 					newRect.Height -= clip.Top - newRect.Top;
+					newRect.Y = clip.Top;
 					if(keepAspectRatio)
 						newRect.Width = (int)(newRect.Height * aspectRatio);
 				} 
@@ -281,7 +282,7 @@ namespace ValviDor.Windows.Forms
 				newRect.Offset(clip.Left - newRect.Left, 0);
 				if(newRect.Right > clip.Right)
 				{
-					newRect.Width -= clip.Right - newRect.Right;
+					newRect.Width -= newRect.Right - clip.Right;
 					if(keepAspectRatio)
 						newRect.Height = (int)(newRect.Width / aspectRatio);
 				}
@@ -471,6 +472,9 @@ namespace ValviDor.Windows.Forms
 
 		public void Dispose()
 		{
+			_parent.MouseDown -= Parent_MouseDown;
+			foreach(Control child in _controls)
+				child.MouseDown -= Control_MouseDown;
 			FrameResized = null;
 			SelectionChanged = null;
 			SelectionFrameCreated = null;

@@ -198,5 +198,39 @@ namespace ValviDorWindowsForms.Tests
                 Assert.Equal(shrunk.Width * 3 / 4, shrunk.Height);
             }
         }
+
+        class Frame : GrabFrame
+        {
+            public Rectangle Grow(Rectangle r, Size offset) { GetNewRectangleKeepAspectRatio(ref r, offset); return r; }
+        }
+
+        [Fact]
+        public void AspectLockedResizeOfAWideFrameKeepsTheRatio()
+        {
+            var frame = new Frame { MaintainAspectRatio = true, AspectRatio = 4f / 3 };
+            Rectangle grown = Rectangle.Empty;
+            var worker = new System.Threading.Thread(() => grown = frame.Grow(new Rectangle(0, 0, 1701, 1275), new Size(10, 10))) { IsBackground = true };
+            worker.Start();
+            Assert.True(worker.Join(10000));
+            Assert.Equal(new Size(1704, 1278), grown.Size);
+        }
+
+        [Fact]
+        public void CornerResizePastTheClipFillsIt()
+        {
+            var (surface, a, b, manager) = Surface();
+            using (Host.Show(surface))
+            {
+                manager.ClipRectangle = surface.ClientRectangle;
+                SelectionFrame frame = manager.CreateSelectionFrame(b, false);
+                frame.ResizeChild(GrabFrame.DragMode.BottomLeft, new Size(-500, 0), true, false);
+                Assert.Equal(new Rectangle(7, 120, 386, 40), manager.GetChildRectangle(b));
+                frame.ResizeChild(GrabFrame.DragMode.None, Size.Empty, true, true);
+
+                frame = manager.CreateSelectionFrame(a, false);
+                frame.ResizeChild(GrabFrame.DragMode.BottomRight, new Size(0, 400), true, false);
+                Assert.Equal(new Rectangle(250, 7, 80, 286), manager.GetChildRectangle(a));
+            }
+        }
     }
 }
