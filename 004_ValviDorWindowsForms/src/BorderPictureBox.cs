@@ -15,8 +15,7 @@ namespace ValviDor.Windows.Forms
         private string _label;
 
         /// <summary>
-        /// Resizing does not force a full repaint, so a border or label drawn for the old size can
-        /// stay on screen until something else invalidates the control.
+        /// Resizing forces a full repaint, so the border and label are drawn again at the new size.
         /// </summary>
         public BorderPictureBox()
         {
@@ -25,7 +24,7 @@ namespace ValviDor.Windows.Forms
             _showBorder = false;
 
             _showBorder = false;
-            base.SetStyle(ControlStyles.ResizeRedraw, false);             
+            base.SetStyle(ControlStyles.ResizeRedraw, true);             
         }
 
         /// <summary>

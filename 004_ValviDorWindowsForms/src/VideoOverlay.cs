@@ -51,9 +51,15 @@ namespace ValviDor.Windows.Forms
         /// </summary>
         protected virtual void OnGridChanged(EventArgs e)
         {
-            // A smaller grid must still hold the caret, which the selector paints.
+            // A smaller grid must still hold the caret, which the selector paints, and the selected
+            // and grouped items, whose highlights are painted from their first cells.
             caret = new Coordinate((ushort)Math.Min(caret.Row, _gridSettings.Rows - 1),
                 (ushort)Math.Min(caret.Column, _gridSettings.Columns - 1));
+            Predicate<IOverlayTextItem> outside = item => item.Coordinate.Row >= _gridSettings.Rows ||
+                item.Coordinate.Column >= _gridSettings.Columns;
+            itemGroup.RemoveAll(outside);
+            if (selectedItem != null && outside(selectedItem))
+                SelectedItem = null;
             // Update font size
             UpdateFont();
 
@@ -309,14 +315,16 @@ namespace ValviDor.Windows.Forms
             set
             {
                 // A null list or the same list instance is ignored. The item at the caret, if any,
-                // becomes the selection in the new list.
+                // becomes the selection in the new list; otherwise the selection is cleared. The
+                // group, made of old items, is always cleared.
                 if (value != null && _overlay != value)
                 {
                     _overlay = value;
+                    itemGroup.Clear();
 
                     // Try and locate Selected item
                     IOverlayTextItem Item;
-                    if (FindOverlayItem(caret, out Item))
+                    if (FindOverlayItem(caret, out Item) || selectedItem != null)
                     {
                         selectedItem = Item;
                         RaiseSelectionChangedEvent(Point.Empty);
@@ -369,7 +377,7 @@ namespace ValviDor.Windows.Forms
 
         [Category("Behavior")]
         [Description("Allow overlay edits")]
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         public bool AllowEdit
         {
             get { return allowEdit; }
@@ -899,6 +907,7 @@ namespace ValviDor.Windows.Forms
                 // a 20 px cell gives 16.
                 path.AddString(s, fontFamily, 0, this.Font.Size,
                     rect, stringFormat);
+                stringFormat.Dispose();
 
                 // Draw the outline
                 using (Pen pen = new Pen(Color.Black, 3.0f))
@@ -1027,7 +1036,9 @@ namespace ValviDor.Windows.Forms
         private bool FindOverlayItem(Point point, out IOverlayTextItem Item)
         {
             Coordinate coord = _gridSettings.CoordinateFromPoint(point);
-            return FindOverlayItem(coord, out Item);
+            // CoordinateFromPoint clamps into the grid, so a point outside it finds no item.
+            Item = null;
+            return _gridSettings.Rectangle.Contains(point) && FindOverlayItem(coord, out Item);
         }
 
         /// <summary>
@@ -1395,6 +1406,8 @@ namespace ValviDor.Windows.Forms
                         itemGroup.Clear();
                     }
                 }
+                // No group is being moved, so a drag from here draws a new box.
+                this.Cursor = Cursors.Default;
 
                 // Save location of mouse on mouse down
                 cursorDown = Cursor.Position;

@@ -31,6 +31,19 @@ namespace ValviDor.Windows.Forms.Design
 				service.ComponentChanged += new ComponentChangedEventHandler(OnComponentChanged);
 			}
 		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				IComponentChangeService service = GetService(typeof(IComponentChangeService)) as IComponentChangeService;
+				if (service != null)
+				{
+					service.ComponentChanged -= new ComponentChangedEventHandler(OnComponentChanged);
+				}
+			}
+			base.Dispose(disposing);
+		}
 		
 		/// <summary>
 		/// Only VideoOverlay changes trigger a repaint.
@@ -65,7 +78,7 @@ namespace ValviDor.Windows.Forms.Design
 					attrs[attributes.Count] = new BrowsableAttribute(false);
 
 					// The rebuilt descriptor replaces the original under the same name and type.
-					propDesc = TypeDescriptor.CreateProperty(GetType(), prop, propDesc.PropertyType, attrs);
+					propDesc = TypeDescriptor.CreateProperty(propDesc.ComponentType, prop, propDesc.PropertyType, attrs);
 					properties[prop] = propDesc;
 				}
 			}
