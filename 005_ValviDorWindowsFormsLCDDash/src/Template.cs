@@ -757,6 +757,25 @@ namespace ValviDor.Windows.Forms.LCDDash
             OnDrawTemplateCompleted(new EventArgs());
         }
 
+        /// <summary>
+        /// Lets settings name only the types SaveConfiguration writes: this library's own, and the
+        /// colours, sizes and channel lists their properties hold. Any other type is refused.
+        /// </summary>
+        private sealed class ConfigurationBinder : SerializationBinder
+        {
+            static readonly Type[] Allowed = { typeof(Color), typeof(Size), typeof(List<Channel>) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = typeof(Template).Assembly.GetType(typeName) ?? Array.Find(Allowed, t => t.FullName == typeName);
+                if (type == null)
+                {
+                    throw new SerializationException(string.Format("Type '{0}' is not part of the settings", typeName));
+                }
+                return type;
+            }
+        }
+
         // Class to hold parameters passed from ReadTemplateAsync to ReadTemplate
         private class ReadTemplateData
         {
@@ -1032,6 +1051,7 @@ namespace ValviDor.Windows.Forms.LCDDash
             }
 
             BinaryFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new ConfigurationBinder();
             object res = formatter.Deserialize(str);
             if ((res is Template) && !(res as Template).Name.Equals(this.Name))
             {

@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using ValviDor.Windows.Forms.LCDDash;
 using Xunit;
@@ -196,6 +198,13 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 
 			stream.Position = 0;
 			Assert.False(new Template { Name = "Other" }.LoadConfiguration(stream));
+
+			// settings that hold a type of their own are refused, not built
+			stream = new MemoryStream();
+			new BinaryFormatter().Serialize(stream, new Version(1, 0));
+			t.SaveConfiguration(stream);
+			stream.Position = 0;
+			Assert.Throws<SerializationException>(() => Dash.Read().LoadConfiguration(stream));
 		}
 
 		[Fact]
