@@ -22,6 +22,7 @@ namespace ValviDor.Windows.Forms.LCDDash
     {
         /// <summary>
         /// An event handler to receive notification when reading the template has completed. 
+        ///   Its arguments are an AsyncCompletedEventArgs whose Error holds the exception of a failed read.
         /// </summary>
         public event EventHandler TemplateLoaded;
 
@@ -806,6 +807,7 @@ namespace ValviDor.Windows.Forms.LCDDash
         ///   private void TemplateLoaded(Object sender, EventArgs e)
         ///   {
         ///     Template template = sender as Template;
+        ///     if (((AsyncCompletedEventArgs)e).Error != null) return; // the read failed
         ///     //Process template 
         ///   }
         /// 
@@ -826,11 +828,11 @@ namespace ValviDor.Windows.Forms.LCDDash
         /// <param name="e">A RunWorkerCompletedEventArgs object providing the result of the read.</param>
         private void loadTemplateThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Cancelled || e.Error != null)
+            if (e.Cancelled)
             {
                 return;
             }
-            this.OnTemplateLoaded(new EventArgs());
+            this.OnTemplateLoaded(e);
         }
 
         /// <summary>

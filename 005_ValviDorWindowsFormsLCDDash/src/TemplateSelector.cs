@@ -162,8 +162,10 @@ namespace ValviDor.Windows.Forms.LCDDash {
     private void t_TemplateLoaded(object sender, EventArgs e) {
       Template template = sender as Template;
 
-      // Begin the drawing process..
-      template.DrawAsync();
+      // Begin the drawing process of a template that was read..
+      if (((AsyncCompletedEventArgs)e).Error == null) {
+        template.DrawAsync();
+      }
 
       template.TemplateLoaded -= new EventHandler(this.t_TemplateLoaded);
     }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -61,6 +62,14 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 			Assert.Equal("Speed", plot.ChannelX);
 			Assert.Equal(10, plot.Rate);
 			Assert.Equal(Path.Combine(Dash.Images, "logo.png"), plot.GetFile("logo.png"));
+
+			// a read on its own thread that fails says so
+			AsyncCompletedEventArgs loaded = null;
+			var missing = new Template();
+			missing.TemplateLoaded += (s, e) => loaded = (AsyncCompletedEventArgs)e;
+			missing.ReadTemplateAsync(Dash.Images, Path.Combine(Dash.Dir, "none.xml"));
+			Dash.Pump(() => loaded != null, 2000);
+			Assert.IsType<ArgumentException>(loaded?.Error);
 		}
 
 		[Fact]
