@@ -342,7 +342,10 @@ namespace ValviDor.Windows.Forms.LCDDash
 		protected override Color GetDefaultTextColor()
 		{
 			AssetOptions o = null;
-			GetAssetOptionsByProperty(ref o, RangePropertyName);
+			if (!GetAssetOptionsByProperty(ref o, RangePropertyName))
+			{
+				return Color.White;
+			}
 			string str = "White";
 			// Uses the key of the artwork entry whose file matches ArtworkColor as a colour name,
 			// and falls back to White.

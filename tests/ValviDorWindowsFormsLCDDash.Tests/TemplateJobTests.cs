@@ -112,6 +112,14 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 				b = t.Draw();
 				Assert.Equal(300 + value * 2, 1 + Enumerable.Range(300, 200).Last(x => Dash.Near(b.GetPixel(x, 190), 40, 200, 60, 4)));
 			}
+
+			// a gauge with no range options writes its text in white
+			string xml = Path.Combine(Path.GetTempPath(), "lcddash-" + Guid.NewGuid().ToString("N") + ".xml");
+			File.WriteAllText(xml, "<Template Name='T' ScreenSize='100, 40'><Component Class='Gauge' Name='G'>" +
+				"<Asset Name='Label' Location='0, 0' Size='100, 40' Text='HHHH' FontHeight='30'/></Component></Template>");
+			b = Dash.Read(false, xml).Draw();
+			File.Delete(xml);
+			Assert.Contains(Enumerable.Range(0, 100), x => Dash.Near(b.GetPixel(x, 20), 255, 255, 255));
 		}
 
 		[Fact]
