@@ -121,7 +121,7 @@ namespace ValviDor.Windows.Forms.LCDDash
 		public Color Color { get; set; }
 		public string ImageFile { get; set; }
 		public Point PivotCenter { get; set; }
-		public bool IsColor { get { return (Flags & AssetOptionFlags.Image) == AssetOptionFlags.Color; } }
+		public bool IsColor { get { return (Flags & (AssetOptionFlags.Color | AssetOptionFlags.Image)) == AssetOptionFlags.Color; } }
 		public bool IsImage { get { return (Flags & AssetOptionFlags.Image) == AssetOptionFlags.Image; } }
 	}
 

@@ -87,6 +87,6 @@ namespace ValviDor.Windows.Forms.LCDDash
         /// <summary>
         /// Image.
         /// </summary>
-        Image = 0x2 | 0x1
+        Image = 0x4
     }
 }

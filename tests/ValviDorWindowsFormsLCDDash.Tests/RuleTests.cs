@@ -25,6 +25,7 @@ namespace ValviDorWindowsFormsLCDDash.Tests
 			Assert.Equal(2, range.ID);
 			Assert.Equal(new Range(0, 12000), range.AbsoluteRange.ValueRange);
 			Assert.True(range.AssetList["Red"].IsImage && !range.AssetList["Red"].IsColor);
+			Assert.False(range.AssetList["Red"].Flags.HasFlag(AssetOptionFlags.Pivot));     // it has no pivot point
 			AssetOption lime = t.Get<DigitalGauge>("Speed").OptionList["TextColor"].AssetList["Lime"];
 			Assert.True(lime.IsColor && !lime.IsImage);
 			Assert.Equal(Color.Lime, lime.Color);
