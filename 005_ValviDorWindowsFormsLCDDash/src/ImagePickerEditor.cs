@@ -144,6 +144,7 @@ namespace ValviDor.Windows.Forms.LCDDash
 					{
 						imageSize = image.Size;
 					}
+					image.Dispose();
 				}
 				if ( imageSize.Width > thumbnailSize.Width || imageSize.Height > thumbnailSize.Height )
 				{
