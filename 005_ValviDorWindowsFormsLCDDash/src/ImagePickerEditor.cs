@@ -195,6 +195,8 @@ namespace ValviDor.Windows.Forms.LCDDash
 					// the asset again.
 					value = o.AssetList[lvw.SelectedItems[0].ImageKey].ImageFile;
 				}
+				lvw.Dispose();
+				imageList.Dispose();
 			}
 			catch ( Exception ex )
 			{
