@@ -222,6 +222,10 @@ namespace ValviDor.Windows.Forms.LCDDash {
 
       // Enable the flashing timer if needed
       FlashTimer.Enabled = (myAlarm.LEDMode != WarningLEDMode.Solid);
+      // The LEDs leave the phase the timer stopped in and take the new mode's states
+      foreach (RGBMultiColorLED led in lcdDashFascia1.LedCollection) {
+        ShowLEDSelection(led);
+      }
 
       // Show the right click label only if the user is specifying alternating LEDs
       this.uxAlternateLabel.Visible = (myAlarm.LEDMode == WarningLEDMode.Alternating) ? true : false;
