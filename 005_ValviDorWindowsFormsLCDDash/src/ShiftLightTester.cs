@@ -210,6 +210,10 @@ namespace ValviDor.Windows.Forms.LCDDash
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                FlashTimer.Dispose();
+            }
             base.Dispose(disposing);
         }
 

@@ -250,6 +250,9 @@ namespace ValviDor.Windows.Forms.LCDDash {
       if (disposing && (components != null)) {
         components.Dispose();
       }
+      if (disposing) {
+        FlashTimer.Dispose();
+      }
       base.Dispose(disposing);
     }
 
