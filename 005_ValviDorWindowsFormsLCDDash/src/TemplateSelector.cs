@@ -194,6 +194,9 @@ namespace ValviDor.Windows.Forms.LCDDash {
       if (disposing && (components != null)) {
         components.Dispose();
       }
+      if (disposing) {
+        imgList.Dispose();
+      }
       base.Dispose(disposing);
     }
 
