@@ -40,6 +40,22 @@ namespace ValviDor.Windows.Forms.LCDDash.Design
         }
 
         /// <summary>
+        /// Stops following the design surface's changes.
+        /// </summary>
+        /// <param name="disposing">true to release managed resources.</param>
+        protected override void Dispose(bool disposing)
+        {
+            IComponentChangeService service = GetService(typeof(IComponentChangeService))
+                as IComponentChangeService;
+            if (disposing && service != null)
+            {
+                service.ComponentChanged -=
+                    new ComponentChangedEventHandler(OnComponentChanged);
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
         /// When a component is changed in the designer, refresh the ElementHost.
         /// </summary>
         /// <param name="sender">The event source.</param>
