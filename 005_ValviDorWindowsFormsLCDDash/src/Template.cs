@@ -885,6 +885,9 @@ namespace ValviDor.Windows.Forms.LCDDash
                 throw new ArgumentException(string.Format("Cannot open XML template file '{0}'", templateFile));
             }
             this.ImagePath = imagePath;
+            // A second read replaces what the first one read.
+            this.Components.Clear();
+            this.staticImages.Clear();
 
             XmlReaderSettings xrs = new XmlReaderSettings();
             xrs.IgnoreComments = true;
@@ -1082,7 +1085,8 @@ namespace ValviDor.Windows.Forms.LCDDash
         /// Load the non-static property settings of components.
         /// </summary>
         /// <param name="filePath">The path and file name to read the settings from.</param>
-        public void LoadConfiguration(string filePath)
+        /// <returns>False if the template is incorrect for these settings.</returns>
+        public bool LoadConfiguration(string filePath)
         {
             if (string.IsNullOrEmpty(filePath) || !File.Exists(filePath))
             {
@@ -1093,7 +1097,7 @@ namespace ValviDor.Windows.Forms.LCDDash
             try
             {
                 stream = new FileStream(filePath, FileMode.Open);
-                this.LoadConfiguration(stream);
+                return this.LoadConfiguration(stream);
             }
             finally
             {
