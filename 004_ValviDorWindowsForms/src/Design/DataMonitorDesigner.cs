@@ -33,10 +33,13 @@ namespace ValviDor.Windows.Forms.Design
 
 		protected override void Dispose(bool disposing)
 		{
-			IComponentChangeService service = disposing ? GetService(typeof(IComponentChangeService)) as IComponentChangeService : null;
-			if (service != null)
+			if (disposing)
 			{
-				service.ComponentChanged -= new ComponentChangedEventHandler(OnComponentChanged);
+				IComponentChangeService service = GetService(typeof(IComponentChangeService)) as IComponentChangeService;
+				if (service != null)
+				{
+					service.ComponentChanged -= new ComponentChangedEventHandler(OnComponentChanged);
+				}
 			}
 			base.Dispose(disposing);
 		}

@@ -45,12 +45,15 @@ namespace ValviDor.Windows.Forms.LCDDash.Design
         /// <param name="disposing">true to release managed resources.</param>
         protected override void Dispose(bool disposing)
         {
-            IComponentChangeService service = GetService(typeof(IComponentChangeService))
-                as IComponentChangeService;
-            if (disposing && service != null)
+            if (disposing)
             {
-                service.ComponentChanged -=
-                    new ComponentChangedEventHandler(OnComponentChanged);
+                IComponentChangeService service = GetService(typeof(IComponentChangeService))
+                    as IComponentChangeService;
+                if (service != null)
+                {
+                    service.ComponentChanged -=
+                        new ComponentChangedEventHandler(OnComponentChanged);
+                }
             }
             base.Dispose(disposing);
         }
