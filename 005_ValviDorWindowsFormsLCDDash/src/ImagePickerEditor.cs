@@ -151,10 +151,16 @@ namespace ValviDor.Windows.Forms.LCDDash
 					imageSize = thumbnailSize;
 				}
 				imageList.ImageSize = imageSize;
+				// With its handle made, the list copies each thumbnail it is given, so the thumbnail
+				// can be disposed at once.
+				IntPtr imageListHandle = imageList.Handle;
 
 				foreach ( KeyValuePair<string, AssetOption> kvp in o.AssetList )
 				{
-					imageList.Images.Add( kvp.Key, GetThumbnailMaintainAspect( dc.GetFile( kvp.Value.ImageFile ), imageSize.Width, imageSize.Height ) );
+					using ( Image thumbnail = GetThumbnailMaintainAspect( dc.GetFile( kvp.Value.ImageFile ), imageSize.Width, imageSize.Height ) )
+					{
+						imageList.Images.Add( kvp.Key, thumbnail );
+					}
 				}
 
 				ListView lvw = new ListView();

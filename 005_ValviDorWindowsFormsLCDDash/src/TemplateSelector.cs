@@ -141,8 +141,12 @@ namespace ValviDor.Windows.Forms.LCDDash {
         }
       }
 
-      // Add image
-      imgList.Images.Add(template.Name, template.RenderedImage.GetThumbnailImage(imgList.ImageSize.Width, imgList.ImageSize.Height, null, IntPtr.Zero));
+      // Add image. With its handle made, the list copies the thumbnail, so the thumbnail can be
+      // disposed at once.
+      IntPtr imgListHandle = imgList.Handle;
+      using (Drawing.Image thumbnail = template.RenderedImage.GetThumbnailImage(imgList.ImageSize.Width, imgList.ImageSize.Height, null, IntPtr.Zero)) {
+        imgList.Images.Add(template.Name, thumbnail);
+      }
 
       // Add item
       ListViewItem item = new ListViewItem(template.Name, template.Name, group);
