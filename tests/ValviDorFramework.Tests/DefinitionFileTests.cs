@@ -184,6 +184,13 @@ DONE";
             // Sorted as unsigned raw values, with a midpoint where inputs lie more than 32767 apart.
             Assert.Equal(new[] { 0, 100, 32768, 65436 }, s._calib.Select(p => p.In.Value));
             Assert.Equal(new[] { 0, 100, -32768, -100 }, s._calib.Select(p => p.Out.Value));
+            // A negative reading between the lowest point and 0 still scales onto the line (to the
+            // rounding of the inserted point).
+            ScalingItem acc = Scaling("SCALING ACC-0.01g AX+B -300 300 2 0 0 1 1");
+            acc.InputSignType = ScalingItem.SignType.Signed;
+            acc.SetComplexPoints(new double[] { -2000, 0, 2000 }, new double[] { -2.0, 0, 2.0 }, 16);
+            Assert.Equal(-1.0, acc.Scale(64536), 3);
+            Assert.Equal(1.0, acc.Scale(1000), 3);
 
             s.InputSignType = ScalingItem.SignType.SignBit;
             s.SetComplexPoints(new double[] { -100, 0, 100 }, new double[] { -10, 0, 10 }, 16);

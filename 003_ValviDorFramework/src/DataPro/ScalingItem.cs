@@ -912,7 +912,7 @@ namespace ValviDor.Framework.DataPro
             for (; center > s[0] && center - s[0] < INFIN; center--)
             {
                 i[1] = UInt16ToInputValue(center, bitCount);
-                v = (int)Math.Round(t_s * i[1] + t_i);
+                v = (int)Math.Round(lin.GetY(i[1]));
                 lin.SetPoints(i[0], p1.Out.Value, i[1], v);
                 if (t_s == lin.Slope && t_i == lin.Intercept)
                 {
