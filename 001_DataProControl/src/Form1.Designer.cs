@@ -34,11 +34,11 @@ namespace DataProControl
             this.uxProt800 = new System.Windows.Forms.RadioButton();
             this.label1 = new System.Windows.Forms.Label();
             this.uxCustom = new System.Windows.Forms.ComboBox();
-            this.groupBox2 = new System.Windows.Forms.GroupBox();
+            this.uxDesigner = new System.Windows.Forms.GroupBox();
             this.uxDebugMode = new System.Windows.Forms.CheckBox();
             this.uxDisableComms = new System.Windows.Forms.CheckBox();
             this.uxProtocol.SuspendLayout();
-            this.groupBox2.SuspendLayout();
+            this.uxDesigner.SuspendLayout();
             this.SuspendLayout();
             // 
             // uxProtocol
@@ -99,16 +99,16 @@ namespace DataProControl
             this.uxCustom.TabIndex = 2;
             this.uxCustom.SelectedIndexChanged += new System.EventHandler(this.uxCustom_SelectedIndexChanged);
             // 
-            // groupBox2
+            // uxDesigner
             // 
-            this.groupBox2.Controls.Add(this.uxDisableComms);
-            this.groupBox2.Controls.Add(this.uxDebugMode);
-            this.groupBox2.Location = new System.Drawing.Point(160, 12);
-            this.groupBox2.Name = "groupBox2";
-            this.groupBox2.Size = new System.Drawing.Size(121, 74);
-            this.groupBox2.TabIndex = 3;
-            this.groupBox2.TabStop = false;
-            this.groupBox2.Text = "Designer";
+            this.uxDesigner.Controls.Add(this.uxDisableComms);
+            this.uxDesigner.Controls.Add(this.uxDebugMode);
+            this.uxDesigner.Location = new System.Drawing.Point(160, 12);
+            this.uxDesigner.Name = "uxDesigner";
+            this.uxDesigner.Size = new System.Drawing.Size(121, 74);
+            this.uxDesigner.TabIndex = 3;
+            this.uxDesigner.TabStop = false;
+            this.uxDesigner.Text = "Designer";
             // 
             // uxDebugMode
             // 
@@ -138,7 +138,7 @@ namespace DataProControl
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.BackColor = System.Drawing.Color.LightYellow;
             this.ClientSize = new System.Drawing.Size(295, 138);
-            this.Controls.Add(this.groupBox2);
+            this.Controls.Add(this.uxDesigner);
             this.Controls.Add(this.uxCustom);
             this.Controls.Add(this.label1);
             this.Controls.Add(this.uxProtocol);
@@ -152,8 +152,8 @@ namespace DataProControl
             this.Load += new System.EventHandler(this.Form1_Load);
             this.uxProtocol.ResumeLayout(false);
             this.uxProtocol.PerformLayout();
-            this.groupBox2.ResumeLayout(false);
-            this.groupBox2.PerformLayout();
+            this.uxDesigner.ResumeLayout(false);
+            this.uxDesigner.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
 
@@ -166,7 +166,7 @@ namespace DataProControl
         private System.Windows.Forms.RadioButton uxProt800;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.ComboBox uxCustom;
-        private System.Windows.Forms.GroupBox groupBox2;
+        private System.Windows.Forms.GroupBox uxDesigner;
         private System.Windows.Forms.CheckBox uxDisableComms;
         private System.Windows.Forms.CheckBox uxDebugMode;
     }

@@ -62,7 +62,7 @@ namespace DataProControl
             // controls do not write the same values back.
             ReadRegistry();
             initializing = false;
-            groupBox2.Enabled = false;
+            uxDesigner.Enabled = false;
             string[] args = Environment.GetCommandLineArgs();
             if (args.Length > 1)
             {
@@ -70,7 +70,7 @@ namespace DataProControl
                 // ignores case.
                 if (String.Compare(args[1], "-e", true) == 0)
                 {
-                    groupBox2.Enabled = true;
+                    uxDesigner.Enabled = true;
                 }
             }
 

@@ -115,7 +115,7 @@ namespace DataProControl.Tests
             using (var form = Open())
             {
                 // The test runner is not started with -e, so the Designer group stays disabled.
-                var designer = Find<GroupBox>(form, "groupBox2");
+                var designer = Find<GroupBox>(form, "uxDesigner");
                 Assert.False(designer.Enabled);
 
                 designer.Enabled = true; // as -e does
