@@ -16,17 +16,17 @@ namespace IxtaVik
         {
             this.InitializeComponent();
 
-            for (int i = 0; i < 16; ++i)
+            for (int i = 0; i < this.LedCollection.Length; ++i)
             {
-                int num = i + 1;
-                object elem = this.FindName(string.Format("LED{0}", num));
+                int id = i + 1;
+                object elem = this.FindName(string.Format("LED{0}", id));
 
                 // A name that is missing or not an RGBMultiColorLED leaves its slot null and gets
                 // no click handler.
                 if (elem != null && elem is RGBMultiColorLED)
                 {
                     RGBMultiColorLED led = elem as RGBMultiColorLED;
-                    led.ID = num;
+                    led.ID = id;
 
                     this.LedCollection[i] = led;
                     // Zero-based indices 3 to 12 (LED4 to LED13) form the shift-light bar, so
@@ -53,7 +53,7 @@ namespace IxtaVik
                 throw new ArgumentOutOfRangeException("ID");
             }
 
-            if (group < 0 || group >= 2)
+            if (group < 0 || group >= this.SelectedCollection.Length)
             {
                 throw new ArgumentOutOfRangeException("group");
             }

@@ -31,8 +31,8 @@ namespace IxtaVik
 		/// </summary>
 		public event MouseButtonEventHandler Clicked;
 
-		private Color _offColor = System.Windows.Media.Colors.Gray;
-		private Color _onColor = System.Windows.Media.Colors.Red;
+		private Color _offColor = Colors.Gray;
+		private Color _onColor = Colors.Red;
 		private bool _power;
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace IxtaVik
 		/// <summary>
 		/// Accessor of the ColorLED's On Color.
 		/// </summary>
-		public System.Windows.Media.Color OnColor
+		public Color OnColor
 		{
 			get
 			{
@@ -113,30 +113,30 @@ namespace IxtaVik
 
 			// Stops are told apart by offset: the one above 0.5 is the outer stop and takes the
 			// lit or unlit colour; the other is the highlight, whose colour stays as set in XAML.
-			foreach( GradientStop d in ( this.LED.Fill as GradientBrush).GradientStops )
+			foreach( GradientStop stop in ( this.LED.Fill as GradientBrush).GradientStops )
 			{
 				if ( _power )
 				{
-					if ( d.Offset > .5 )
+					if ( stop.Offset > .5 )
 					{
-						d.Color = _onColor;
+						stop.Color = _onColor;
 					}
 					else
 					{
 						// Moving the highlight stop out to 0.35 widens the bright centre while
 						// lit; switching off puts it back at 0.
-						d.Offset = .35;
+						stop.Offset = .35;
 					}
 				}
 				else
 				{
-					if (d.Offset > .5)
+					if (stop.Offset > .5)
 					{
-						d.Color = _offColor;
+						stop.Color = _offColor;
 					}
 					else
 					{
-						d.Offset = 0;
+						stop.Offset = 0;
 					}
 				}
 			}
