@@ -102,16 +102,16 @@ namespace ValviDor.Windows.Forms.LCDDash
                             if (isDecreasing)
                             {
                                 this.lcdDashFascia1.ShiftLightCollection[i].Power =
-                                        (value <= (int)(band.startRpm + ledSpan * i));
+                                        (value <= (band.startRpm + ledSpan * i));
                                 this.lcdDashFascia1.ShiftLightCollection[stepsCount - 1 - i].Power =
-                                        (value <= (int)(band.startRpm + ledSpan * i));
+                                        (value <= (band.startRpm + ledSpan * i));
                             }
                             else
                             {
                                 this.lcdDashFascia1.ShiftLightCollection[i].Power =
-                                        (value >= (int)(band.startRpm + ledSpan * i));
+                                        (value >= (band.startRpm + ledSpan * i));
                                 this.lcdDashFascia1.ShiftLightCollection[stepsCount - 1 - i].Power =
-                                        (value >= (int)(band.startRpm + ledSpan * i));
+                                        (value >= (band.startRpm + ledSpan * i));
                             }
                         }
                     }
