@@ -613,10 +613,10 @@ namespace ValviDor.Windows.Forms.LCDDash
         /// <param name="reader">The XmlReader instance.</param>
         private void ReadComponent(XmlReader reader, bool child = false)
         {
-            DisplayComponent qc = null;
+            DisplayComponent parent = null;
             if (this._component != null)
             {
-                qc = this._component; // Save the current component
+                parent = this._component; // Save the current component
             }
 
             if (!reader.HasAttributes)
@@ -697,9 +697,9 @@ namespace ValviDor.Windows.Forms.LCDDash
 
             if (child)
             { // Restore current component
-                qc.Gauges.Add(this._component.Name, this._component);
-                this._component.Container = qc;
-                this._component = qc;
+                parent.Gauges.Add(this._component.Name, this._component);
+                this._component.Container = parent;
+                this._component = parent;
             }
         }
 
@@ -941,21 +941,21 @@ namespace ValviDor.Windows.Forms.LCDDash
             this._bitmap = new Bitmap(ScreenSize.Width, ScreenSize.Height);
             using (Graphics g = Graphics.FromImage(this._bitmap))
             {
-                foreach (DisplayComponent asset in Components)
+                foreach (DisplayComponent component in Components)
                 {
                     if (drawTemplateThread.IsBusy && drawTemplateThread.CancellationPending) break;
-                    if (!this.IsSelectable && asset.IsSelectable)
+                    if (!this.IsSelectable && component.IsSelectable)
                     {
-                        asset.IsSelectable = false;
+                        component.IsSelectable = false;
                     }
-                    asset.Draw(g);
+                    component.Draw(g);
                 }
                 if (this.IsSelectable)
                 {
-                    foreach (DisplayComponent asset in Components)
+                    foreach (DisplayComponent component in Components)
                     {
                         if (drawTemplateThread.IsBusy && drawTemplateThread.CancellationPending) break;
-                        asset.DrawSelector(g);
+                        component.DrawSelector(g);
                     }
                 }
             }
