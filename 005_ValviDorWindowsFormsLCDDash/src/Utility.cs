@@ -45,20 +45,20 @@ namespace ValviDor.Windows.Forms.LCDDash
             // converter's values are returned.
             if (context != null && context.Instance is DisplayComponent)
             {
-                DisplayComponent dai = context.Instance as DisplayComponent;
-                if (dai != null)
+                DisplayComponent component = context.Instance as DisplayComponent;
+                if (component != null)
                 {
                     // pull a list of all channel UNIT values from the ChannelList
-                    List<String> intlist = new List<string>();
+                    List<String> units = new List<string>();
                     // Empty or null units and the "LPT" unit are skipped, so they never appear as
                     // choices.
-                    IEnumerable<String> ienum = (from c in dai.ChannelList
+                    IEnumerable<String> channelUnits = (from c in component.ChannelList
                                                  where !string.IsNullOrEmpty(c.Units) && !c.Units.Equals("LPT")
                                                  select c.Units);
                     // Distinct keeps the first occurrence of each unit, so the list follows
                     // channel order.
-                    intlist.AddRange(ienum.ToList().Distinct()); //remove dupes
-                    return new StandardValuesCollection(intlist);
+                    units.AddRange(channelUnits.ToList().Distinct()); //remove dupes
+                    return new StandardValuesCollection(units);
                 }
 
             }
