@@ -346,29 +346,29 @@ namespace ValviDor.Windows.Forms.LCDDash
 			{
 				return Color.White;
 			}
-			string str = "White";
+			string colorName = "White";
 			// Uses the key of the artwork entry whose file matches ArtworkColor as a colour name,
 			// and falls back to White.
 			foreach(KeyValuePair<string, AssetOption> kvp in o.AssetList)
 			{
 				if(kvp.Value.ImageFile.Equals( ArtworkColor ))
 				{
-					str = kvp.Key;
+					colorName = kvp.Key;
 					break;
 				}
 			}
 
-			Color c = Color.White;
+			Color color = Color.White;
 			TypeConverter converter = TypeDescriptor.GetConverter(typeof(Color));
 			if (converter != null && converter.CanConvertFrom(typeof(string)))
 			{
-				object o1 = converter.ConvertFrom(str);
-				if (o1 != null)
+				object converted = converter.ConvertFrom(colorName);
+				if (converted != null)
 				{
-					c = (Color) o1;
+					color = (Color) converted;
 				}
 			}
-			return c;
+			return color;
 		}
 
 		/// <summary>
@@ -441,31 +441,31 @@ namespace ValviDor.Windows.Forms.LCDDash
 			/// </summary>
 			public int Compare(string x, string y)
 			{
-				string[] ssx = x.Split(new char[] { '|' });
-				string[] ssy = y.Split(new char[] { '|' });
-				if(ssx.Length < 3 || ssy.Length < 3)
+				string[] xParts = x.Split(new char[] { '|' });
+				string[] yParts = y.Split(new char[] { '|' });
+				if(xParts.Length < 3 || yParts.Length < 3)
 				{
 					throw new ArgumentException();
 				}
-				string[] rx = ssx[2].Split(new char[] { ',' });
-				string[] ry = ssy[2].Split(new char[] { ',' });
-				int[] rix = new int[2], riy = new int[2];
-				if(rx.Length < 2 || ry.Length < 2 || !Int32.TryParse(rx[0], out rix[0]) || !Int32.TryParse(ry[0], out riy[0]) ||
-					!Int32.TryParse(rx[1], out rix[1]) || !Int32.TryParse(ry[1], out riy[1]))
+				string[] xRange = xParts[2].Split(new char[] { ',' });
+				string[] yRange = yParts[2].Split(new char[] { ',' });
+				int[] xBounds = new int[2], yBounds = new int[2];
+				if(xRange.Length < 2 || yRange.Length < 2 || !Int32.TryParse(xRange[0], out xBounds[0]) || !Int32.TryParse(yRange[0], out yBounds[0]) ||
+					!Int32.TryParse(xRange[1], out xBounds[1]) || !Int32.TryParse(yRange[1], out yBounds[1]))
 				{
 					throw new ArgumentException();
 				}
 
-				if (rix[0] < riy[0])
+				if (xBounds[0] < yBounds[0])
 					return -1;
-				if (rix[0] > riy[0])
+				if (xBounds[0] > yBounds[0])
 					return 1;
 
-				if (rix[0].Equals( riy[0] ))
+				if (xBounds[0].Equals( yBounds[0] ))
 				{
-					if (rix[1] < riy[1])
+					if (xBounds[1] < yBounds[1])
 						return -1;
-					if (rix[1] > riy[1])
+					if (xBounds[1] > yBounds[1])
 						return 1;
 				}
 
