@@ -136,8 +136,8 @@ namespace ValviDor.Windows.Forms.LCDDash
                             int ScaleFactor = (int)(Math.Abs(Math.Log10(ch.Factor)) + 0.5);
                             // The doubled braces are escapes, so ScaleFactor 2 yields the format
                             // "{0:F2}".
-                            string ft = string.Format("{{0:F{0}}}", ScaleFactor);
-                            s += String.Format(ft, Value);
+                            string format = string.Format("{{0:F{0}}}", ScaleFactor);
+                            s += String.Format(format, Value);
                         }
 
                     else
@@ -149,20 +149,20 @@ namespace ValviDor.Windows.Forms.LCDDash
                 }
                 if (asset.IsUnitLabel)
                 {
-                    string u = string.Empty;
+                    string units = string.Empty;
                     if (ch != null)
                     {
-                        u = ch.Units;
+                        units = ch.Units;
                     }
-                    string du = string.Empty;
+                    string degreeSign = string.Empty;
                     // Only F and C get a degree sign before the unit.
-                    if ((u == "F") || (u == "C")) du = "°";
+                    if ((units == "F") || (units == "C")) degreeSign = "°";
 
                     //special case, we have to fake "LPT" as no units
-                    if (u == "LPT") u = string.Empty;
+                    if (units == "LPT") units = string.Empty;
 
                     // The separator space is skipped when nothing precedes the units.
-                    s += (String.IsNullOrEmpty(s) ? "" : " ") + du + u;
+                    s += (String.IsNullOrEmpty(s) ? "" : " ") + degreeSign + units;
                 }
             }
             return s;
@@ -174,13 +174,13 @@ namespace ValviDor.Windows.Forms.LCDDash
         /// </summary>
         protected override Color GetTextColor(Color def)
         {
-            AssetOptions AssetOptionList = null;
+            AssetOptions textColorOptions = null;
 
-            if (OptionList.TryGetValue("TextColor", out AssetOptionList))
+            if (OptionList.TryGetValue("TextColor", out textColorOptions))
             {
                 AssetOption option = null;
                 //only try to match when a text color is specified
-                if ((!String.IsNullOrEmpty(TextColor)) && (AssetOptionList.AssetList.TryGetValue(TextColor, out option)))
+                if ((!String.IsNullOrEmpty(TextColor)) && (textColorOptions.AssetList.TryGetValue(TextColor, out option)))
                 {
                     if (!option.Color.IsEmpty)
                     {
@@ -208,13 +208,13 @@ namespace ValviDor.Windows.Forms.LCDDash
             {
                 // Separators can be mixed. "V; A" splits into "V", "" and "A", and the empty entry
                 // then matches channels with empty units.
-                string[] au = AllowableUnits.Split(';', ',', ' ', ':');
+                string[] allowedUnits = AllowableUnits.Split(';', ',', ' ', ':');
 
                 // only do gauges whose AllowableList contains their units
                 foreach (Channel item in clist)
                 {
                     // Matching ignores case, so "v" in AllowableUnits admits channels in "V".
-                    if (au.Contains(item.Units, StringComparer.InvariantCultureIgnoreCase))
+                    if (allowedUnits.Contains(item.Units, StringComparer.InvariantCultureIgnoreCase))
                     {
                         ChannelList.Add(item);
                     }
