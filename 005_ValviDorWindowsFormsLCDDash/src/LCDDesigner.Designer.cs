@@ -115,11 +115,11 @@ namespace ValviDor.Windows.Forms.LCDDash
 
         private void uxLCD_Click(object sender, EventArgs e)
         {
-            MouseEventArgs ee = e as MouseEventArgs;
+            MouseEventArgs mouse = e as MouseEventArgs;
 
             // find any components under click point
             DisplayComponent hitgauge = null;
-            Point pos = ee.Location;
+            Point pos = mouse.Location;
             //adjust for the zoomed (scaled and centred) picturebox image
             float scale = Math.Min((float)uxLCD.Width / uxLCD.Image.Width, (float)uxLCD.Height / uxLCD.Image.Height);
             pos.X = (int)((pos.X - (uxLCD.Width - uxLCD.Image.Width * scale) / 2) / scale);
