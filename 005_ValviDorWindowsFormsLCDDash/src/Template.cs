@@ -471,14 +471,14 @@ namespace ValviDor.Windows.Forms.LCDDash
         public static string GetGaugeName(string str, ref string PropertyName, string defaultName)
         {
             string[] names = str.Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);
-            string g = defaultName;
+            string gaugeName = defaultName;
             PropertyName = str;
             if (names.Length == 2)
             {
-                g = names[0];
+                gaugeName = names[0];
                 PropertyName = names[1];
             }
-            return g;
+            return gaugeName;
         }
 
         /// <summary>
@@ -488,27 +488,27 @@ namespace ValviDor.Windows.Forms.LCDDash
         /// <returns>The gauge, or component if the names match, or the gauge if it has not been found it will be created.</returns>
         private DisplayComponent GetGauge(string gaugeName)
         {
-            DisplayComponent g = null;
+            DisplayComponent gauge = null;
             if (gaugeName.Equals(this._component.Name))
             { // Belongs to the main component i.e Display
-                g = this._component;
+                gauge = this._component;
             }
             else
             { // A sub component.
                 if (this._component.Gauges.ContainsKey(gaugeName))
                 {
-                    g = this._component.Gauges[gaugeName];
+                    gauge = this._component.Gauges[gaugeName];
                 }
                 else
                 {
-                    g = new Gauge(this.ImagePath);
-                    g.Name = gaugeName;
-                    g.Container = this._component;
-                    this._component.Gauges.Add(gaugeName, g);
-                    this.AddComponent(g);
+                    gauge = new Gauge(this.ImagePath);
+                    gauge.Name = gaugeName;
+                    gauge.Container = this._component;
+                    this._component.Gauges.Add(gaugeName, gauge);
+                    this.AddComponent(gauge);
                 }
             }
-            return g;
+            return gauge;
         }
 
         /// <summary>
