@@ -48,11 +48,11 @@ namespace ValviDor.Windows.Forms.LCDDash
 				int result;
 				if (char.IsDigit(x[i]) && char.IsDigit(y[j]))
 				{
-					int si = i, sj = j;
+					int xStart = i, yStart = j;
 					while (i < x.Length && char.IsDigit(x[i])) i++;
 					while (j < y.Length && char.IsDigit(y[j])) j++;
-					string a = x.Substring(si, i - si).TrimStart('0'), b = y.Substring(sj, j - sj).TrimStart('0');
-					result = a.Length != b.Length ? a.Length.CompareTo(b.Length) : string.CompareOrdinal(a, b);
+					string xDigits = x.Substring(xStart, i - xStart).TrimStart('0'), yDigits = y.Substring(yStart, j - yStart).TrimStart('0');
+					result = xDigits.Length != yDigits.Length ? xDigits.Length.CompareTo(yDigits.Length) : string.CompareOrdinal(xDigits, yDigits);
 				}
 				else
 				{
