@@ -106,7 +106,7 @@ namespace ValviDor.Windows.Forms.LCDDash {
       // Sets all the LEDS based on the ID given in myAlarm.LEDs; 
       for (int i = 0; i < myAlarm.LEDs.Length; i++) {
         foreach (int ledNum in myAlarm.LEDs[i]) {
-          if (ledNum >= 1 && ledNum <= 16) {
+          if (ledNum >= 1 && ledNum <= lcdDashFascia1.LedCollection.Length) {
             RGBMultiColorLED led = lcdDashFascia1.LedCollection[ledNum-1];
             if (!lcdDashFascia1.SelectedCollection[i].Contains(led)) {
               lcdDashFascia1.SelectedCollection[i].Add(led);
