@@ -883,41 +883,41 @@ namespace ValviDor.Framework.DataPro
 
         private CalibPoint GetIntermediateInteger(CalibPoint p1, CalibPoint p2, byte bitCount)
         {
-            int[] s = new int[]
+            int[] rawInputs = new int[]
             {
                 p1.In.Value,
                 p2.In.Value
             };
 
-            int[] i = new int[]
+            int[] inputs = new int[]
             {
                 UInt16ToInputValue(p1.In.Value, bitCount),
                 UInt16ToInputValue(p2.In.Value, bitCount)
             };
 
-            LinearEquation lin = new LinearEquation(i[0], p1.Out.Value, i[1], p2.Out.Value);
+            LinearEquation lin = new LinearEquation(inputs[0], p1.Out.Value, inputs[1], p2.Out.Value);
 
             CalibPoint point = new CalibPoint();
             // The centre is taken in raw unsigned space, but the output is computed on the signed
             // input value, so sign-aware lines interpolate correctly.
-            int center = (s[0] + s[1]) / 2;
-            i[1] = UInt16ToInputValue(center, bitCount);
-            int v = (int)Math.Round(lin.GetY(i[1]));
-            double t_s = lin.Slope;
-            double t_i = lin.Intercept;
+            int center = (rawInputs[0] + rawInputs[1]) / 2;
+            inputs[1] = UInt16ToInputValue(center, bitCount);
+            int output = (int)Math.Round(lin.GetY(inputs[1]));
+            double slope = lin.Slope;
+            double intercept = lin.Intercept;
             point.In.Value = center;
-            point.Out.Value = v;
+            point.Out.Value = output;
 
             // find the closest integer to the center the resolves to the same function
-            for (; center > s[0] && center - s[0] < INFIN; center--)
+            for (; center > rawInputs[0] && center - rawInputs[0] < INFIN; center--)
             {
-                i[1] = UInt16ToInputValue(center, bitCount);
-                v = (int)Math.Round(lin.GetY(i[1]));
-                lin.SetPoints(i[0], p1.Out.Value, i[1], v);
-                if (t_s == lin.Slope && t_i == lin.Intercept)
+                inputs[1] = UInt16ToInputValue(center, bitCount);
+                output = (int)Math.Round(lin.GetY(inputs[1]));
+                lin.SetPoints(inputs[0], p1.Out.Value, inputs[1], output);
+                if (slope == lin.Slope && intercept == lin.Intercept)
                 {
                     point.In.Value = center;
-                    point.Out.Value = v;
+                    point.Out.Value = output;
                     break;
                 }
             }
