@@ -761,14 +761,14 @@ namespace ValviDor.Framework.DataPro
                 }
             }
 
-            int num = pX.Count;
+            int pointCount = pX.Count;
             if (InputSignType == SignType.SignBit)
-                num++;
-            _calib = new CalibPoint[num];
-            for (int i = 0; i < num; i++)
+                pointCount++;
+            _calib = new CalibPoint[pointCount];
+            for (int i = 0; i < pointCount; i++)
             {
                 _calib[i] = new CalibPoint();
-                if (InputSignType == SignType.SignBit && i == num - 1)
+                if (InputSignType == SignType.SignBit && i == pointCount - 1)
                 {
                     _calib[i].In.Value = (1 << (bitCount - 1));
                     _calib[i].Out.Value = 0;
@@ -829,11 +829,11 @@ namespace ValviDor.Framework.DataPro
 
             // order sequentially
             int i, j;
-            int num = _calib.Length;
+            int pointCount = _calib.Length;
             int temp = 0;
-            for (i = 0; i < num; i++)
+            for (i = 0; i < pointCount; i++)
             {
-                for (j = 0; j < num - 1; j++)
+                for (j = 0; j < pointCount - 1; j++)
                 {
                     // A bubble sort on the unsigned 16-bit view of the inputs, so two's-complement
                     // raw values sort after the positives. Input and output are swapped together
@@ -850,18 +850,18 @@ namespace ValviDor.Framework.DataPro
                 }
             }
 
-            var p = new System.Collections.Generic.List<CalibPoint>(_calib);
+            var points = new System.Collections.Generic.List<CalibPoint>(_calib);
 
             // ensure each point difference doesn't exceed half the bits
-            for (i = 0; i < p.Count - 1; i++)
+            for (i = 0; i < points.Count - 1; i++)
             {
                 // Duplicates are removed only while more than two points remain, so a scaling
                 // never drops below a two-point line. After a removal the same index is rechecked.
-                if (p.Count > 2)
+                if (points.Count > 2)
                 {
-                    if (p[i].Equals(p[i + 1]))
+                    if (points[i].Equals(points[i + 1]))
                     {
-                        p.RemoveAt(i + 1);
+                        points.RemoveAt(i + 1);
                         i--;
                         continue;
                     }
@@ -869,16 +869,16 @@ namespace ValviDor.Framework.DataPro
 
                 // Neighbouring inputs more than 32767 apart get a midpoint inserted. The midpoint
                 // comes back as INFIN when none is found, and in that case it is not inserted.
-                if (Math.Abs(p[i + 1].In.Value - p[i].In.Value) > Int16.MaxValue)
+                if (Math.Abs(points[i + 1].In.Value - points[i].In.Value) > Int16.MaxValue)
                 {
-                    var ip = GetIntermediateInteger(p[i], p[i + 1], bitCount);
-                    if (ip.In.Value < INFIN)
-                        p.Insert(i + 1, ip);
+                    var midpoint = GetIntermediateInteger(points[i], points[i + 1], bitCount);
+                    if (midpoint.In.Value < INFIN)
+                        points.Insert(i + 1, midpoint);
                 }
 
             }
 
-            _calib = p.ToArray();
+            _calib = points.ToArray();
         }
 
         private CalibPoint GetIntermediateInteger(CalibPoint p1, CalibPoint p2, byte bitCount)
@@ -1061,7 +1061,7 @@ namespace ValviDor.Framework.DataPro
             if (tokens.Length < 5)
                 return false;
 
-            int _max_idx = 0;
+            int pointCount = 0;
             if (!int.TryParse(tokens[3], NumberStyles.Integer, CultureInfo.InvariantCulture, out _min) ||
                 !int.TryParse(tokens[4], NumberStyles.Integer, CultureInfo.InvariantCulture, out _max))
             {
@@ -1075,39 +1075,39 @@ namespace ValviDor.Framework.DataPro
                 return false;
 
             // scaling
-            if (!int.TryParse(tokens[5], NumberStyles.Integer, CultureInfo.InvariantCulture, out _max_idx) || _max_idx <= 0)
+            if (!int.TryParse(tokens[5], NumberStyles.Integer, CultureInfo.InvariantCulture, out pointCount) || pointCount <= 0)
                 return false;
 
 
 
             _signed = _min < 0;
 
-            int idx = 6;
+            int tokenIndex = 6;
             // The count in token 5 is the number of point pairs. Non-AXPlusB types carry two
             // trailing tokens, factor A and factor B.
-            int max_idx_loc = idx + (_max_idx * 2) + ((_type == ScalingType.AXPlusB) ? 0 : 2);
+            int tokenCount = tokenIndex + (pointCount * 2) + ((_type == ScalingType.AXPlusB) ? 0 : 2);
 
-            if (tokens.Length < max_idx_loc)
+            if (tokens.Length < tokenCount)
                 return false;
 
-            int num = 0;
+            int variableValue = 0;
 
-            _calib = new CalibPoint[_max_idx];
-            for (int i = 0; i < _max_idx; i++)
+            _calib = new CalibPoint[pointCount];
+            for (int i = 0; i < pointCount; i++)
             {
                 // A token that isn't numeric is resolved through the variable lookup when one is
                 // supplied. Otherwise the point keeps its default value.
-                if (!_calib[i].In.Parse(tokens[idx]) && _getVar != null && _getVar(tokens[idx], out num))
-                    _calib[i].In.Value = num;
-                if (!_calib[i].Out.Parse(tokens[idx + 1]) && _getVar != null && _getVar(tokens[idx + 1], out num))
-                    _calib[i].Out.Value = num;
-                idx += 2;
+                if (!_calib[i].In.Parse(tokens[tokenIndex]) && _getVar != null && _getVar(tokens[tokenIndex], out variableValue))
+                    _calib[i].In.Value = variableValue;
+                if (!_calib[i].Out.Parse(tokens[tokenIndex + 1]) && _getVar != null && _getVar(tokens[tokenIndex + 1], out variableValue))
+                    _calib[i].Out.Value = variableValue;
+                tokenIndex += 2;
             }
 
-            if (idx < max_idx_loc)
+            if (tokenIndex < tokenCount)
             {
-                if (!int.TryParse(tokens[idx], NumberStyles.Integer, CultureInfo.InvariantCulture, out _factorA) ||
-                    !int.TryParse(tokens[idx + 1], NumberStyles.Integer, CultureInfo.InvariantCulture, out _factorB))
+                if (!int.TryParse(tokens[tokenIndex], NumberStyles.Integer, CultureInfo.InvariantCulture, out _factorA) ||
+                    !int.TryParse(tokens[tokenIndex + 1], NumberStyles.Integer, CultureInfo.InvariantCulture, out _factorB))
                 {
                     return false;
                 }
@@ -1128,16 +1128,16 @@ namespace ValviDor.Framework.DataPro
 
             for (int i = 0; i < _calib.Length - 1; i++)
             {
-                LinearEquation l = new LinearEquation(_calib[i].In.Value, _calib[i].Out.Value, _calib[i + 1].In.Value, _calib[i + 1].Out.Value);
+                LinearEquation segment = new LinearEquation(_calib[i].In.Value, _calib[i].Out.Value, _calib[i + 1].In.Value, _calib[i + 1].Out.Value);
 
                 // Linear extrapolation is used below the first point and above the last segment's
                 // start. Points must be ascending, and a single point throws, because the loop has
                 // no segments.
                 if ((i == 0 && value < _calib[i].In.Value)
                     || (i == _calib.GetUpperBound(0) - 1 && value > _calib[i].In.Value)
-                    || l.InRange(value))
+                    || segment.InRange(value))
                 {
-                    return l.GetY(value);
+                    return segment.GetY(value);
                 }
             }
             throw new Exception();
@@ -1150,13 +1150,13 @@ namespace ValviDor.Framework.DataPro
 
             for (int i = 0; i < _calib.Length - 1; i++)
             {
-                LinearEquation l = new LinearEquation(_calib[i].In.Value, _calib[i].Out.Value, _calib[i + 1].In.Value, _calib[i + 1].Out.Value);
+                LinearEquation segment = new LinearEquation(_calib[i].In.Value, _calib[i].Out.Value, _calib[i + 1].In.Value, _calib[i + 1].Out.Value);
 
                 if ((i == 0 && value < _calib[i].Out.Value)
                     || (i == _calib.GetUpperBound(0) - 1 && value > _calib[i].Out.Value)
-                    || l.OutRange(value))
+                    || segment.OutRange(value))
                 {
-                    return l.GetX(value);
+                    return segment.GetX(value);
                 }
             }
             throw new Exception();
@@ -1301,10 +1301,10 @@ namespace ValviDor.Framework.DataPro
             {
                 s += String.Format(CultureInfo.InvariantCulture,
                     " {0}", _calib.Length);
-                foreach (var v in _calib)
+                foreach (var point in _calib)
                 {
                     s += String.Format(CultureInfo.InvariantCulture,
-                        " {0}", v);
+                        " {0}", point);
                 }
             }
 
@@ -1391,8 +1391,8 @@ namespace ValviDor.Framework.DataPro
         /// </summary>
         private void RescaleWheelSpeed(UnitType ut)
         {
-            UnitType cut = GetWheelCircumferenceUnits();
-            if (cut == UnitType.Millimeters)
+            UnitType circumferenceUnits = GetWheelCircumferenceUnits();
+            if (circumferenceUnits == UnitType.Millimeters)
             {
                 switch (ut)
                 {
@@ -1428,7 +1428,7 @@ namespace ValviDor.Framework.DataPro
                         throw new Exception("Rescale not supported");
                 }
             }
-            else if (cut == UnitType.Inches)
+            else if (circumferenceUnits == UnitType.Inches)
             {
                 switch (ut)
                 {
