@@ -621,12 +621,12 @@ namespace ValviDor.Framework.DataPro
 		public byte GetBitMaskStartBit(BitMaskItem bmItem, bool relative, byte startBit)
 		{
 			BitChannelItem bitItem = bmItem.Parent as BitChannelItem;
-			CanChannelItem item = this.GetBitCanChannel(bmItem);
+			CanChannelItem canChannel = this.GetBitCanChannel(bmItem);
 
 			if (relative)
-				return (BitAbsoluteToRelative(item, startBit));
+				return (BitAbsoluteToRelative(canChannel, startBit));
 
-			return (BitRelativeToAbsolute(item, bmItem));
+			return (BitRelativeToAbsolute(canChannel, bmItem));
 		}
 		/// <summary>
 		/// Depth-first search through nested lists such as multiplex groups; the first match by
@@ -679,9 +679,9 @@ namespace ValviDor.Framework.DataPro
 
 			// Motorola example: the channel starts at bit 12 (index 11) and the target is bit 14
 			// (index 9), giving a relative offset of 11 - 9 = 2.
-			int start_bit = Array.FindIndex<byte>(revBits, delegate(byte bits) { return (bits == ccItem.StartBit); });
-			int target_bit = Array.FindIndex<byte>(revBits, delegate(byte bits) { return (bits == startBit); });
-			return ((byte)(start_bit - target_bit));
+			int startIndex = Array.FindIndex<byte>(revBits, delegate(byte bits) { return (bits == ccItem.StartBit); });
+			int targetIndex = Array.FindIndex<byte>(revBits, delegate(byte bits) { return (bits == startBit); });
+			return ((byte)(startIndex - targetIndex));
 		}
 		/// <summary>
 		/// Bit numbers of a 64-bit CAN frame in Motorola order, walked from each byte's most

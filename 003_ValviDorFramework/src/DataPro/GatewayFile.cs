@@ -22,18 +22,18 @@ namespace ValviDor.Framework.DataPro
 		{
 			dFile.Add(new StatementItem("NEW_DEFINITION"));
 			dFile.Add(new SectionItem(SectionItem.SectionType.Channels));
-			SectionItem bc				  = null;
+			SectionItem section				  = null;
 			if (bitChannels) {
-				bc						  = new SectionItem(SectionItem.SectionType.BitChannels);
-				bc.Items.Hexadecimal	  = true;						// If a new channel is added
-				dFile.Add(bc);
+				section						  = new SectionItem(SectionItem.SectionType.BitChannels);
+				section.Items.Hexadecimal	  = true;						// If a new channel is added
+				dFile.Add(section);
 				dFile.Add(new StatementItem("DECIMAL"));
 			}
 			dFile.Add(new SectionItem(SectionItem.SectionType.Scalings));
 			dFile.Add(new SectionItem(SectionItem.SectionType.Inputs));
-			bc								= new SectionItem(SectionItem.SectionType.CanMessages);
-			bc.Items.Hexadecimal			= true;							// If a new channel is added
-			dFile.Add(bc);
+			section								= new SectionItem(SectionItem.SectionType.CanMessages);
+			section.Items.Hexadecimal			= true;							// If a new channel is added
+			dFile.Add(section);
 			dFile.Add(new StatementItem("DECIMAL"));
 			dFile.Add(new StatementItem("DONE"));
 		}
@@ -489,16 +489,16 @@ namespace ValviDor.Framework.DataPro
 
 		private string StripCANID(string comment, CanMessageItem msgItem)
 		{
-			string str;
+			string hexID;
 
 			if (msgItem.Extended)
-				str					= string.Format("{0:X8}", msgItem.ID);
+				hexID					= string.Format("{0:X8}", msgItem.ID);
 			else
-				str					= string.Format("{0:X3}", msgItem.ID);
+				hexID					= string.Format("{0:X3}", msgItem.ID);
 
-			return comment.Replace("(" + str + " H)", "").Replace("(" + str + "H)", "").Replace("(" + str + " h)", "").Replace("(" + str + "h)", "")
-				.Replace( str + " H", "").Replace( str + " h", "").Replace( str + "H", "").Replace( str + "h", "")
-				.Replace("0x" + str, "").Replace(str, "").Trim();
+			return comment.Replace("(" + hexID + " H)", "").Replace("(" + hexID + "H)", "").Replace("(" + hexID + " h)", "").Replace("(" + hexID + "h)", "")
+				.Replace( hexID + " H", "").Replace( hexID + " h", "").Replace( hexID + "H", "").Replace( hexID + "h", "")
+				.Replace("0x" + hexID, "").Replace(hexID, "").Trim();
 		}
 
 		/// <summary>
@@ -891,26 +891,26 @@ namespace ValviDor.Framework.DataPro
             // The attribute comment has fields separated by '#': complex flag, input sign type,
             // gradient and intercept. Empty fields are dropped, so field positions shift when one
             // is empty.
-            string[] A                      = scaling.Comment.Replace(ScalingAttribute._symbol, "").Split(new char[] { '#' }, System.StringSplitOptions.RemoveEmptyEntries);
-            int v                           = 0;
-            if (A.Length > 0 && Int32.TryParse(A[0], out v)) {
-                scaling.Complex             = (v != 0);
+            string[] fields                      = scaling.Comment.Replace(ScalingAttribute._symbol, "").Split(new char[] { '#' }, System.StringSplitOptions.RemoveEmptyEntries);
+            int complexFlag                           = 0;
+            if (fields.Length > 0 && Int32.TryParse(fields[0], out complexFlag)) {
+                scaling.Complex             = (complexFlag != 0);
             }
 
             int iSign                       = 0;
             // Only sign types 0 to 2 are accepted. Any other value keeps the current
             // InputSignType.
-            if (A.Length > 1 && Int32.TryParse(A[1], out iSign) && iSign >= 0 && iSign <= 2) {
+            if (fields.Length > 1 && Int32.TryParse(fields[1], out iSign) && iSign >= 0 && iSign <= 2) {
                 scaling.InputSignType       = (ScalingItem.SignType)iSign;
             }
 
-            double G                        = 0;
-            double I                        = 0;
+            double gradient                        = 0;
+            double intercept                        = 0;
             // Gradient and intercept are read only for non-complex scalings, and only when both
             // fields parse.
-            if (!scaling.Complex && A.Length > 3 && Double.TryParse(A[2], out G) && Double.TryParse(A[3], out I)) {
-                scaling.Gradient            = G;
-                scaling.Intercept           = I;
+            if (!scaling.Complex && fields.Length > 3 && Double.TryParse(fields[2], out gradient) && Double.TryParse(fields[3], out intercept)) {
+                scaling.Gradient            = gradient;
+                scaling.Intercept           = intercept;
             }
 
 			scaling.UseAttributes			= true;
