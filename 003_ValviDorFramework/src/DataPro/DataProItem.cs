@@ -107,10 +107,10 @@ namespace ValviDor.Framework.DataPro {
 		}
 
 		public override bool Parse(string s) {
-			int v = 0;
+			int value = 0;
 			if(!base.Parse(s)) return false;
-			if((tokens.Length < 3) || (!int.TryParse(tokens[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out v))) return false;
-			Value = v;
+			if((tokens.Length < 3) || (!int.TryParse(tokens[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out value))) return false;
+			Value = value;
 			return true;
 		}
 
@@ -285,10 +285,10 @@ namespace ValviDor.Framework.DataPro {
 		}
 
 		public override bool Parse(string s) {
-			ushort v = 0;
+			ushort interval = 0;
 			if(!base.Parse(s)) return false;
-			if((tokens.Length < 3) || (!ushort.TryParse(tokens[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out v))) return false;
-			Interval = v;
+			if((tokens.Length < 3) || (!ushort.TryParse(tokens[2], NumberStyles.Integer, CultureInfo.InvariantCulture, out interval))) return false;
+			Interval = interval;
 			return true;
 		}
 
@@ -568,20 +568,20 @@ namespace ValviDor.Framework.DataPro {
 		}
 
 		public override bool Parse(string s) {
-			string temp;
-			uint u = 0;
+			string idText;
+			uint id = 0;
 			if(!base.Parse(s)) return false;
 			if(tokens.Length < 2) return false;
 			// CAN_MSGXTD is keyword index 1. Extended IDs may carry a comma, which is removed
 			// before the hex parse; ToString writes that comma back after the ID.
 			Extended = (_keywordIndex == CAN_MSGXTD);
-			temp = tokens[1];
+			idText = tokens[1];
 			if(Extended) {
-				temp = temp.Replace(",", "");
+				idText = idText.Replace(",", "");
 				Extended = true;
 			}
-			if(!uint.TryParse(temp, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out u)) return false;
-			ID = u;
+			if(!uint.TryParse(idText, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out id)) return false;
+			ID = id;
 			return true;
 		}
 

@@ -141,20 +141,20 @@ namespace ValviDor.Framework.IO
         }
         private void CRC_calcCrc8(ref UInt16 crc_calc, byte ch)
         {
-            bool flag = false;
+            bool topBitSet = false;
             byte mask = 0x80;
             for (byte index = 0; index < 8; ++index)
             {
                 if ((crc_calc & 0x8000) == 0x8000)
-                    flag = true;
+                    topBitSet = true;
                 else
-                    flag = false;
+                    topBitSet = false;
                 // Data bits are shifted in MSB first after the top bit is tested, then the
                 // polynomial is applied if that bit was set.
                 crc_calc <<= 1;
                 if ((ch & mask) == mask)
                     ++crc_calc;
-                if (flag)
+                if (topBitSet)
                     crc_calc ^= MSG_CCITT_CRC_POLY;
                 mask >>= 1;
             }

@@ -211,8 +211,8 @@ namespace ValviDor.Framework.UnitsOfMeasure
         /// </summary>
         public double Convert(UnitType to, double value)
         {
-            ConversionDelegate d = GetConversion(QuantityType);
-            return d(to, d(_unitType, value, true), false);
+            ConversionDelegate conversion = GetConversion(QuantityType);
+            return conversion(to, conversion(_unitType, value, true), false);
         }
 
         /// <summary>
