@@ -855,7 +855,7 @@ namespace ValviDor.Framework.DataPro {
 
 		public ulong DataBitMap {
 			get {
-				return (ulong)CanChannelItem.ConvertToUInt64(StartBit, BitCount, Format == ByteFormat.Motorola);
+				return CanChannelItem.ConvertToUInt64(StartBit, BitCount, Format == ByteFormat.Motorola);
 			}
 		}
 

@@ -258,7 +258,6 @@ namespace ValviDor.Framework.DataPro
 							if (BitChannelItem.IsStatement(statement))
 							{
 								item = new BitChannelItem();
-								SectionList bitMasks = item.Items;
 							}
 						}
 
@@ -284,7 +283,6 @@ namespace ValviDor.Framework.DataPro
 							else if (BitChannelItem.IsStatement(statement))
 							{
 								item = new BitChannelItem();
-								SectionList bitMasks = item.Items;
 								list = this.BitChannels;
 							}
 							else if (BitMaskItem.IsStatement(statement))
@@ -511,10 +509,8 @@ namespace ValviDor.Framework.DataPro
 			//update any variable calibrations from source "Out"
 			foreach (CalibPoint point in scaling._calib ?? new CalibPoint[0])
 			{
-				CalibPoint calibPoint = point;
-				CalibValue cv = calibPoint.Out;
-				if (cv.IsVariable())
-					this.SetVariable(calibPoint.Out.Variable, calibPoint.Out.Value);
+				if (point.Out.IsVariable())
+					this.SetVariable(point.Out.Variable, point.Out.Value);
 			}
 			return (scaling);
 		}
@@ -609,9 +605,7 @@ namespace ValviDor.Framework.DataPro
 		{
 			BitChannelItem bcItem = bmItem.Parent as BitChannelItem;
 
-			CanChannelItem cc = FindCanChannel(this.CanMessages, bcItem.Name);
-
-			return (cc);
+			return (FindCanChannel(this.CanMessages, bcItem.Name));
 		}
 		/// <summary>
 		/// Called back by BitMaskItem while parsing. With relative true, startBit is an absolute
@@ -620,7 +614,6 @@ namespace ValviDor.Framework.DataPro
 		/// </summary>
 		public byte GetBitMaskStartBit(BitMaskItem bmItem, bool relative, byte startBit)
 		{
-			BitChannelItem bitItem = bmItem.Parent as BitChannelItem;
 			CanChannelItem canChannel = this.GetBitCanChannel(bmItem);
 
 			if (relative)
