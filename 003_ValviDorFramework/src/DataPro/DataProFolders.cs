@@ -72,9 +72,9 @@ namespace ValviDor.Framework.DataPro
             if ((folder & DPFolder.AppData) == DPFolder.AppData)
                 path = Path.Combine(_AppData, Manufacturer);
 
-            // 0x4020 is compared on the directory bits alone, so any file bits do not affect
+            // Views is compared on the directory bits alone, so any file bits do not affect
             // choosing the Views subfolder.
-            if (GetDir(folder) == 0x4020)
+            if (GetDir(folder) == (ulong)DPFolder.Views)
                 path = Path.Combine(path, @"DataPro\Views");
 
             // The folder is created before the trailing separator is added, so CreateDirectory

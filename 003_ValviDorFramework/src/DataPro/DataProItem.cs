@@ -589,7 +589,7 @@ namespace ValviDor.Framework.DataPro {
 			string result = "";
 			// Extended IDs are written as 8 hex digits and standard ones as 3, whatever the value.
 			if(Extended) result = string.Format(CultureInfo.InvariantCulture,
-				   "{0} {1:X8}, {2}", _keywords[1], ID, Comment);
+				   "{0} {1:X8}, {2}", _keywords[CAN_MSGXTD], ID, Comment);
 			else result = string.Format(CultureInfo.InvariantCulture,
 				   "{0} {1:X3} {2}", _keywords[0], ID, Comment);
 			return result.Trim();

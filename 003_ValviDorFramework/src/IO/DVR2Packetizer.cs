@@ -116,7 +116,7 @@ namespace ValviDor.Framework.IO
                         Msg.Command = Buffer[j++];
                         // Status is reduced to 0 for the success byte and 1, STATUS_FAILED, for
                         // any other value.
-                        Msg.Status = Buffer[j++] == SUCCESS ? (UInt16)0 : (UInt16)1;
+                        Msg.Status = Buffer[j++] == SUCCESS ? ErrorCodes.STATUS_OK : ErrorCodes.STATUS_FAILED;
                         Msg.Data = null;
                         if (len > 0)
                         {
