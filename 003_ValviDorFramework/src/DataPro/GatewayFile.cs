@@ -403,10 +403,10 @@ namespace ValviDor.Framework.DataPro
 			// Add comments to target def file
 			if (!noComments) {
 				string[] header					= GetHeader();
-				foreach (string str in header) {
+				foreach (string line in header) {
 					// The header comments are rebuilt from the current file, because gwFile is a
 					// new definition file written in place of this one.
-					gwFile.Add(new CommentItem("\\ " + str));
+					gwFile.Add(new CommentItem("\\ " + line));
 				}
 				gwFile.Add(new BlankItem());
 			}

@@ -997,10 +997,10 @@ namespace ValviDor.Framework.DataPro
             Match m = r.Match(scalingName);
 
             _cname = m.Groups["cname"].Value;
-            string s = m.Groups["factor"].Value.Trim();
+            string factorText = m.Groups["factor"].Value.Trim();
             // A missing or unparsable factor falls back to 1. The regex makes the factor optional,
             // and it may be given as, for example, "0.01" or ".1".
-            if (string.IsNullOrEmpty(s) || !Double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out _factor))
+            if (string.IsNullOrEmpty(factorText) || !Double.TryParse(factorText, NumberStyles.Float, CultureInfo.InvariantCulture, out _factor))
                 _factor = 1;
             _units = new Units(m.Groups["units"].Value);
         }
