@@ -22,17 +22,17 @@ namespace ValviDor.Framework.DataPro
 		{
 			dFile.Add(new StatementItem("NEW_DEFINITION"));
 			dFile.Add(new SectionItem(SectionItem.SectionType.Channels));
-			SectionItem section				  = null;
+			SectionItem section			  = null;
 			if (bitChannels) {
-				section						  = new SectionItem(SectionItem.SectionType.BitChannels);
-				section.Items.Hexadecimal	  = true;						// If a new channel is added
+				section					  = new SectionItem(SectionItem.SectionType.BitChannels);
+				section.Items.Hexadecimal = true;						// If a new channel is added
 				dFile.Add(section);
 				dFile.Add(new StatementItem("DECIMAL"));
 			}
 			dFile.Add(new SectionItem(SectionItem.SectionType.Scalings));
 			dFile.Add(new SectionItem(SectionItem.SectionType.Inputs));
-			section								= new SectionItem(SectionItem.SectionType.CanMessages);
-			section.Items.Hexadecimal			= true;							// If a new channel is added
+			section							= new SectionItem(SectionItem.SectionType.CanMessages);
+			section.Items.Hexadecimal		= true;							// If a new channel is added
 			dFile.Add(section);
 			dFile.Add(new StatementItem("DECIMAL"));
 			dFile.Add(new StatementItem("DONE"));
@@ -891,8 +891,8 @@ namespace ValviDor.Framework.DataPro
             // The attribute comment has fields separated by '#': complex flag, input sign type,
             // gradient and intercept. Empty fields are dropped, so field positions shift when one
             // is empty.
-            string[] fields                      = scaling.Comment.Replace(ScalingAttribute._symbol, "").Split(new char[] { '#' }, System.StringSplitOptions.RemoveEmptyEntries);
-            int complexFlag                           = 0;
+            string[] fields                 = scaling.Comment.Replace(ScalingAttribute._symbol, "").Split(new char[] { '#' }, System.StringSplitOptions.RemoveEmptyEntries);
+            int complexFlag                 = 0;
             if (fields.Length > 0 && Int32.TryParse(fields[0], out complexFlag)) {
                 scaling.Complex             = (complexFlag != 0);
             }
@@ -904,8 +904,8 @@ namespace ValviDor.Framework.DataPro
                 scaling.InputSignType       = (ScalingItem.SignType)iSign;
             }
 
-            double gradient                        = 0;
-            double intercept                        = 0;
+            double gradient                 = 0;
+            double intercept                = 0;
             // Gradient and intercept are read only for non-complex scalings, and only when both
             // fields parse.
             if (!scaling.Complex && fields.Length > 3 && Double.TryParse(fields[2], out gradient) && Double.TryParse(fields[3], out intercept)) {
