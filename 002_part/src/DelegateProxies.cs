@@ -49,6 +49,6 @@ internal unsafe partial struct CLCDWarningLEDDesigner
 
         internal void OnOKClick(object sender, EventArgs e) => Module1.WarningLEDDesignerOnOKClick(m_p_native_target, sender, e);
 
-        internal void OnCancelClick(object sender, EventArgs e) => Module1.clh(m_p_native_target, sender, e);
+        internal void OnCancelClick(object sender, EventArgs e) => Module1.WarningLEDDesignerOnCancelClick(m_p_native_target, sender, e);
     }
 }

@@ -13,7 +13,7 @@ using System.Windows.Forms;
 #pragma warning disable
 internal partial class Module1
 {
-    internal unsafe static Color clb(CLCDWarningLEDDesigner* pThis, uint crColor)
+    internal unsafe static Color WarningLEDDesignerToColor(CLCDWarningLEDDesigner* pThis, uint crColor)
     {
         // Win32 COLORREF values are compared by ARGB, so a color read from a COLORREF never equals
         // the named Fuchsia/Aqua entries. It is mapped to Magenta or Cyan instead, which share the
@@ -33,7 +33,7 @@ internal partial class Module1
         return color;
     }
 
-    internal unsafe static AFX_MSGMAP* cld(CLCDWarningLEDDesigner* pThis)
+    internal unsafe static AFX_MSGMAP* GetWarningLEDDesignerMessageMap(CLCDWarningLEDDesigner* pThis)
     {
         return cle();
     }
@@ -43,40 +43,40 @@ internal partial class Module1
     /// buttons are wired. The shared delegate proxy is created lazily, only while its GCHandle
     /// target is null.
     /// </summary>
-    internal unsafe static int clf(CLCDWarningLEDDesigner* pThis)
+    internal unsafe static int WarningLEDDesignerOnInitDialog(CLCDWarningLEDDesigner* pThis)
     {
         cls((Microsoft.VisualC.MFC.fd*)pThis);
         dcn((CWnd*)pThis, 0);
         ValviDor.Windows.Forms.LCDDash.WarningLightDesigner warningLightDesigner =
-            cly((fc*)((nint)pThis + 264));
+            GetWarningLightDesigner((fc*)((nint)pThis + 264));
         fb* proxyHandle = (fb*)((nint)pThis + 276);
         // Both handlers use one proxy object held in the GCHandle at offset 276. The null check
         // runs before each use, so the proxy is created once and reused.
-        if (clp(proxyHandle) == null)
+        if (GetWarningLEDProxy(proxyHandle) == null)
         {
-            clo(proxyHandle, new CLCDWarningLEDDesigner.delegate_proxy_type(pThis));
+            SetWarningLEDProxy(proxyHandle, new CLCDWarningLEDDesigner.delegate_proxy_type(pThis));
         }
-        CLCDWarningLEDDesigner.delegate_proxy_type okProxy = clp(proxyHandle);
+        CLCDWarningLEDDesigner.delegate_proxy_type okProxy = GetWarningLEDProxy(proxyHandle);
         warningLightDesigner.uxOK.Click += new EventHandler(okProxy.OnOKClick);
-        if (clp(proxyHandle) == null)
+        if (GetWarningLEDProxy(proxyHandle) == null)
         {
-            clo(proxyHandle, new CLCDWarningLEDDesigner.delegate_proxy_type(pThis));
+            SetWarningLEDProxy(proxyHandle, new CLCDWarningLEDDesigner.delegate_proxy_type(pThis));
         }
-        CLCDWarningLEDDesigner.delegate_proxy_type cancelProxy = clp(proxyHandle);
+        CLCDWarningLEDDesigner.delegate_proxy_type cancelProxy = GetWarningLEDProxy(proxyHandle);
         warningLightDesigner.uxCancel.Click += new EventHandler(cancelProxy.OnCancelClick);
         // Returning 1 follows the OnInitDialog convention of letting the framework set the default
         // focus.
         return 1;
     }
 
-    internal unsafe static void clh(CLCDWarningLEDDesigner* pThis, object sender, EventArgs e)
+    internal unsafe static void WarningLEDDesignerOnCancelClick(CLCDWarningLEDDesigner* pThis, object sender, EventArgs e)
     {
         dez((CDialog*)pThis);
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void clj(fc* pSrc)
+    internal unsafe static void FreeWarningLightDesignerHandle(fc* pSrc)
     {
         // Frees the GCHandle stored in the slot and zeroes the slot. Calling this twice on the
         // same slot would free a zero handle, so each slot must be freed at most once.
@@ -88,7 +88,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecuritySafeCritical]
-    internal unsafe static fb* clm(fb* pDest)
+    internal unsafe static fb* InitWarningLEDProxyHandle(fb* pDest)
     {
         // Allocates an empty handle with a null target. The slot owns this handle until the
         // matching free routine releases it.
@@ -99,7 +99,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void cln(fb* pSrc)
+    internal unsafe static void FreeWarningLEDProxyHandle(fb* pSrc)
     {
         IntPtr ptr = new IntPtr(*(void**)(pSrc));
         GCHandle handle = (GCHandle)ptr;
@@ -109,7 +109,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static fb* clo(fb* pDest, CLCDWarningLEDDesigner.delegate_proxy_type t)
+    internal unsafe static fb* SetWarningLEDProxy(fb* pDest, CLCDWarningLEDDesigner.delegate_proxy_type t)
     {
         // Only replaces the handle's target. The slot must already hold an allocated handle from
         // the allocation routine.
@@ -120,7 +120,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static CLCDWarningLEDDesigner.delegate_proxy_type clp(fb* pSrc)
+    internal unsafe static CLCDWarningLEDDesigner.delegate_proxy_type GetWarningLEDProxy(fb* pSrc)
     {
         IntPtr ptr = new IntPtr(*(void**)(pSrc));
         GCHandle handle = (GCHandle)ptr;
@@ -128,21 +128,21 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static CLCDWarningLEDDesigner.delegate_proxy_type clq(fb* pDest)
+    internal unsafe static CLCDWarningLEDDesigner.delegate_proxy_type GetWarningLEDProxyTarget(fb* pDest)
     {
         IntPtr ptr = new IntPtr(*(void**)(pDest));
         GCHandle handle = (GCHandle)ptr;
         return (CLCDWarningLEDDesigner.delegate_proxy_type)handle.Target;
     }
 
-    internal unsafe static AFX_MSGMAP* clu(Microsoft.VisualC.MFC.fd* pThis)
+    internal unsafe static AFX_MSGMAP* GetWarningLEDDesignerBaseMessageMap(Microsoft.VisualC.MFC.fd* pThis)
     {
         return clt();
     }
 
     [DebuggerStepThrough]
     [SecuritySafeCritical]
-    internal unsafe static fc* clw(fc* pDest)
+    internal unsafe static fc* InitWarningLightDesignerHandle(fc* pDest)
     {
         IntPtr value = (IntPtr)GCHandle.Alloc(null);
         *(void**)pDest = value.ToPointer();
@@ -151,7 +151,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static fc* clx(fc* pDest, ValviDor.Windows.Forms.LCDDash.WarningLightDesigner t)
+    internal unsafe static fc* SetWarningLightDesigner(fc* pDest, ValviDor.Windows.Forms.LCDDash.WarningLightDesigner t)
     {
         IntPtr ptr = new IntPtr(*(void**)(pDest));
         GCHandle handle = (GCHandle)ptr;
@@ -160,14 +160,14 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static ValviDor.Windows.Forms.LCDDash.WarningLightDesigner cly(fc* pSrc)
+    internal unsafe static ValviDor.Windows.Forms.LCDDash.WarningLightDesigner GetWarningLightDesigner(fc* pSrc)
     {
         IntPtr ptr = new IntPtr(*(void**)(pSrc));
         GCHandle handle = (GCHandle)ptr;
         return (ValviDor.Windows.Forms.LCDDash.WarningLightDesigner)handle.Target;
     }
 
-    internal unsafe static void cmd(void* _S1, uint _S1max, void* _S2, uint _N)
+    internal unsafe static void CheckedMemcpy(void* _S1, uint _S1max, void* _S2, uint _N)
     {
         // memcpy_s result codes: 0 is success, 80 (STRUNCATE) is also accepted, 12 (ENOMEM) raises
         // a memory exception, and 22/34 (EINVAL/ERANGE) or any other code raise an
@@ -192,7 +192,7 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static _bstr_t* cml(_bstr_t* e, sbyte* s)
+    internal unsafe static _bstr_t* ConstructBstr(_bstr_t* e, sbyte* s)
     {
         // Builds a 12-byte _bstr_t data block: the BSTR at +0, a cached narrow copy at +4
         // (starting null), and a reference count at +8 (starting at 1).
@@ -233,19 +233,19 @@ internal partial class Module1
         return e;
     }
 
-    internal unsafe static void cmm(_bstr_t* e)
+    internal unsafe static void FreeBstr(_bstr_t* e)
     {
         // Releases one reference and clears the holder, so releasing the same holder again does
         // nothing.
         uint num = (uint)(*(int*)e);
         if (num != 0u)
         {
-            cmn((_bstr_t.Data_t*)num);
+            ReleaseBstrData((_bstr_t.Data_t*)num);
             *(int*)e = 0;
         }
     }
 
-    internal unsafe static uint cmn(_bstr_t.Data_t* P0)
+    internal unsafe static uint ReleaseBstrData(_bstr_t.Data_t* P0)
     {
         // When the reference count reaches zero, the BSTR, the narrow copy and the block itself
         // are all freed. Nonzero counts leave the data shared.
@@ -267,7 +267,7 @@ internal partial class Module1
         return num;
     }
 
-    internal unsafe static ushort cmo(_com_error* e)
+    internal unsafe static ushort GetComErrorWCode(_com_error* e)
     {
         int hresult = *(int*)((nint)e + 4);
         int code;
@@ -284,7 +284,7 @@ internal partial class Module1
         return (ushort)code;
     }
 
-    internal unsafe static CObject* cne()
+    internal unsafe static CObject* CreateMainFrame()
     {
         // The 1940-byte size must match the frame's native layout. If the constructor throws, the
         // memory is released through the unwind delete.
@@ -314,22 +314,22 @@ internal partial class Module1
         return (CObject*)value;
     }
 
-    internal unsafe static CRuntimeClass* cnf()
+    internal unsafe static CRuntimeClass* GetMainFrameRuntimeClass()
     {
         return dhf();
     }
 
-    internal unsafe static AFX_MSGMAP* cni(CMainFrame* pThis)
+    internal unsafe static AFX_MSGMAP* GetMainFrameMessageMap(CMainFrame* pThis)
     {
         return cnj();
     }
 
-    internal unsafe static void cnm(CReBar* pThis)
+    internal unsafe static void DestroyReBar(CReBar* pThis)
     {
         dim((CControlBar*)pThis);
     }
 
-    internal unsafe static int cnq(CMainFrame* pThis, tagCREATESTRUCTA* cs)
+    internal unsafe static int MainFramePreCreateWindow(CMainFrame* pThis, tagCREATESTRUCTA* cs)
     {
         *(int*)((nint)cs + 32) = *(int*)((nint)cs + 32) & -262145;
         int num;
@@ -344,17 +344,17 @@ internal partial class Module1
         return num;
     }
 
-    internal unsafe static void cnu(ha* pThis)
+    internal unsafe static void DestroyNetChatWnd(ha* pThis)
     {
         din((CNetChatWnd*)pThis);
     }
 
-    internal unsafe static void cnv(hb* pThis)
+    internal unsafe static void DestroyColorEdit(hb* pThis)
     {
         dgw((CColorEdit*)pThis);
     }
 
-    internal unsafe static void cnz(CMainFrame* pThis, CCmdUI* pCmdUI)
+    internal unsafe static void MainFrameOnUpdateConnectionStatus(CMainFrame* pThis, CCmdUI* pCmdUI)
     {
         // The status-bar icon is reloaded only when the connection status changes. The value last
         // shown is cached in azk, so UI-update polling does not load an icon on every idle pass.
@@ -384,7 +384,7 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static void coj(CMainFrame* pThis)
+    internal unsafe static void MainFrameOnHelpIndex(CMainFrame* pThis)
     {
         CWinApp* app = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
         // Opens the application's help file with HtmlHelp command 2. The other help handler below
@@ -392,13 +392,13 @@ internal partial class Module1
         HtmlHelpA((HWND__*)(*(int*)((nint)pThis + 32)), (sbyte*)(*(int*)((nint)app + 104)), 2u, 0u);
     }
 
-    internal unsafe static void cok(CMainFrame* pThis)
+    internal unsafe static void MainFrameOnHelpContents(CMainFrame* pThis)
     {
         CWinApp* app = (CWinApp*)(*(int*)((nint)AfxGetModuleState() + 4));
         HtmlHelpA((HWND__*)(*(int*)((nint)pThis + 32)), (sbyte*)(*(int*)((nint)app + 104)), 1u, 0u);
     }
 
-    internal unsafe static uint coq(CMainFrame* pThis)
+    internal unsafe static uint MainFrameGetCheckedToolButton(CMainFrame* pThis)
     {
         CToolBar* toolBar = (CToolBar*)((nint)pThis + 868);
         CToolBarCtrl* pToolBarCtrl = (CToolBarCtrl*)toolBar;
@@ -420,7 +420,7 @@ internal partial class Module1
     /// A nonzero nID checks that button via TB_CHECKBUTTON (1026). An nID of 0 unchecks every
     /// button that is currently checked.
     /// </summary>
-    internal unsafe static void cor(CMainFrame* pThis, uint nID)
+    internal unsafe static void MainFrameCheckToolButton(CMainFrame* pThis, uint nID)
     {
         CToolBar* toolBar = (CToolBar*)((nint)pThis + 868);
         CToolBarCtrl* pToolBarCtrl = (CToolBarCtrl*)toolBar;
@@ -459,13 +459,13 @@ internal partial class Module1
     {
     }
 
-    internal unsafe static int cpa(CMainFrame* pThis, uint wParam, int lParam)
+    internal unsafe static int MainFrameOnUpdateMulticar(CMainFrame* pThis, uint wParam, int lParam)
     {
         dfo((HWND__*)(*(int*)((nint)pThis + 32)), (uint)(*(int*)__imp_uMsgUpdateMulticar), 0u, 1, 1, 0);
         return 0;
     }
 
-    internal unsafe static WDS.IClient* cpg(hd* e)
+    internal unsafe static WDS.IClient* GetClientPointer(hd* e)
     {
         uint num = (uint)(*(int*)e);
         // A null interface pointer raises E_POINTER before any dereference, so callers never
@@ -477,7 +477,7 @@ internal partial class Module1
         return (WDS.IClient*)num;
     }
 
-    internal unsafe static WDS.IApplication* cph(gz* e)
+    internal unsafe static WDS.IApplication* GetApplicationPointer(gz* e)
     {
         uint num = (uint)(*(int*)e);
         if (num == 0u)
@@ -487,7 +487,7 @@ internal partial class Module1
         return (WDS.IApplication*)num;
     }
 
-    internal unsafe static IErrorInfo* cpk(he* e)
+    internal unsafe static IErrorInfo* GetErrorInfoPointer(he* e)
     {
         uint num = (uint)(*(int*)e);
         if (num == 0u)
@@ -497,12 +497,12 @@ internal partial class Module1
         return (IErrorInfo*)num;
     }
 
-    internal unsafe static CRuntimeClass* cpp()
+    internal unsafe static CRuntimeClass* GetGatewayTabRuntimeClass()
     {
         return deo();
     }
 
-    internal unsafe static void cpv(CTabGateway* pThis, CDataExchange* pDX)
+    internal unsafe static void GatewayTabDoDataExchange(CTabGateway* pThis, CDataExchange* pDX)
     {
         deq((CTabDialog*)pThis, pDX);
         // The DDX calls are made in dialog-exchange order. The two edit strings are limited to 8
@@ -521,12 +521,12 @@ internal partial class Module1
         DDX_Control(pDX, 1711, (CWnd*)((nint)pThis + 1524));
     }
 
-    internal unsafe static AFX_MSGMAP* cpw(CTabGateway* pThis)
+    internal unsafe static AFX_MSGMAP* GetGatewayTabMessageMap(CTabGateway* pThis)
     {
         return cpx();
     }
 
-    internal unsafe static void cqb(CTabGateway* pThis, ATL.at* sModule)
+    internal unsafe static void GatewayTabOnModuleChanged(CTabGateway* pThis, ATL.at* sModule)
     {
         CSystem* system = (CSystem*)((nint)g_pSystem + 8);
         // The flag in the system object is consumed here. It is reset before the list at +148 is
@@ -539,7 +539,7 @@ internal partial class Module1
         djz((CTabDialog*)pThis, sModule);
     }
 
-    internal unsafe static int cqf(CTabGateway* pThis, uint wParam, int lParam)
+    internal unsafe static int GatewayTabOnModifiedMessage(CTabGateway* pThis, uint wParam, int lParam)
     {
         SetModified(1);
         return 0;
@@ -551,12 +551,12 @@ internal partial class Module1
         return 0;
     }
 
-    internal unsafe static void cqk(CTabGateway* pThis)
+    internal unsafe static void GatewayTabOnChange(CTabGateway* pThis)
     {
         SetModified(1);
     }
 
-    internal static void cqr()
+    internal static void ThrowLastWin32Error()
     {
         // Converts the last Win32 error into an HRESULT and throws it. A positive error becomes
         // 0x8007xxxx (HRESULT_FROM_WIN32); for example, 5 becomes 0x80070005. Zero or negative
@@ -574,17 +574,17 @@ internal partial class Module1
         bxp((int)hresult);
     }
 
-    internal unsafe static void cqx(void* in_pVoid)
+    internal unsafe static void GdiplusFree(void* in_pVoid)
     {
         GdipFree(in_pVoid);
     }
 
-    internal unsafe static void cqz(Gdiplus.Graphics* e)
+    internal unsafe static void DeleteGraphics(Gdiplus.Graphics* e)
     {
         GdipDeleteGraphics(*(void**)e);
     }
 
-    internal unsafe static Gdiplus.Status cra(Gdiplus.Graphics* e, Gdiplus.Image* image, int x, int y)
+    internal unsafe static Gdiplus.Status DrawImage(Gdiplus.Graphics* e, Gdiplus.Image* image, int x, int y)
     {
         Gdiplus.GpImage* nativeImage;
         if (image != null)
@@ -616,7 +616,7 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static Gdiplus.Status cre(Gdiplus.Image* e, Gdiplus.ColorPalette* palette, int size)
+    internal unsafe static Gdiplus.Status GetImagePalette(Gdiplus.Image* e, Gdiplus.ColorPalette* palette, int size)
     {
         Gdiplus.Status status = GdipGetImagePalette(*(void**)((nint)e + 4),
             palette, size);
@@ -636,7 +636,7 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static Gdiplus.Status cri(Gdiplus.Bitmap* e, Gdiplus.Rect* rect, uint flags, int format,
+    internal unsafe static Gdiplus.Status LockBitmapBits(Gdiplus.Bitmap* e, Gdiplus.Rect* rect, uint flags, int format,
         Gdiplus.BitmapData* lockedBitmapData)
     {
         Gdiplus.Status status = GdipBitmapLockBits(*(uint*)((nint)e + 4), rect,
@@ -657,7 +657,7 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static HDC__* crj(ATL.CImage.CDCCache* e)
+    internal unsafe static HDC__* GetCachedDC(ATL.CImage.CDCCache* e)
     {
         ATL.CImage.CDCCache* slot = e;
         int num = 0;
@@ -676,7 +676,7 @@ internal partial class Module1
         return CreateCompatibleDC(null);
     }
 
-    internal unsafe static void cro(ATL.CImage* e)
+    internal unsafe static void DestroyImage(ATL.CImage* e)
     {
         // All cached bitmap fields are reset before DeleteObject. The pitch fields at +32/+36 are
         // reset to -1, which leaves the object in its empty state.
@@ -700,32 +700,32 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static void* crp(ATL.CImage* e)
+    internal unsafe static void* GetImageBits(ATL.CImage* e)
     {
         return (void*)(*(void**)((nint)e + 8));
     }
 
-    internal unsafe static int crq(ATL.CImage* e)
+    internal unsafe static int GetImageHeight(ATL.CImage* e)
     {
         return *(int*)((nint)e + 16);
     }
 
-    internal unsafe static int crr(ATL.CImage* e)
+    internal unsafe static int GetImagePitch(ATL.CImage* e)
     {
         return *(int*)((nint)e + 20);
     }
 
-    internal unsafe static int crs(ATL.CImage* e)
+    internal unsafe static int GetImageWidth(ATL.CImage* e)
     {
         return *(int*)((nint)e + 12);
     }
 
-    internal unsafe static CRuntimeClass* csd()
+    internal unsafe static CRuntimeClass* GetLCDisplayTabRuntimeClass()
     {
         return dcr();
     }
 
-    internal unsafe static void csi(CTabLCDisplay* pThis, CDataExchange* pDX)
+    internal unsafe static void LCDisplayTabDoDataExchange(CTabLCDisplay* pThis, CDataExchange* pDX)
     {
         deq((CTabDialog*)pThis, pDX);
         DDX_Control(pDX, 1066, (CWnd*)((nint)pThis + 272));
@@ -756,12 +756,12 @@ internal partial class Module1
         DDX_Check(pDX, 1750, (int*)((nint)pThis + 1728));
     }
 
-    internal unsafe static AFX_MSGMAP* csj(CTabLCDisplay* pThis)
+    internal unsafe static AFX_MSGMAP* GetLCDisplayTabMessageMap(CTabLCDisplay* pThis)
     {
         return csk();
     }
 
-    internal unsafe static void csl(CTabLCDisplay* pThis, uint nSBCode, uint nPos, CScrollBar* pScrollBar)
+    internal unsafe static void LCDisplayTabOnScroll(CTabLCDisplay* pThis, uint nSBCode, uint nPos, CScrollBar* pScrollBar)
     {
         if (pScrollBar != null)
         {
@@ -772,12 +772,12 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static void csq(ez* pThis)
+    internal unsafe static void DestroyTypedArray(ez* pThis)
     {
         dba((CObArray*)pThis);
     }
 
-    internal unsafe static int css(CTabLCDisplay* pThis)
+    internal unsafe static int LCDisplayTabAddItem(CTabLCDisplay* pThis)
     {
         // 4100 is LVM_GETITEMCOUNT. The new item is inserted at the end and then selected.
         int num = SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0);
@@ -787,7 +787,7 @@ internal partial class Module1
         return num2;
     }
 
-    internal unsafe static void csu(CTabLCDisplay* pThis)
+    internal unsafe static void LCDisplayTabUpdateControls(CTabLCDisplay* pThis)
     {
         // 4146 is LVM_GETSELECTEDCOUNT. The first control is enabled only when exactly one item is
         // selected. The next three need at least one item and a selection.
@@ -819,14 +819,14 @@ internal partial class Module1
         dao(dam((CWnd*)pThis, 1751), num6);
     }
 
-    internal unsafe static void csy(CTabLCDisplay* pThis, tagNMHDR* pNMHDR, int* pResult)
+    internal unsafe static void LCDisplayTabOnItemChanged(CTabLCDisplay* pThis, tagNMHDR* pNMHDR, int* pResult)
     {
-        csu(pThis);
+        LCDisplayTabUpdateControls(pThis);
         csx(pThis);
         *pResult = 0;
     }
 
-    internal unsafe static void csz(CTabLCDisplay* pThis, tagNMHDR* pNMHDR, int* pResult)
+    internal unsafe static void LCDisplayTabOnItemActivate(CTabLCDisplay* pThis, tagNMHDR* pNMHDR, int* pResult)
     {
         // The item index in the notification is -1 when no item was hit, so that case is skipped.
         if (*(int*)((nint)pNMHDR + 12) > -1)
@@ -838,11 +838,11 @@ internal partial class Module1
 
     internal unsafe static void ctd(CTabLCDisplay* pThis)
     {
-        csu(pThis);
+        LCDisplayTabUpdateControls(pThis);
         SetModified(1);
     }
 
-    internal unsafe static void ctf(CTabLCDisplay* pThis)
+    internal unsafe static void LCDisplayTabOnCheckChanged(CTabLCDisplay* pThis)
     {
         int check = (int)daq((CWnd*)pThis, 1188);
         // If the box is checked but the system check with this window fails, the box is unchecked
@@ -858,11 +858,11 @@ internal partial class Module1
 
     internal unsafe static void ctj(CTabLCDisplay* pThis)
     {
-        csu(pThis);
+        LCDisplayTabUpdateControls(pThis);
         SetModified(1);
     }
 
-    internal unsafe static void* ctk(ATL._ATL_SAFE_ALLOCA_IMPL.au* _this,
+    internal unsafe static void* AllocateSafeBuffer(ATL._ATL_SAFE_ALLOCA_IMPL.au* _this,
         uint nRequestedSize)
     {
         uint num = 0u;
@@ -887,7 +887,7 @@ internal partial class Module1
         return (void*)((nint)ptr + 8);
     }
 
-    internal unsafe static void ctm(ATL.ay* e)
+    internal unsafe static void DestroyA2WBuffer(ATL.ay* e)
     {
         char* buffer = *(char**)e;
         // Only heap buffers are freed. The inline buffer at +4 is part of the object.
@@ -899,7 +899,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static fu* ctp(fu* pDest, ValviDor.Windows.Forms.LCDDash.Template t)
+    internal unsafe static fu* SetTemplate(fu* pDest, ValviDor.Windows.Forms.LCDDash.Template t)
     {
         IntPtr ptr = new IntPtr(*(void**)(pDest));
         GCHandle handle = (GCHandle)ptr;
@@ -909,7 +909,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void ctq(hs* pSrc)
+    internal unsafe static void FreeScreenWrapperHandle(hs* pSrc)
     {
         IntPtr ptr = new IntPtr(*(void**)(pSrc));
         GCHandle handle = (GCHandle)ptr;
@@ -918,14 +918,14 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal unsafe static LCDScreen.CLCDScreenWrapper ctr(hs* pSrc)
+    internal unsafe static LCDScreen.CLCDScreenWrapper GetScreenWrapper(hs* pSrc)
     {
         IntPtr ptr = new IntPtr(*(void**)pSrc);
         GCHandle handle = (GCHandle)ptr;
         return (LCDScreen.CLCDScreenWrapper)handle.Target;
     }
 
-    internal unsafe static void cts(ATL.ay* pStringOut, sbyte* psz, uint nCodePage)
+    internal unsafe static void InitA2WBuffer(ATL.ay* pStringOut, sbyte* psz, uint nCodePage)
     {
         // A null source gives a null output without allocating anything.
         if (psz == null)
@@ -935,7 +935,7 @@ internal partial class Module1
         }
         // The length includes the terminator, so the converted string is null-terminated.
         int num = lstrlenA(psz) + 1;
-        ctv((char**)pStringOut, num, (char*)((nint)pStringOut + 4), 128);
+        AtlConvAllocMemory((char**)pStringOut, num, (char*)((nint)pStringOut + 4), 128);
         if (MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)pStringOut, num) == 0)
         {
             // On ERROR_INSUFFICIENT_BUFFER (122) the required size is queried and the conversion
@@ -943,18 +943,18 @@ internal partial class Module1
             if (GetLastError() == 122u)
             {
                 int num2 = MultiByteToWideChar(nCodePage, 0u, psz, num, null, 0);
-                ctv((char**)pStringOut, num2, (char*)((nint)pStringOut + 4), 128);
+                AtlConvAllocMemory((char**)pStringOut, num2, (char*)((nint)pStringOut + 4), 128);
                 if (MultiByteToWideChar(nCodePage, 0u, psz, num,
                     *(char**)pStringOut, num2) != 0)
                 {
                     return;
                 }
             }
-            cqr();
+            ThrowLastWin32Error();
         }
     }
 
-    internal unsafe static int ctu(uint* ptResult, uint tLeft, uint tRight)
+    internal unsafe static int AtlAdd(uint* ptResult, uint tLeft, uint tRight)
     {
         // Returns the arithmetic-overflow HRESULT without writing the result if the sum would
         // wrap. Returns 0 on success.
@@ -966,7 +966,7 @@ internal partial class Module1
         return 0;
     }
 
-    internal unsafe static void ctv(char** ppBuff, int nLength, char* pszFixedBuffer, int nFixedBufferLength)
+    internal unsafe static void AtlConvAllocMemory(char** ppBuff, int nLength, char* pszFixedBuffer, int nFixedBufferLength)
     {
         if (ppBuff == null)
         {
@@ -1015,42 +1015,42 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static CRuntimeClass* ctz()
+    internal unsafe static CRuntimeClass* GetTemplateSelectorFormRuntimeClass()
     {
         return dcr();
     }
 
-    internal unsafe static void cue(Microsoft.VisualC.MFC.hw* pThis)
+    internal unsafe static void DestroyFormWindow(Microsoft.VisualC.MFC.hw* pThis)
     {
         dcp((CWnd*)pThis);
     }
 
-    internal unsafe static void cug(CTemplateSelectorForm* e, CDataExchange* pDX)
+    internal unsafe static void TemplateSelectorFormDoDataExchange(CTemplateSelectorForm* e, CDataExchange* pDX)
     {
     }
 
-    internal unsafe static AFX_MSGMAP* cuh(CTemplateSelectorForm* e)
+    internal unsafe static AFX_MSGMAP* GetTemplateSelectorFormMessageMap(CTemplateSelectorForm* e)
     {
         return cui();
     }
 
-    internal unsafe static void cuk(CTemplateSelectorForm* pThis, object sender, EventArgs e)
+    internal unsafe static void TemplateSelectorFormOnCreateClick(CTemplateSelectorForm* pThis, object sender, EventArgs e)
     {
-        ValviDor.Windows.Forms.LCDDash.TemplateSelector selector = cvb((hu*)((nint)pThis + 264));
+        ValviDor.Windows.Forms.LCDDash.TemplateSelector selector = GetTemplateSelector((hu*)((nint)pThis + 264));
         // The selected template is stored before the dialog closes with IDOK (1), so the caller
         // reads it after DoModal returns. Cancel closes with IDCANCEL (2) and stores nothing.
-        ctp((fu*)((nint)pThis + 276), selector.SelectedTemplate);
+        SetTemplate((fu*)((nint)pThis + 276), selector.SelectedTemplate);
         dct((CDialog*)pThis, 1);
     }
 
-    internal unsafe static void cul(CTemplateSelectorForm* pThis, object sender, EventArgs e)
+    internal unsafe static void TemplateSelectorFormOnCloseClick(CTemplateSelectorForm* pThis, object sender, EventArgs e)
     {
         dct((CDialog*)pThis, 2);
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static void cum(hu* pSrc)
+    internal unsafe static void FreeTemplateSelectorHandle(hu* pSrc)
     {
         IntPtr ptr = new IntPtr(*(void**)(pSrc));
         GCHandle handle = (GCHandle)ptr;

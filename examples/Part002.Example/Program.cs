@@ -1,6 +1,7 @@
 // Plays the native designer program's part for 002: stores an LCD graph, range marker and screen array
 // and reads them back at two archive versions, opens the designer dialog on 005's example template and
-// ends it with Cancel, ends the template selector with Create, and maps two colours through clb.
+// ends it with Cancel, ends the template selector with Create, and maps two colours through
+// WarningLEDDesignerToColor.
 using System;
 using System.IO;
 using System.Linq;
@@ -21,7 +22,7 @@ internal static unsafe class Program
         Serialization(Path.Combine(Path.GetTempPath(), "Part002.Example.lcd"));
         Console.WriteLine("designer dialog: " + DesignerDialog());
         Console.WriteLine("template selector: " + TemplateSelectorDialog());
-        Console.WriteLine("clb: " + Module1.clb(null, 0xFF00FF).Name + "/" + Module1.clb(null, 0xFFFF00).Name);
+        Console.WriteLine("clb: " + Module1.WarningLEDDesignerToColor(null, 0xFF00FF).Name + "/" + Module1.WarningLEDDesignerToColor(null, 0xFFFF00).Name);
     }
 
     private static void SetText(void* str, string text)
@@ -131,7 +132,7 @@ internal static unsafe class Program
         Module1.InitTemplateHandle((fu*)(f + 276));
         Template template = new Template();
         template.ReadTemplate(ImageFolder, Directory.GetFiles(TemplateFolder, "*.xml").First());
-        Module1.ctp((fu*)(f + 276), template);
+        Module1.SetTemplate((fu*)(f + 276), template);
         Timer timer = new Timer { Interval = 500 };
         timer.Tick += (sender, e) =>
         {
@@ -155,14 +156,17 @@ internal static unsafe class Program
         return result;
     }
 
-    /// <summary>CTemplateSelectorForm::OnInitDialog: Create and Cancel go to cuk and cul; the templates are loaded.</summary>
+    /// <summary>
+    /// CTemplateSelectorForm::OnInitDialog: Create and Close go to TemplateSelectorFormOnCreateClick and
+    /// TemplateSelectorFormOnCloseClick; the templates are loaded.
+    /// </summary>
     private static int SelectorOnInitDialog(CTemplateSelectorForm* form)
     {
         Module1.WinFormsDialogOnInitDialog<TemplateSelector>(form);
         nint f = (nint)form;
-        TemplateSelector selector = Module1.cvb((hu*)(f + 264));
-        selector.uxCreate.Click += (sender, e) => Module1.cuk((CTemplateSelectorForm*)f, sender, e);
-        selector.uxClose.Click += (sender, e) => Module1.cul((CTemplateSelectorForm*)f, sender, e);
+        TemplateSelector selector = Module1.GetTemplateSelector((hu*)(f + 264));
+        selector.uxCreate.Click += (sender, e) => Module1.TemplateSelectorFormOnCreateClick((CTemplateSelectorForm*)f, sender, e);
+        selector.uxClose.Click += (sender, e) => Module1.TemplateSelectorFormOnCloseClick((CTemplateSelectorForm*)f, sender, e);
         selector.LoadTemplates(ImageFolder, TemplateFolder);
 
         // Picks the first template once it is listed and presses Create.

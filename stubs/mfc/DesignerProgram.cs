@@ -42,7 +42,7 @@ internal partial class Module1
     internal unsafe static CObArray* cgv(er* p) => (CObArray*)Zero(p, 20);
 
     /// <summary>gcroot&lt;TemplateSelector^&gt; get.</summary>
-    internal unsafe static TemplateSelector cvb(hu* slot) => (TemplateSelector)((GCHandle)(IntPtr)(*(int*)slot)).Target;
+    internal unsafe static TemplateSelector GetTemplateSelector(hu* slot) => (TemplateSelector)((GCHandle)(IntPtr)(*(int*)slot)).Target;
 
     /// <summary>The module-exit destructor of the program's static objects; none are held here.</summary>
     internal static void byz()

@@ -170,7 +170,7 @@ public unsafe class Module1Tests
         Module1.InitDesignerProxyHandle((fv*)(f + 272));
         Module1.InitTemplateHandle((fu*)(f + 276));
         Template template = ExampleTemplate();
-        Module1.ctp((fu*)(f + 276), template);
+        Module1.SetTemplate((fu*)(f + 276), template);
         using (PressSoon(f, () => ok ? Module1.GetDesigner((fs*)(f + 264)).uxOK : Module1.GetDesigner((fs*)(f + 264)).uxCancel))
         {
             Assert.Equal(expected, Module1.DoModal<CLCDDesignerForm>((CLCDDesignerForm*)f, &Module1.DesignerFormOnInitDialog));
@@ -184,9 +184,9 @@ public unsafe class Module1Tests
     private static int SelectorOnInitDialog(CTemplateSelectorForm* form)
     {
         Module1.WinFormsDialogOnInitDialog<TemplateSelector>(form);
-        TemplateSelector selector = Module1.cvb((hu*)((nint)form + 264));
-        selector.uxCreate.Click += (sender, e) => Module1.cuk((CTemplateSelectorForm*)selectorForm, sender, e);
-        selector.uxClose.Click += (sender, e) => Module1.cul((CTemplateSelectorForm*)selectorForm, sender, e);
+        TemplateSelector selector = Module1.GetTemplateSelector((hu*)((nint)form + 264));
+        selector.uxCreate.Click += (sender, e) => Module1.TemplateSelectorFormOnCreateClick((CTemplateSelectorForm*)selectorForm, sender, e);
+        selector.uxClose.Click += (sender, e) => Module1.TemplateSelectorFormOnCloseClick((CTemplateSelectorForm*)selectorForm, sender, e);
         selector.LoadTemplates(Path.Combine(TemplateFolder, "Images"), TemplateFolder);
         return 1;
     }
@@ -200,8 +200,8 @@ public unsafe class Module1Tests
             nint f = selectorForm = (nint)Module1.@new(280);
             *(int*)(f + 264) = (int)(IntPtr)GCHandle.Alloc(null);
             Module1.InitTemplateHandle((fu*)(f + 276));
-            Module1.ctp((fu*)(f + 276), previous);
-            TemplateSelector selector() => Module1.cvb((hu*)(f + 264));
+            Module1.SetTemplate((fu*)(f + 276), previous);
+            TemplateSelector selector() => Module1.GetTemplateSelector((hu*)(f + 264));
             Button clickListedThenCreate()
             {
                 // A click on a listed template selects it, which enables Create.
@@ -227,10 +227,10 @@ public unsafe class Module1Tests
     }
 
     [Fact]
-    public void ClbNamesFuchsiaAndAquaMagentaAndCyan()
+    public void ToColorNamesFuchsiaAndAquaMagentaAndCyan()
     {
         Assert.Equal(new[] { "Magenta", "Cyan", "Red" },
-            new[] { 0xFF00FFu, 0xFFFF00u, 0x0000FFu }.Select(c => Module1.clb(null, c).Name));
+            new[] { 0xFF00FFu, 0xFFFF00u, 0x0000FFu }.Select(c => Module1.WarningLEDDesignerToColor(null, c).Name));
     }
 
     [Fact]
