@@ -109,13 +109,13 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static fb* SetWarningLEDProxy(fb* pDest, CLCDWarningLEDDesigner.delegate_proxy_type t)
+    internal unsafe static fb* SetWarningLEDProxy(fb* pDest, CLCDWarningLEDDesigner.delegate_proxy_type proxy)
     {
         // Only replaces the handle's target. The slot must already hold an allocated handle from
         // the allocation routine.
         IntPtr ptr = new IntPtr(*(void**)(pDest));
         GCHandle handle = (GCHandle)ptr;
-        handle.Target = t;
+        handle.Target = proxy;
         return pDest;
     }
 
@@ -151,11 +151,11 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static fc* SetWarningLightDesigner(fc* pDest, ValviDor.Windows.Forms.LCDDash.WarningLightDesigner t)
+    internal unsafe static fc* SetWarningLightDesigner(fc* pDest, ValviDor.Windows.Forms.LCDDash.WarningLightDesigner designer)
     {
         IntPtr ptr = new IntPtr(*(void**)(pDest));
         GCHandle handle = (GCHandle)ptr;
-        handle.Target = t;
+        handle.Target = designer;
         return pDest;
     }
 
@@ -192,7 +192,7 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static _bstr_t* ConstructBstr(_bstr_t* e, sbyte* s)
+    internal unsafe static _bstr_t* ConstructBstr(_bstr_t* bstr, sbyte* s)
     {
         // Builds a 12-byte _bstr_t data block: the BSTR at +0, a cached narrow copy at +4
         // (starting null), and a reference count at +8 (starting at 1).
@@ -224,52 +224,52 @@ internal partial class Module1
                 delete((void*)ptr);
             }
         }
-        *(int*)e = (int)value;
+        *(int*)bstr = (int)value;
         if (value == null)
         {
             // A failed allocation is reported as E_OUTOFMEMORY through the COM error path.
             _com_issue_error(-2147024882);
         }
-        return e;
+        return bstr;
     }
 
-    internal unsafe static void FreeBstr(_bstr_t* e)
+    internal unsafe static void FreeBstr(_bstr_t* bstr)
     {
         // Releases one reference and clears the holder, so releasing the same holder again does
         // nothing.
-        uint num = (uint)(*(int*)e);
-        if (num != 0u)
+        uint data = (uint)(*(int*)bstr);
+        if (data != 0u)
         {
-            ReleaseBstrData((_bstr_t.Data_t*)num);
-            *(int*)e = 0;
+            ReleaseBstrData((_bstr_t.Data_t*)data);
+            *(int*)bstr = 0;
         }
     }
 
-    internal unsafe static uint ReleaseBstrData(_bstr_t.Data_t* P0)
+    internal unsafe static uint ReleaseBstrData(_bstr_t.Data_t* data)
     {
         // When the reference count reaches zero, the BSTR, the narrow copy and the block itself
         // are all freed. Nonzero counts leave the data shared.
-        uint num = (uint)InterlockedDecrement((int*)((nint)P0 + 8));
-        if (num == 0u && P0 != (_bstr_t.Data_t*)null)
+        uint refCount = (uint)InterlockedDecrement((int*)((nint)data + 8));
+        if (refCount == 0u && data != (_bstr_t.Data_t*)null)
         {
-            uint num2 = (uint)(*(int*)P0);
-            if (num2 != 0u)
+            uint bstr = (uint)(*(int*)data);
+            if (bstr != 0u)
             {
-                SysFreeString(num2);
+                SysFreeString(bstr);
             }
-            uint num3 = (uint)(*(int*)((nint)P0 + 4));
-            if (num3 != 0u)
+            uint narrowCopy = (uint)(*(int*)((nint)data + 4));
+            if (narrowCopy != 0u)
             {
-                czx(num3);
+                czx(narrowCopy);
             }
-            delete((void*)P0);
+            delete((void*)data);
         }
-        return num;
+        return refCount;
     }
 
-    internal unsafe static ushort GetComErrorWCode(_com_error* e)
+    internal unsafe static ushort GetComErrorWCode(_com_error* error)
     {
-        int hresult = *(int*)((nint)e + 4);
+        int hresult = *(int*)((nint)error + 4);
         int code;
         // Adding 0x7FFBFE00 maps HRESULTs from 0x80040200 through 0x8004FFFF onto 0..65023. For
         // example, 0x80040201 gives 1. Any HRESULT outside that range gives 0.
@@ -332,16 +332,16 @@ internal partial class Module1
     internal unsafe static int MainFramePreCreateWindow(CMainFrame* pThis, tagCREATESTRUCTA* cs)
     {
         *(int*)((nint)cs + 32) = *(int*)((nint)cs + 32) & -262145;
-        int num;
+        int result;
         if (dhk((CFrameWnd*)pThis, cs) != 0)
         {
-            num = 1;
+            result = 1;
         }
         else
         {
-            num = 0;
+            result = 0;
         }
-        return num;
+        return result;
     }
 
     internal unsafe static void DestroyNetChatWnd(ha* pThis)
@@ -404,13 +404,13 @@ internal partial class Module1
         CToolBarCtrl* pToolBarCtrl = (CToolBarCtrl*)toolBar;
         // 1048 is TB_BUTTONCOUNT and 1034 is TB_ISBUTTONCHECKED. The scan returns the command ID
         // of the first checked button, or 0 when none is checked.
-        int num = SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1048u, 0u, 0);
-        for (int i = 0; i < num; i++)
+        int buttonCount = SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1048u, 0u, 0);
+        for (int i = 0; i < buttonCount; i++)
         {
-            uint num2 = dhu(toolBar, i);
-            if (SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1034u, num2, 0) != 0)
+            uint commandId = dhu(toolBar, i);
+            if (SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1034u, commandId, 0) != 0)
             {
-                return num2;
+                return commandId;
             }
         }
         return 0u;
@@ -429,13 +429,13 @@ internal partial class Module1
             SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1026u, nID, 1);
             return;
         }
-        int num = SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1048u, 0u, 0);
-        for (int i = 0; i < num; i++)
+        int buttonCount = SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1048u, 0u, 0);
+        for (int i = 0; i < buttonCount; i++)
         {
-            uint num2 = dhu(toolBar, i);
-            if (SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1034u, num2, 0) != 0)
+            uint commandId = dhu(toolBar, i);
+            if (SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1034u, commandId, 0) != 0)
             {
-                SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1026u, num2, 0);
+                SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1026u, commandId, 0);
             }
         }
     }
@@ -465,36 +465,36 @@ internal partial class Module1
         return 0;
     }
 
-    internal unsafe static WDS.IClient* GetClientPointer(hd* e)
+    internal unsafe static WDS.IClient* GetClientPointer(hd* comPtr)
     {
-        uint num = (uint)(*(int*)e);
+        uint pointer = (uint)(*(int*)comPtr);
         // A null interface pointer raises E_POINTER before any dereference, so callers never
         // receive null.
-        if (num == 0u)
+        if (pointer == 0u)
         {
             _com_issue_error(-2147467261);
         }
-        return (WDS.IClient*)num;
+        return (WDS.IClient*)pointer;
     }
 
-    internal unsafe static WDS.IApplication* GetApplicationPointer(gz* e)
+    internal unsafe static WDS.IApplication* GetApplicationPointer(gz* comPtr)
     {
-        uint num = (uint)(*(int*)e);
-        if (num == 0u)
+        uint pointer = (uint)(*(int*)comPtr);
+        if (pointer == 0u)
         {
             _com_issue_error(-2147467261);
         }
-        return (WDS.IApplication*)num;
+        return (WDS.IApplication*)pointer;
     }
 
-    internal unsafe static IErrorInfo* GetErrorInfoPointer(he* e)
+    internal unsafe static IErrorInfo* GetErrorInfoPointer(he* comPtr)
     {
-        uint num = (uint)(*(int*)e);
-        if (num == 0u)
+        uint pointer = (uint)(*(int*)comPtr);
+        if (pointer == 0u)
         {
             _com_issue_error(-2147467261);
         }
-        return (IErrorInfo*)num;
+        return (IErrorInfo*)pointer;
     }
 
     internal unsafe static CRuntimeClass* GetGatewayTabRuntimeClass()
@@ -545,9 +545,9 @@ internal partial class Module1
         return 0;
     }
 
-    internal unsafe static int cqg(CTabGateway* e, uint __unnamed000, int lParam)
+    internal unsafe static int cqg(CTabGateway* pThis, uint wParam, int lParam)
     {
-        cqd(e);
+        cqd(pThis);
         return 0;
     }
 
@@ -579,12 +579,12 @@ internal partial class Module1
         GdipFree(in_pVoid);
     }
 
-    internal unsafe static void DeleteGraphics(Gdiplus.Graphics* e)
+    internal unsafe static void DeleteGraphics(Gdiplus.Graphics* graphics)
     {
-        GdipDeleteGraphics(*(void**)e);
+        GdipDeleteGraphics(*(void**)graphics);
     }
 
-    internal unsafe static Gdiplus.Status DrawImage(Gdiplus.Graphics* e, Gdiplus.Image* image, int x, int y)
+    internal unsafe static Gdiplus.Status DrawImage(Gdiplus.Graphics* graphics, Gdiplus.Image* image, int x, int y)
     {
         Gdiplus.GpImage* nativeImage;
         if (image != null)
@@ -597,7 +597,7 @@ internal partial class Module1
         {
             nativeImage = (Gdiplus.GpImage*)null;
         }
-        Gdiplus.Status status = GdipDrawImageI(*(void**)e, nativeImage, x, y);
+        Gdiplus.Status status = GdipDrawImageI(*(void**)graphics, nativeImage, x, y);
         Gdiplus.Status result;
         if (status != Gdiplus.Status.Ok)
         {
@@ -605,7 +605,7 @@ internal partial class Module1
             // later. Ok is never stored.
             checked
             {
-                *(int*)((nint)e + 4) = (int)status;
+                *(int*)((nint)graphics + 4) = (int)status;
             }
             result = status;
         }
@@ -616,16 +616,16 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static Gdiplus.Status GetImagePalette(Gdiplus.Image* e, Gdiplus.ColorPalette* palette, int size)
+    internal unsafe static Gdiplus.Status GetImagePalette(Gdiplus.Image* image, Gdiplus.ColorPalette* palette, int size)
     {
-        Gdiplus.Status status = GdipGetImagePalette(*(void**)((nint)e + 4),
+        Gdiplus.Status status = GdipGetImagePalette(*(void**)((nint)image + 4),
             palette, size);
         Gdiplus.Status result;
         if (status != Gdiplus.Status.Ok)
         {
             checked
             {
-                *(int*)((nint)e + 8) = (int)status;
+                *(int*)((nint)image + 8) = (int)status;
             }
             result = status;
         }
@@ -636,17 +636,17 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static Gdiplus.Status LockBitmapBits(Gdiplus.Bitmap* e, Gdiplus.Rect* rect, uint flags, int format,
+    internal unsafe static Gdiplus.Status LockBitmapBits(Gdiplus.Bitmap* bitmap, Gdiplus.Rect* rect, uint flags, int format,
         Gdiplus.BitmapData* lockedBitmapData)
     {
-        Gdiplus.Status status = GdipBitmapLockBits(*(uint*)((nint)e + 4), rect,
+        Gdiplus.Status status = GdipBitmapLockBits(*(uint*)((nint)bitmap + 4), rect,
             flags, format, lockedBitmapData);
         Gdiplus.Status result;
         if (status != Gdiplus.Status.Ok)
         {
             checked
             {
-                *(int*)((nint)e + 8) = (int)status;
+                *(int*)((nint)bitmap + 8) = (int)status;
             }
             result = status;
         }
@@ -657,10 +657,10 @@ internal partial class Module1
         return result;
     }
 
-    internal unsafe static HDC__* GetCachedDC(ATL.CImage.CDCCache* e)
+    internal unsafe static HDC__* GetCachedDC(ATL.CImage.CDCCache* cache)
     {
-        ATL.CImage.CDCCache* slot = e;
-        int num = 0;
+        ATL.CImage.CDCCache* slot = cache;
+        int index = 0;
         do
         {
             // Takes the first cached DC out of the four slots atomically, leaving the slot empty.
@@ -670,54 +670,54 @@ internal partial class Module1
             {
                 return ptr;
             }
-            num++;
+            index++;
             slot = (ATL.CImage.CDCCache*)((nint)slot + 4);
-        } while (num < 4);
+        } while (index < 4);
         return CreateCompatibleDC(null);
     }
 
-    internal unsafe static void DestroyImage(ATL.CImage* e)
+    internal unsafe static void DestroyImage(ATL.CImage* image)
     {
         // All cached bitmap fields are reset before DeleteObject. The pitch fields at +32/+36 are
         // reset to -1, which leaves the object in its empty state.
-        if (*(void**)((nint)e + 4) != null)
+        if (*(void**)((nint)image + 4) != null)
         {
-            void* bitmapHandle = *(void**)((nint)e + 4);
+            void* bitmapHandle = *(void**)((nint)image + 4);
             checked
             {
-                *(int*)((nint)e + 4) = 0;
-                *(int*)((nint)e + 8) = 0;
-                *(int*)((nint)e + 12) = 0;
-                *(int*)((nint)e + 16) = 0;
-                *(int*)((nint)e + 24) = 0;
-                *(int*)((nint)e + 20) = 0;
-                *(int*)((nint)e + 32) = -1;
-                *(int*)((nint)e + 36) = -1;
-                *(sbyte*)((nint)e + 29) = 0;
-                *(sbyte*)((nint)e + 28) = 0;
+                *(int*)((nint)image + 4) = 0;
+                *(int*)((nint)image + 8) = 0;
+                *(int*)((nint)image + 12) = 0;
+                *(int*)((nint)image + 16) = 0;
+                *(int*)((nint)image + 24) = 0;
+                *(int*)((nint)image + 20) = 0;
+                *(int*)((nint)image + 32) = -1;
+                *(int*)((nint)image + 36) = -1;
+                *(sbyte*)((nint)image + 29) = 0;
+                *(sbyte*)((nint)image + 28) = 0;
             }
             DeleteObject(bitmapHandle);
         }
     }
 
-    internal unsafe static void* GetImageBits(ATL.CImage* e)
+    internal unsafe static void* GetImageBits(ATL.CImage* image)
     {
-        return (void*)(*(void**)((nint)e + 8));
+        return (void*)(*(void**)((nint)image + 8));
     }
 
-    internal unsafe static int GetImageHeight(ATL.CImage* e)
+    internal unsafe static int GetImageHeight(ATL.CImage* image)
     {
-        return *(int*)((nint)e + 16);
+        return *(int*)((nint)image + 16);
     }
 
-    internal unsafe static int GetImagePitch(ATL.CImage* e)
+    internal unsafe static int GetImagePitch(ATL.CImage* image)
     {
-        return *(int*)((nint)e + 20);
+        return *(int*)((nint)image + 20);
     }
 
-    internal unsafe static int GetImageWidth(ATL.CImage* e)
+    internal unsafe static int GetImageWidth(ATL.CImage* image)
     {
-        return *(int*)((nint)e + 12);
+        return *(int*)((nint)image + 12);
     }
 
     internal unsafe static CRuntimeClass* GetLCDisplayTabRuntimeClass()
@@ -780,43 +780,43 @@ internal partial class Module1
     internal unsafe static int LCDisplayTabAddItem(CTabLCDisplay* pThis)
     {
         // 4100 is LVM_GETITEMCOUNT. The new item is inserted at the end and then selected.
-        int num = SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0);
+        int itemCount = SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0);
         CListCtrl* listCtrl = (CListCtrl*)((nint)pThis + 156);
-        int num2 = dkd(listCtrl, 1u, num, -1, 0u, 0u, 0, 0);
-        SelectListItem(listCtrl, num2);
-        return num2;
+        int item = dkd(listCtrl, 1u, itemCount, -1, 0u, 0u, 0, 0);
+        SelectListItem(listCtrl, item);
+        return item;
     }
 
     internal unsafe static void LCDisplayTabUpdateControls(CTabLCDisplay* pThis)
     {
         // 4146 is LVM_GETSELECTEDCOUNT. The first control is enabled only when exactly one item is
         // selected. The next three need at least one item and a selection.
-        int num = (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4146u, 0u, 0) == 1) ? 1 : 0;
-        dao((CWnd*)((nint)pThis + 544), num);
+        int oneSelected = (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4146u, 0u, 0) == 1) ? 1 : 0;
+        dao((CWnd*)((nint)pThis + 544), oneSelected);
 
-        int num2;
+        int anySelected;
         if (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0) != 0 &&
             (uint)SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4146u, 0u, 0) > 0u)
         {
-            num2 = 1;
+            anySelected = 1;
         }
         else
         {
-            num2 = 0;
+            anySelected = 0;
         }
-        dao((CWnd*)((nint)pThis + 660), num2);
-        dao((CWnd*)((nint)pThis + 776), num2);
-        dao((CWnd*)((nint)pThis + 892), num2);
+        dao((CWnd*)((nint)pThis + 660), anySelected);
+        dao((CWnd*)((nint)pThis + 776), anySelected);
+        dao((CWnd*)((nint)pThis + 892), anySelected);
         // Adding items is enabled only while the list holds fewer than 10.
-        int num3 = (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0) < 10) ? 1 : 0;
-        dao((CWnd*)((nint)pThis + 1008), num3);
-        int num4 = dkl(g_pSystem, (ATL.at*)((nint)pThis + 148), null);
-        dao((CWnd*)((nint)pThis + 1364), num4);
-        dao(dam((CWnd*)pThis, 1188), num4);
-        int num5 = (int)daq((CWnd*)pThis, 1684);
-        dao(dam((CWnd*)pThis, 1729), num5);
-        int num6 = (int)daq((CWnd*)pThis, 1750);
-        dao(dam((CWnd*)pThis, 1751), num6);
+        int belowLimit = (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0) < 10) ? 1 : 0;
+        dao((CWnd*)((nint)pThis + 1008), belowLimit);
+        int moduleCheckPassed = dkl(g_pSystem, (ATL.at*)((nint)pThis + 148), null);
+        dao((CWnd*)((nint)pThis + 1364), moduleCheckPassed);
+        dao(dam((CWnd*)pThis, 1188), moduleCheckPassed);
+        int checked1684 = (int)daq((CWnd*)pThis, 1684);
+        dao(dam((CWnd*)pThis, 1729), checked1684);
+        int checked1750 = (int)daq((CWnd*)pThis, 1750);
+        dao(dam((CWnd*)pThis, 1751), checked1750);
     }
 
     internal unsafe static void LCDisplayTabOnItemChanged(CTabLCDisplay* pThis, tagNMHDR* pNMHDR, int* pResult)
@@ -865,19 +865,19 @@ internal partial class Module1
     internal unsafe static void* AllocateSafeBuffer(ATL._ATL_SAFE_ALLOCA_IMPL.au* _this,
         uint nRequestedSize)
     {
-        uint num = 0u;
+        uint allocationSize = 0u;
         // The 8-byte node header is added only when the sum cannot overflow. Otherwise an
         // arithmetic-overflow HRESULT is thrown.
         if (uint.MaxValue - nRequestedSize >= 8u)
         {
-            num = nRequestedSize + 8u;
+            allocationSize = nRequestedSize + 8u;
         }
         else
         {
             bxp(-2147024362);
         }
         ATL._ATL_SAFE_ALLOCA_IMPL.au.CAtlSafeAllocBufferNode* ptr =
-            (ATL._ATL_SAFE_ALLOCA_IMPL.au.CAtlSafeAllocBufferNode*)malloc(num);
+            (ATL._ATL_SAFE_ALLOCA_IMPL.au.CAtlSafeAllocBufferNode*)malloc(allocationSize);
         if (ptr == null)
         {
             return null;
@@ -887,11 +887,11 @@ internal partial class Module1
         return (void*)((nint)ptr + 8);
     }
 
-    internal unsafe static void DestroyA2WBuffer(ATL.ay* e)
+    internal unsafe static void DestroyA2WBuffer(ATL.ay* converter)
     {
-        char* buffer = *(char**)e;
+        char* buffer = *(char**)converter;
         // Only heap buffers are freed. The inline buffer at +4 is part of the object.
-        if ((nint)buffer != (nint)e + 4)
+        if ((nint)buffer != (nint)converter + 4)
         {
             free((void*)buffer);
         }
@@ -899,11 +899,11 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal unsafe static fu* SetTemplate(fu* pDest, ValviDor.Windows.Forms.LCDDash.Template t)
+    internal unsafe static fu* SetTemplate(fu* pDest, ValviDor.Windows.Forms.LCDDash.Template template)
     {
         IntPtr ptr = new IntPtr(*(void**)(pDest));
         GCHandle handle = (GCHandle)ptr;
-        handle.Target = t;
+        handle.Target = template;
         return pDest;
     }
 
@@ -934,18 +934,18 @@ internal partial class Module1
             return;
         }
         // The length includes the terminator, so the converted string is null-terminated.
-        int num = lstrlenA(psz) + 1;
-        AtlConvAllocMemory((char**)pStringOut, num, (char*)((nint)pStringOut + 4), 128);
-        if (MultiByteToWideChar(nCodePage, 0u, psz, num, *(char**)pStringOut, num) == 0)
+        int length = lstrlenA(psz) + 1;
+        AtlConvAllocMemory((char**)pStringOut, length, (char*)((nint)pStringOut + 4), 128);
+        if (MultiByteToWideChar(nCodePage, 0u, psz, length, *(char**)pStringOut, length) == 0)
         {
             // On ERROR_INSUFFICIENT_BUFFER (122) the required size is queried and the conversion
             // is retried once. Any other failure, or a failed retry, throws.
             if (GetLastError() == 122u)
             {
-                int num2 = MultiByteToWideChar(nCodePage, 0u, psz, num, null, 0);
-                AtlConvAllocMemory((char**)pStringOut, num2, (char*)((nint)pStringOut + 4), 128);
-                if (MultiByteToWideChar(nCodePage, 0u, psz, num,
-                    *(char**)pStringOut, num2) != 0)
+                int requiredLength = MultiByteToWideChar(nCodePage, 0u, psz, length, null, 0);
+                AtlConvAllocMemory((char**)pStringOut, requiredLength, (char*)((nint)pStringOut + 4), 128);
+                if (MultiByteToWideChar(nCodePage, 0u, psz, length,
+                    *(char**)pStringOut, requiredLength) != 0)
                 {
                     return;
                 }
@@ -1025,11 +1025,11 @@ internal partial class Module1
         dcp((CWnd*)pThis);
     }
 
-    internal unsafe static void TemplateSelectorFormDoDataExchange(CTemplateSelectorForm* e, CDataExchange* pDX)
+    internal unsafe static void TemplateSelectorFormDoDataExchange(CTemplateSelectorForm* pThis, CDataExchange* pDX)
     {
     }
 
-    internal unsafe static AFX_MSGMAP* GetTemplateSelectorFormMessageMap(CTemplateSelectorForm* e)
+    internal unsafe static AFX_MSGMAP* GetTemplateSelectorFormMessageMap(CTemplateSelectorForm* pThis)
     {
         return cui();
     }
