@@ -357,9 +357,10 @@ internal partial class Module1
     internal unsafe static void MainFrameOnUpdateConnectionStatus(CMainFrame* pThis, CCmdUI* pCmdUI)
     {
         // The status-bar icon is reloaded only when the connection status changes. The value last
-        // shown is cached in azk, so UI-update polling does not load an icon on every idle pass.
+        // shown is cached in shownConnectionStatus, so UI-update polling does not load an icon on every
+        // idle pass.
         int status = *(int*)((nint)g_pSystem + 1192);
-        if (status != azk)
+        if (status != shownConnectionStatus)
         {
             int iconId;
             if (status == 0)
@@ -380,7 +381,7 @@ internal partial class Module1
             // 1039 is SB_SETICON. It puts the icon in the status-bar pane found for indicator
             // 59004.
             SendMessageA((HWND__*)(*(int*)((nint)pThis + 304)), 1039u, (uint)index, (int)icon);
-            azk = status;
+            shownConnectionStatus = status;
         }
     }
 

@@ -907,11 +907,11 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Clears the global flag bxl. The suspend object itself is not used.
+    /// Clears the global modifySuspended flag. The suspend object itself is not used.
     /// </summary>
     internal unsafe static void EndSuspendModify(CSuspendModify* suspend)
     {
-        bxl = 0;
+        modifySuspended = 0;
     }
 
     internal unsafe static CRuntimeClass* GetShiftLightsTabRuntimeClass()

@@ -14,9 +14,9 @@ internal partial class Module1
 
     internal unsafe static CSystem* g_pSystem;
 
-    internal static int azk;
+    internal static int shownConnectionStatus;
 
-    internal static int bxl;
+    internal static int modifySuspended;
 
     internal unsafe static int* __imp_uMsgUpdateMulticar;
 
