@@ -462,7 +462,7 @@ internal partial class Module1
 
     internal unsafe static int MainFrameOnUpdateMulticar(CMainFrame* pThis, uint wParam, int lParam)
     {
-        dfo((HWND__*)(*(int*)((nint)pThis + 32)), (uint)(*(int*)__imp_uMsgUpdateMulticar), 0u, 1, 1, 0);
+        dfo((HWND__*)(*(int*)((nint)pThis + 32)), (uint)(*__imp_uMsgUpdateMulticar), 0u, 1, 1, 0);
         return 0;
     }
 
@@ -703,7 +703,7 @@ internal partial class Module1
 
     internal unsafe static void* GetImageBits(ATL.CImage* image)
     {
-        return (void*)(*(void**)((nint)image + 8));
+        return *(void**)((nint)image + 8);
     }
 
     internal unsafe static int GetImageHeight(ATL.CImage* image)
