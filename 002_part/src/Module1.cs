@@ -584,7 +584,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void SerializeGraph(CLCDGraph* graph, CArchive* ar)
     {
-        if ((*(int*)((nint)ar + 24) & 1) == 0)
+        if ((*(int*)((nint)ar + 24) & CArchive.load) == 0)
         {
             dms(ar, (uint)(*(int*)((nint)graph + 4)));
             WriteString(ar, (ATL.at*)((nint)graph + 8));
@@ -654,7 +654,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void SerializeRangeMarker(CLCDRangeMarker* marker, CArchive* ar)
     {
-        if ((*(int*)((nint)ar + 24) & 1) == 0)
+        if ((*(int*)((nint)ar + 24) & CArchive.load) == 0)
         {
             dms(ar, (uint)(*(int*)((nint)marker + 4)));
             cdm(ar, *(int*)((nint)marker + 8));
@@ -731,7 +731,7 @@ internal partial class Module1
     internal unsafe static void SerializeScreenArray(CLCDScreenArray* screens, CArchive* ar)
     {
         dbb((CObArray*)screens, ar);
-        if ((*(int*)((nint)ar + 24) & 1) == 0)
+        if ((*(int*)((nint)ar + 24) & CArchive.load) == 0)
         {
             cdm(ar, *(int*)((nint)screens + 20));
             cdm(ar, *(int*)((nint)screens + 24));

@@ -174,7 +174,7 @@ internal partial class Module1
     internal unsafe static void dbb(CObArray* array, CArchive* ar)
     {
         uint count = (uint)*(int*)((nint)array + 8);
-        if ((*(int*)((nint)ar + 24) & 1) == 0)
+        if ((*(int*)((nint)ar + 24) & CArchive.load) == 0)
         {
             if (count < 0xFFFF)
             {
