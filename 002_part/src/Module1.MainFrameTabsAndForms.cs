@@ -679,8 +679,8 @@ internal partial class Module1
 
     internal unsafe static void DestroyImage(ATL.CImage* image)
     {
-        // All cached bitmap fields are reset before DeleteObject. The pitch fields at +32/+36 are
-        // reset to -1, which leaves the object in its empty state.
+        // All cached bitmap fields are reset before DeleteObject. The transparent-colour fields at
+        // +32/+36 are reset to -1, which leaves the object in its empty state.
         if (*(void**)((nint)image + 4) != null)
         {
             void* bitmapHandle = *(void**)((nint)image + 4);
