@@ -39,14 +39,14 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Dialog init: the base init and the call on the CWnd run before the managed designer's
+    /// Dialog init: the base init and UpdateData run before the managed designer's
     /// buttons are wired. The shared delegate proxy is created lazily, only while its GCHandle
     /// target is null.
     /// </summary>
     internal unsafe static int WarningLEDDesignerOnInitDialog(CLCDWarningLEDDesigner* pThis)
     {
-        cls((Microsoft.VisualC.MFC.fd*)pThis);
-        dcn((CWnd*)pThis, 0);
+        OnInitDialog((Microsoft.VisualC.MFC.fd*)pThis);
+        UpdateData((CWnd*)pThis, 0);
         ValviDor.Windows.Forms.LCDDash.WarningLightDesigner warningLightDesigner =
             GetWarningLightDesigner((fc*)((nint)pThis + 264));
         fb* proxyHandle = (fb*)((nint)pThis + 276);
@@ -71,7 +71,7 @@ internal partial class Module1
 
     internal unsafe static void WarningLEDDesignerOnCancelClick(CLCDWarningLEDDesigner* pThis, object sender, EventArgs e)
     {
-        dez((CDialog*)pThis);
+        OnCancel((CDialog*)pThis);
     }
 
     [DebuggerStepThrough]
@@ -316,7 +316,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetMainFrameRuntimeClass()
     {
-        return dhf();
+        return FrameWndGetThisClass();
     }
 
     internal unsafe static AFX_MSGMAP* GetMainFrameMessageMap(CMainFrame* pThis)
@@ -326,14 +326,14 @@ internal partial class Module1
 
     internal unsafe static void DestroyReBar(CReBar* pThis)
     {
-        dim((CControlBar*)pThis);
+        DestroyControlBar((CControlBar*)pThis);
     }
 
     internal unsafe static int MainFramePreCreateWindow(CMainFrame* pThis, tagCREATESTRUCTA* cs)
     {
         *(int*)((nint)cs + 32) = *(int*)((nint)cs + 32) & -262145;
         int result;
-        if (dhk((CFrameWnd*)pThis, cs) != 0)
+        if (PreCreateWindow((CFrameWnd*)pThis, cs) != 0)
         {
             result = 1;
         }
@@ -377,7 +377,7 @@ internal partial class Module1
             HICON__* icon = (HICON__*)LoadImageA(
                 (HINSTANCE__*)(*(int*)((nint)AfxGetModuleState() + 12)),
                 (sbyte*)(ushort)iconId, 1u, 0, 0, 0x8000u);
-            int index = die((CStatusBar*)((nint)pThis + 272), 59004u);
+            int index = CommandToIndex((CStatusBar*)((nint)pThis + 272), 59004u);
             // 1039 is SB_SETICON. It puts the icon in the status-bar pane found for indicator
             // 59004.
             SendMessageA((HWND__*)(*(int*)((nint)pThis + 304)), 1039u, (uint)index, (int)icon);
@@ -408,7 +408,7 @@ internal partial class Module1
         int buttonCount = SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1048u, 0u, 0);
         for (int i = 0; i < buttonCount; i++)
         {
-            uint commandId = dhu(toolBar, i);
+            uint commandId = GetItemID(toolBar, i);
             if (SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1034u, commandId, 0) != 0)
             {
                 return commandId;
@@ -433,7 +433,7 @@ internal partial class Module1
         int buttonCount = SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1048u, 0u, 0);
         for (int i = 0; i < buttonCount; i++)
         {
-            uint commandId = dhu(toolBar, i);
+            uint commandId = GetItemID(toolBar, i);
             if (SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1034u, commandId, 0) != 0)
             {
                 SendMessageA((HWND__*)(*(int*)((nint)pToolBarCtrl + 32)), 1026u, commandId, 0);
@@ -723,7 +723,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetLCDisplayTabRuntimeClass()
     {
-        return dcr();
+        return DialogGetThisClass();
     }
 
     internal unsafe static void LCDisplayTabDoDataExchange(CTabLCDisplay* pThis, CDataExchange* pDX)
@@ -768,7 +768,7 @@ internal partial class Module1
         {
             // Only scroll messages from a child scrollbar control are handled. Window scrollbars
             // arrive with a null pointer and are ignored.
-            csm(pThis, dkf((CWnd*)pScrollBar));
+            csm(pThis, GetDlgCtrlID((CWnd*)pScrollBar));
             SetModified(1);
         }
     }
@@ -783,7 +783,7 @@ internal partial class Module1
         // 4100 is LVM_GETITEMCOUNT. The new item is inserted at the end and then selected.
         int itemCount = SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0);
         CListCtrl* listCtrl = (CListCtrl*)((nint)pThis + 156);
-        int item = dkd(listCtrl, 1u, itemCount, -1, 0u, 0u, 0, 0);
+        int item = InsertItem(listCtrl, 1u, itemCount, -1, 0u, 0u, 0, 0);
         SelectListItem(listCtrl, item);
         return item;
     }
@@ -793,7 +793,7 @@ internal partial class Module1
         // 4146 is LVM_GETSELECTEDCOUNT. The first control is enabled only when exactly one item is
         // selected. The next three need at least one item and a selection.
         int oneSelected = (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4146u, 0u, 0) == 1) ? 1 : 0;
-        dao((CWnd*)((nint)pThis + 544), oneSelected);
+        EnableWindow((CWnd*)((nint)pThis + 544), oneSelected);
 
         int anySelected;
         if (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0) != 0 &&
@@ -805,19 +805,19 @@ internal partial class Module1
         {
             anySelected = 0;
         }
-        dao((CWnd*)((nint)pThis + 660), anySelected);
-        dao((CWnd*)((nint)pThis + 776), anySelected);
-        dao((CWnd*)((nint)pThis + 892), anySelected);
+        EnableWindow((CWnd*)((nint)pThis + 660), anySelected);
+        EnableWindow((CWnd*)((nint)pThis + 776), anySelected);
+        EnableWindow((CWnd*)((nint)pThis + 892), anySelected);
         // Adding items is enabled only while the list holds fewer than 10.
         int belowLimit = (SendMessageA((HWND__*)(*(int*)((nint)pThis + 188)), 4100u, 0u, 0) < 10) ? 1 : 0;
-        dao((CWnd*)((nint)pThis + 1008), belowLimit);
+        EnableWindow((CWnd*)((nint)pThis + 1008), belowLimit);
         int moduleCheckPassed = dkl(g_pSystem, (ATL.at*)((nint)pThis + 148), null);
-        dao((CWnd*)((nint)pThis + 1364), moduleCheckPassed);
-        dao(dam((CWnd*)pThis, 1188), moduleCheckPassed);
-        int checked1684 = (int)daq((CWnd*)pThis, 1684);
-        dao(dam((CWnd*)pThis, 1729), checked1684);
-        int checked1750 = (int)daq((CWnd*)pThis, 1750);
-        dao(dam((CWnd*)pThis, 1751), checked1750);
+        EnableWindow((CWnd*)((nint)pThis + 1364), moduleCheckPassed);
+        EnableWindow(GetDlgItem((CWnd*)pThis, 1188), moduleCheckPassed);
+        int checked1684 = (int)IsDlgButtonChecked((CWnd*)pThis, 1684);
+        EnableWindow(GetDlgItem((CWnd*)pThis, 1729), checked1684);
+        int checked1750 = (int)IsDlgButtonChecked((CWnd*)pThis, 1750);
+        EnableWindow(GetDlgItem((CWnd*)pThis, 1751), checked1750);
     }
 
     internal unsafe static void LCDisplayTabOnItemChanged(CTabLCDisplay* pThis, tagNMHDR* pNMHDR, int* pResult)
@@ -845,15 +845,15 @@ internal partial class Module1
 
     internal unsafe static void LCDisplayTabOnCheckChanged(CTabLCDisplay* pThis)
     {
-        int check = (int)daq((CWnd*)pThis, 1188);
+        int check = (int)IsDlgButtonChecked((CWnd*)pThis, 1188);
         // If the box is checked but the system check with this window fails, the box is unchecked
         // again and nothing is marked modified.
         if (check != 0 && dkl(g_pSystem, (ATL.at*)((nint)pThis + 148), (CWnd*)pThis) == 0)
         {
-            dap((CWnd*)pThis, 1188, 0u);
+            CheckDlgButton((CWnd*)pThis, 1188, 0u);
             return;
         }
-        dao((CWnd*)((nint)pThis + 1364), check);
+        EnableWindow((CWnd*)((nint)pThis + 1364), check);
         SetModified(1);
     }
 
@@ -1018,12 +1018,12 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetTemplateSelectorFormRuntimeClass()
     {
-        return dcr();
+        return DialogGetThisClass();
     }
 
     internal unsafe static void DestroyFormWindow(Microsoft.VisualC.MFC.hw* pThis)
     {
-        dcp((CWnd*)pThis);
+        DestroyWnd((CWnd*)pThis);
     }
 
     internal unsafe static void TemplateSelectorFormDoDataExchange(CTemplateSelectorForm* pThis, CDataExchange* pDX)
@@ -1041,12 +1041,12 @@ internal partial class Module1
         // The selected template is stored before the dialog closes with IDOK (1), so the caller
         // reads it after DoModal returns. Cancel closes with IDCANCEL (2) and stores nothing.
         SetTemplate((fu*)((nint)pThis + 276), selector.SelectedTemplate);
-        dct((CDialog*)pThis, 1);
+        EndDialog((CDialog*)pThis, 1);
     }
 
     internal unsafe static void TemplateSelectorFormOnCloseClick(CTemplateSelectorForm* pThis, object sender, EventArgs e)
     {
-        dct((CDialog*)pThis, 2);
+        EndDialog((CDialog*)pThis, 2);
     }
 
     [DebuggerStepThrough]

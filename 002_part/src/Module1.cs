@@ -142,7 +142,7 @@ internal partial class Module1
     {
         int anyChecked;
         int baseModified = dbn((CAlarmDlg*)alarmDlg);
-        if (daq((CWnd*)alarmDlg, 1687) == 0u && daq((CWnd*)alarmDlg, 1653) == 0u && daq((CWnd*)alarmDlg, 1686) == 0u)
+        if (IsDlgButtonChecked((CWnd*)alarmDlg, 1687) == 0u && IsDlgButtonChecked((CWnd*)alarmDlg, 1653) == 0u && IsDlgButtonChecked((CWnd*)alarmDlg, 1686) == 0u)
         {
             anyChecked = 0;
         }
@@ -162,7 +162,7 @@ internal partial class Module1
     internal unsafe static void AlarmDlgOnActionCheckChanged(CLCDAlarmDlg* alarmDlg)
     {
         int enable = SendMessageA(*(int*)((nint)alarmDlg + 968), 240u, 0u, 0) == 1 ? 1 : 0;
-        dao(dam((CWnd*)alarmDlg, 1723), enable);
+        EnableWindow(GetDlgItem((CWnd*)alarmDlg, 1723), enable);
         dbj((CAlarmDlg*)alarmDlg);
     }
 
@@ -172,8 +172,8 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void AlarmDlgOnDefaultBitmapChanged(CLCDAlarmDlg* alarmDlg)
     {
-        int enable = daq((CWnd*)alarmDlg, 1723) == 0u ? 1 : 0;
-        dao(dam((CWnd*)alarmDlg, 1724), enable);
+        int enable = IsDlgButtonChecked((CWnd*)alarmDlg, 1723) == 0u ? 1 : 0;
+        EnableWindow(GetDlgItem((CWnd*)alarmDlg, 1724), enable);
         cbm(alarmDlg);
     }
 
@@ -268,7 +268,7 @@ internal partial class Module1
 
     internal unsafe static int ShowMessageBox(CWnd* wnd, sbyte* lpszText, sbyte* lpszCaption, uint nType)
     {
-        return dcm(wnd, lpszText, lpszCaption, nType);
+        return MessageBox(wnd, lpszText, lpszCaption, nType);
     }
 
     /// <summary>
@@ -284,12 +284,12 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetDesignerFormRuntimeClass()
     {
-        return dcr();
+        return DialogGetThisClass();
     }
 
     internal unsafe static void DestroyFormWindow(Microsoft.VisualC.MFC.fr* form)
     {
-        dcp((CWnd*)form);
+        DestroyWnd((CWnd*)form);
     }
 
     internal unsafe static void DesignerFormDoDataExchange(CLCDDesignerForm* form, CDataExchange* pDX)
@@ -309,8 +309,8 @@ internal partial class Module1
     /// </summary>
     internal unsafe static int DesignerFormOnInitDialog(CLCDDesignerForm* form)
     {
-        cdb((Microsoft.VisualC.MFC.fq*)form);
-        dcn((CWnd*)form, 0);
+        OnInitDialog((Microsoft.VisualC.MFC.fq*)form);
+        UpdateData((CWnd*)form, 0);
         LCDDesigner designer = GetDesigner((fs*)((nint)form + 264));
         fv* proxyHandle = (fv*)((nint)form + 268 + 4);
         if (GetDesignerProxy(proxyHandle) == null)
@@ -338,7 +338,7 @@ internal partial class Module1
     internal unsafe static void DesignerFormOnCancelClick(CLCDDesignerForm* form, object sender, EventArgs e)
     {
         // Ends the dialog with 2, the IDCANCEL result.
-        dct((CDialog*)form, 2);
+        EndDialog((CDialog*)form, 2);
     }
 
     /// <summary>
@@ -497,7 +497,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetGaugeBaseClass()
     {
-        return ddg();
+        return ObjectGetThisClass();
     }
 
     internal unsafe static void InitGaugeClass()
@@ -507,7 +507,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetSharedItemBaseClass()
     {
-        return ddg();
+        return ObjectGetThisClass();
     }
 
     internal unsafe static void InitSharedItemClass()
@@ -538,7 +538,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetPlotBaseClass()
     {
-        return ddg();
+        return ObjectGetThisClass();
     }
 
     internal unsafe static void InitPlotClass()
@@ -569,7 +569,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetGraphBaseClass()
     {
-        return ddg();
+        return ObjectGetThisClass();
     }
 
     internal unsafe static void InitGraphClass()
@@ -640,7 +640,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetRangeMarkerBaseClass()
     {
-        return ddg();
+        return ObjectGetThisClass();
     }
 
     internal unsafe static void InitRangeMarkerClass()
@@ -693,7 +693,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetScreenBaseClass()
     {
-        return ddg();
+        return ObjectGetThisClass();
     }
 
     internal unsafe static void InitScreenClass()
@@ -949,7 +949,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static int ShiftLightsTabOnInitDialog(CTabLCDShiftLights* tab)
     {
-        dcu((CDialog*)tab);
+        OnInitDialog((CDialog*)tab);
         ddy((COXStatic*)((nint)tab + 2476), GetSysColor(5), 1);
         ddy((COXStatic*)((nint)tab + 2796), GetSysColor(5), 1);
         deu((CUGCtrl*)((nint)tab + 392), (CWnd*)tab, 1695u);
@@ -963,7 +963,7 @@ internal partial class Module1
         int enable;
         // The shift-light controls are enabled only when checkbox 1653 is itself enabled, 1653 is
         // checked and 1740 is checked.
-        if (dds(dam((CWnd*)tab, 1653)) != 0 && daq((CWnd*)tab, 1653) != 0u && daq((CWnd*)tab, 1740) != 0u)
+        if (IsWindowEnabled(GetDlgItem((CWnd*)tab, 1653)) != 0 && IsDlgButtonChecked((CWnd*)tab, 1653) != 0u && IsDlgButtonChecked((CWnd*)tab, 1740) != 0u)
         {
             enable = 1;
         }
@@ -972,10 +972,10 @@ internal partial class Module1
             enable = 0;
         }
 
-        dao((CWnd*)((nint)tab + 272), enable);
-        dao(dam((CWnd*)tab, 1698), enable);
-        dao(dam((CWnd*)tab, 1699), enable);
-        dao((CWnd*)((nint)tab + 2796), enable);
+        EnableWindow((CWnd*)((nint)tab + 272), enable);
+        EnableWindow(GetDlgItem((CWnd*)tab, 1698), enable);
+        EnableWindow(GetDlgItem((CWnd*)tab, 1699), enable);
+        EnableWindow((CWnd*)((nint)tab + 2796), enable);
         SetModified(1);
     }
 
@@ -1016,12 +1016,12 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetShiftLightTestFormRuntimeClass()
     {
-        return dcr();
+        return DialogGetThisClass();
     }
 
     internal unsafe static void DestroyFormWindow(Microsoft.VisualC.MFC.gg* form)
     {
-        dcp((CWnd*)form);
+        DestroyWnd((CWnd*)form);
     }
 
     internal unsafe static void ShiftLightTestFormDoDataExchange(CLCDShiftLightTestForm* form, CDataExchange* pDX)
@@ -1039,8 +1039,8 @@ internal partial class Module1
     /// </summary>
     internal unsafe static int ShiftLightTestFormOnInitDialog(CLCDShiftLightTestForm* form)
     {
-        ckb((Microsoft.VisualC.MFC.gf*)form);
-        dcn((CWnd*)form, 0);
+        OnInitDialog((Microsoft.VisualC.MFC.gf*)form);
+        UpdateData((CWnd*)form, 0);
         ShiftLightTester tester = GetTester((ge*)((nint)form + 264));
         msclr.delegate_map.@internal.gc* proxyHandle = (msclr.delegate_map.@internal.gc*)((nint)form + 268 + 4);
         if (GetTestFormProxy((gd*)proxyHandle) == null)
@@ -1056,7 +1056,7 @@ internal partial class Module1
     internal unsafe static void ShiftLightTestFormOnCloseClick(CLCDShiftLightTestForm* form, object sender, EventArgs e)
     {
         // Ends the dialog with 1, the IDOK result.
-        dct((CDialog*)form, 1);
+        EndDialog((CDialog*)form, 1);
     }
 
     /// <summary>
@@ -1072,7 +1072,7 @@ internal partial class Module1
             return 1;
         }
 
-        return dev((CDialog*)form, pMsg);
+        return PreTranslateMessage((CDialog*)form, pMsg);
     }
 
     [System.Diagnostics.DebuggerStepThrough]
@@ -1194,11 +1194,11 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetFormViewRuntimeClass()
     {
-        return dcr();
+        return DialogGetThisClass();
     }
 
     internal unsafe static void DestroyFormWindow(Microsoft.VisualC.MFC.fe* form)
     {
-        dcp((CWnd*)form);
+        DestroyWnd((CWnd*)form);
     }
 }

@@ -53,10 +53,10 @@ internal partial class Module1
     internal unsafe static void bzw(void* p) => delete(p);
 
     /// <summary>CLCDDesignerForm::OnOKClick.</summary>
-    internal unsafe static void DesignerFormOnOKClick(CLCDDesignerForm* form, object sender, EventArgs e) => dct((CDialog*)form, 1);
+    internal unsafe static void DesignerFormOnOKClick(CLCDDesignerForm* form, object sender, EventArgs e) => EndDialog((CDialog*)form, 1);
 
     /// <summary>CLCDWarningLEDDesigner::OnOKClick.</summary>
-    internal unsafe static void WarningLEDDesignerOnOKClick(CLCDWarningLEDDesigner* form, object sender, EventArgs e) => dct((CDialog*)form, 1);
+    internal unsafe static void WarningLEDDesignerOnOKClick(CLCDWarningLEDDesigner* form, object sender, EventArgs e) => EndDialog((CDialog*)form, 1);
 
     /// <summary>The licence authorization dialog: always refuses.</summary>
     internal unsafe static int AuthorizationDialog(CWnd* pParent) => 0;

@@ -26,13 +26,13 @@ internal partial class Module1
     internal unsafe static void DDV_MinMaxByte(CDataExchange* pDX, byte value, byte minVal, byte maxVal) => throw Native("DDV_MinMaxByte");
 
     /// <summary>CObject::GetThisClass.</summary>
-    internal unsafe static CRuntimeClass* ddg() => throw Native("CObject::GetThisClass");
+    internal unsafe static CRuntimeClass* ObjectGetThisClass() => throw Native("CObject::GetThisClass");
 
     /// <summary>CDialog::GetThisClass.</summary>
-    internal unsafe static CRuntimeClass* dcr() => throw Native("CDialog::GetThisClass");
+    internal unsafe static CRuntimeClass* DialogGetThisClass() => throw Native("CDialog::GetThisClass");
 
     /// <summary>CFrameWnd::GetThisClass.</summary>
-    internal unsafe static CRuntimeClass* dhf() => throw Native("CFrameWnd::GetThisClass");
+    internal unsafe static CRuntimeClass* FrameWndGetThisClass() => throw Native("CFrameWnd::GetThisClass");
 
     /// <summary>CStringArray::SetAtGrow.</summary>
     internal unsafe static void dai(CStringArray* array, int nIndex, ATL.at* newElement) => throw Native("CStringArray::SetAtGrow");
@@ -62,50 +62,50 @@ internal partial class Module1
     internal unsafe static ATL.at* ddq(CMapStringToString* map, sbyte* key) => throw Native("CMapStringToString::operator[]");
 
     /// <summary>CWnd::GetDlgItem.</summary>
-    internal unsafe static CWnd* dam(CWnd* wnd, int nID) => throw Native("CWnd::GetDlgItem");
+    internal unsafe static CWnd* GetDlgItem(CWnd* wnd, int nID) => throw Native("CWnd::GetDlgItem");
 
     /// <summary>CWnd::EnableWindow.</summary>
-    internal unsafe static int dao(CWnd* wnd, int bEnable) => throw Native("CWnd::EnableWindow");
+    internal unsafe static int EnableWindow(CWnd* wnd, int bEnable) => throw Native("CWnd::EnableWindow");
 
     /// <summary>CWnd::CheckDlgButton.</summary>
-    internal unsafe static void dap(CWnd* wnd, int nIDButton, uint nCheck) => throw Native("CWnd::CheckDlgButton");
+    internal unsafe static void CheckDlgButton(CWnd* wnd, int nIDButton, uint nCheck) => throw Native("CWnd::CheckDlgButton");
 
     /// <summary>CWnd::IsDlgButtonChecked.</summary>
-    internal unsafe static uint daq(CWnd* wnd, int nIDButton) => throw Native("CWnd::IsDlgButtonChecked");
+    internal unsafe static uint IsDlgButtonChecked(CWnd* wnd, int nIDButton) => throw Native("CWnd::IsDlgButtonChecked");
 
     /// <summary>CWnd::IsWindowEnabled.</summary>
-    internal unsafe static int dds(CWnd* wnd) => throw Native("CWnd::IsWindowEnabled");
+    internal unsafe static int IsWindowEnabled(CWnd* wnd) => throw Native("CWnd::IsWindowEnabled");
 
     /// <summary>CWnd::GetDlgCtrlID.</summary>
-    internal unsafe static int dkf(CWnd* wnd) => throw Native("CWnd::GetDlgCtrlID");
+    internal unsafe static int GetDlgCtrlID(CWnd* wnd) => throw Native("CWnd::GetDlgCtrlID");
 
     /// <summary>CWnd::MessageBox.</summary>
-    internal unsafe static int dcm(CWnd* wnd, sbyte* lpszText, sbyte* lpszCaption, uint nType) => throw Native("CWnd::MessageBox");
+    internal unsafe static int MessageBox(CWnd* wnd, sbyte* lpszText, sbyte* lpszCaption, uint nType) => throw Native("CWnd::MessageBox");
 
     /// <summary>CWnd::~CWnd.</summary>
-    internal unsafe static void dcp(CWnd* wnd) => throw Native("CWnd::~CWnd");
+    internal unsafe static void DestroyWnd(CWnd* wnd) => throw Native("CWnd::~CWnd");
 
     /// <summary>CDialog::OnInitDialog.</summary>
-    internal unsafe static int dcu(CDialog* dialog) => throw Native("CDialog::OnInitDialog");
+    internal unsafe static int OnInitDialog(CDialog* dialog) => throw Native("CDialog::OnInitDialog");
 
     /// <summary>CDialog::PreTranslateMessage.</summary>
-    internal unsafe static int dev(CDialog* dialog, tagMSG* pMsg) => throw Native("CDialog::PreTranslateMessage");
+    internal unsafe static int PreTranslateMessage(CDialog* dialog, tagMSG* pMsg) => throw Native("CDialog::PreTranslateMessage");
 
     /// <summary>CFrameWnd::PreCreateWindow.</summary>
-    internal unsafe static int dhk(CFrameWnd* frame, tagCREATESTRUCTA* cs) => throw Native("CFrameWnd::PreCreateWindow");
+    internal unsafe static int PreCreateWindow(CFrameWnd* frame, tagCREATESTRUCTA* cs) => throw Native("CFrameWnd::PreCreateWindow");
 
     internal unsafe static void dhm(CFrameWnd* frame) => throw Native("CFrameWnd");
 
     /// <summary>CToolBar::GetItemID.</summary>
-    internal unsafe static uint dhu(CToolBar* toolBar, int nIndex) => throw Native("CToolBar::GetItemID");
+    internal unsafe static uint GetItemID(CToolBar* toolBar, int nIndex) => throw Native("CToolBar::GetItemID");
 
     /// <summary>CStatusBar::CommandToIndex.</summary>
-    internal unsafe static int die(CStatusBar* statusBar, uint nIDFind) => throw Native("CStatusBar::CommandToIndex");
+    internal unsafe static int CommandToIndex(CStatusBar* statusBar, uint nIDFind) => throw Native("CStatusBar::CommandToIndex");
 
     /// <summary>CControlBar::~CControlBar.</summary>
-    internal unsafe static void dim(CControlBar* bar) => throw Native("CControlBar::~CControlBar");
+    internal unsafe static void DestroyControlBar(CControlBar* bar) => throw Native("CControlBar::~CControlBar");
 
     /// <summary>CListCtrl::InsertItem.</summary>
-    internal unsafe static int dkd(CListCtrl* list, uint nMask, int nItem, int lpszItem, uint nState, uint nStateMask, int nImage, int lParam) =>
+    internal unsafe static int InsertItem(CListCtrl* list, uint nMask, int nItem, int lpszItem, uint nState, uint nStateMask, int nImage, int lParam) =>
         throw Native("CListCtrl::InsertItem");
 }

@@ -30,7 +30,7 @@ internal partial class Module1
         {
             if (m.Msg == 0x0010 && ModalResult == null)
             {
-                dez((CDialog*)Dialog);
+                OnCancel((CDialog*)Dialog);
             }
             else
             {
@@ -69,19 +69,19 @@ internal partial class Module1
     }
 
     /// <summary>CWinFormsDialog&lt;LCDDesigner&gt;::OnInitDialog.</summary>
-    internal unsafe static int cdb(Microsoft.VisualC.MFC.fq* dialog) => WinFormsDialogOnInitDialog<LCDDesigner>(dialog);
+    internal unsafe static int OnInitDialog(Microsoft.VisualC.MFC.fq* dialog) => WinFormsDialogOnInitDialog<LCDDesigner>(dialog);
 
     /// <summary>CWinFormsDialog&lt;ShiftLightTester&gt;::OnInitDialog.</summary>
-    internal unsafe static int ckb(Microsoft.VisualC.MFC.gf* dialog) => WinFormsDialogOnInitDialog<ShiftLightTester>(dialog);
+    internal unsafe static int OnInitDialog(Microsoft.VisualC.MFC.gf* dialog) => WinFormsDialogOnInitDialog<ShiftLightTester>(dialog);
 
     /// <summary>CWinFormsDialog&lt;WarningLightDesigner&gt;::OnInitDialog.</summary>
-    internal unsafe static int cls(Microsoft.VisualC.MFC.fd* dialog) => WinFormsDialogOnInitDialog<WarningLightDesigner>(dialog);
+    internal unsafe static int OnInitDialog(Microsoft.VisualC.MFC.fd* dialog) => WinFormsDialogOnInitDialog<WarningLightDesigner>(dialog);
 
     /// <summary>CWnd::UpdateData: the WinForms-hosting dialogs that call it exchange no data (empty DoDataExchange).</summary>
-    internal unsafe static int dcn(CWnd* wnd, int bSaveAndValidate) => 1;
+    internal unsafe static int UpdateData(CWnd* wnd, int bSaveAndValidate) => 1;
 
     /// <summary>CDialog::EndDialog: keeps the result for DoModal and closes the window.</summary>
-    internal unsafe static void dct(CDialog* dialog, int nResult)
+    internal unsafe static void EndDialog(CDialog* dialog, int nResult)
     {
         DialogWindow window = (DialogWindow)((GCHandle)(IntPtr)(*(int*)((nint)dialog + 32))).Target;
         window.ModalResult = nResult;
@@ -89,5 +89,5 @@ internal partial class Module1
     }
 
     /// <summary>CDialog::OnCancel.</summary>
-    internal unsafe static void dez(CDialog* dialog) => dct(dialog, 2);
+    internal unsafe static void OnCancel(CDialog* dialog) => EndDialog(dialog, 2);
 }

@@ -148,7 +148,7 @@ public unsafe class Module1Tests
             if (pressed != null)
             {
                 timer.Stop();
-                Module1.dct((CDialog*)dialog, 0);
+                Module1.EndDialog((CDialog*)dialog, 0);
             }
             else
             {
