@@ -535,7 +535,7 @@ internal partial class Module1
         if (*(int*)system != 0)
         {
             *(int*)system = 0;
-            dak((ATL.ax*)((nint)pThis + 148));
+            Empty((ATL.ax*)((nint)pThis + 148));
         }
         djz((CTabDialog*)pThis, sModule);
     }

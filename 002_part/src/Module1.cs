@@ -256,13 +256,13 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Writes the length prefix and then the raw characters. The reading side (cbv) must consume
+    /// Writes the length prefix and then the raw characters. The reading side (ReadString) must consume
     /// this same layout.
     /// </summary>
     internal unsafe static CArchive* WriteString(CArchive* ar, ATL.at* str)
     {
-        AfxWriteStringLength(ar, (uint)dac((ATL.ax*)str), 0);
-        czs(ar, (void*)dab((ATL.ax*)str), (uint)dac((ATL.ax*)str));
+        AfxWriteStringLength(ar, (uint)GetLength((ATL.ax*)str), 0);
+        Write(ar, (void*)GetString((ATL.ax*)str), (uint)GetLength((ATL.ax*)str));
         return ar;
     }
 
@@ -586,33 +586,33 @@ internal partial class Module1
     {
         if ((*(int*)((nint)ar + 24) & CArchive.load) == 0)
         {
-            dms(ar, (uint)(*(int*)((nint)graph + 4)));
+            ArchiveWrite(ar, (uint)(*(int*)((nint)graph + 4)));
             WriteString(ar, (ATL.at*)((nint)graph + 8));
             WriteString(ar, (ATL.at*)((nint)graph + 12));
             WriteString(ar, (ATL.at*)((nint)graph + 16));
             WriteString(ar, (ATL.at*)((nint)graph + 24));
             WriteString(ar, (ATL.at*)((nint)graph + 20));
-            cdm(ar, *(int*)((nint)graph + 28));
-            dms(ar, (uint)(*(int*)((nint)graph + 32)));
-            cdm(ar, *(float*)((nint)graph + 36));
-            cdm(ar, *(float*)((nint)graph + 40));
+            ArchiveWrite(ar, *(int*)((nint)graph + 28));
+            ArchiveWrite(ar, (uint)(*(int*)((nint)graph + 32)));
+            ArchiveWrite(ar, *(float*)((nint)graph + 36));
+            ArchiveWrite(ar, *(float*)((nint)graph + 40));
         }
         else
         {
-            cdn(ar, (uint*)((nint)graph + 4));
-            cbv(ar, (ATL.at*)((nint)graph + 8));
-            cbv(ar, (ATL.at*)((nint)graph + 12));
-            cbv(ar, (ATL.at*)((nint)graph + 16));
-            cbv(ar, (ATL.at*)((nint)graph + 24));
-            cbv(ar, (ATL.at*)((nint)graph + 20));
-            cdn(ar, (int*)((nint)graph + 28));
-            cdn(ar, (uint*)((nint)graph + 32));
+            ArchiveRead(ar, (uint*)((nint)graph + 4));
+            ReadString(ar, (ATL.at*)((nint)graph + 8));
+            ReadString(ar, (ATL.at*)((nint)graph + 12));
+            ReadString(ar, (ATL.at*)((nint)graph + 16));
+            ReadString(ar, (ATL.at*)((nint)graph + 24));
+            ReadString(ar, (ATL.at*)((nint)graph + 20));
+            ArchiveRead(ar, (int*)((nint)graph + 28));
+            ArchiveRead(ar, (uint*)((nint)graph + 32));
             // The two floats exist only in files newer than version 88. Older files leave the
             // constructor values in place.
             if (g_uVersion > 88u)
             {
-                cdn(ar, (float*)((nint)graph + 36));
-                cdn(ar, (float*)((nint)graph + 40));
+                ArchiveRead(ar, (float*)((nint)graph + 36));
+                ArchiveRead(ar, (float*)((nint)graph + 40));
             }
         }
     }
@@ -656,17 +656,17 @@ internal partial class Module1
     {
         if ((*(int*)((nint)ar + 24) & CArchive.load) == 0)
         {
-            dms(ar, (uint)(*(int*)((nint)marker + 4)));
-            cdm(ar, *(int*)((nint)marker + 8));
-            cdm(ar, *(float*)((nint)marker + 12));
-            cdm(ar, *(float*)((nint)marker + 16));
+            ArchiveWrite(ar, (uint)(*(int*)((nint)marker + 4)));
+            ArchiveWrite(ar, *(int*)((nint)marker + 8));
+            ArchiveWrite(ar, *(float*)((nint)marker + 12));
+            ArchiveWrite(ar, *(float*)((nint)marker + 16));
         }
         else
         {
-            cdn(ar, (uint*)((nint)marker + 4));
-            cdn(ar, (int*)((nint)marker + 8));
-            cdn(ar, (float*)((nint)marker + 12));
-            cdn(ar, (float*)((nint)marker + 16));
+            ArchiveRead(ar, (uint*)((nint)marker + 4));
+            ArchiveRead(ar, (int*)((nint)marker + 8));
+            ArchiveRead(ar, (float*)((nint)marker + 12));
+            ArchiveRead(ar, (float*)((nint)marker + 16));
         }
     }
 
@@ -730,46 +730,46 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void SerializeScreenArray(CLCDScreenArray* screens, CArchive* ar)
     {
-        dbb((CObArray*)screens, ar);
+        Serialize((CObArray*)screens, ar);
         if ((*(int*)((nint)ar + 24) & CArchive.load) == 0)
         {
-            cdm(ar, *(int*)((nint)screens + 20));
-            cdm(ar, *(int*)((nint)screens + 24));
-            cdm(ar, *(int*)((nint)screens + 28));
-            cdm(ar, *(int*)((nint)screens + 32));
-            cdm(ar, (uint)(*(int*)((nint)screens + 36)));
-            cdm(ar, *(int*)((nint)screens + 40));
+            ArchiveWrite(ar, *(int*)((nint)screens + 20));
+            ArchiveWrite(ar, *(int*)((nint)screens + 24));
+            ArchiveWrite(ar, *(int*)((nint)screens + 28));
+            ArchiveWrite(ar, *(int*)((nint)screens + 32));
+            ArchiveWrite(ar, (uint)(*(int*)((nint)screens + 36)));
+            ArchiveWrite(ar, *(int*)((nint)screens + 40));
             WriteString(ar, (ATL.at*)((nint)screens + 44));
-            cdm(ar, *(short*)((nint)screens + 48));
-            cdm(ar, *(int*)((nint)screens + 52));
-            cdm(ar, *(byte*)((nint)screens + 56));
+            ArchiveWrite(ar, *(short*)((nint)screens + 48));
+            ArchiveWrite(ar, *(int*)((nint)screens + 52));
+            ArchiveWrite(ar, *(byte*)((nint)screens + 56));
         }
         else if (g_uVersion >= 50u)
         {
-            cdn(ar, (int*)((nint)screens + 20));
-            cdn(ar, (int*)((nint)screens + 24));
-            cdn(ar, (int*)((nint)screens + 28));
-            cdn(ar, (int*)((nint)screens + 32));
+            ArchiveRead(ar, (int*)((nint)screens + 20));
+            ArchiveRead(ar, (int*)((nint)screens + 24));
+            ArchiveRead(ar, (int*)((nint)screens + 28));
+            ArchiveRead(ar, (int*)((nint)screens + 32));
             if (g_uVersion > 54u)
             {
-                cdn(ar, (int*)((nint)screens + 36));
-                cdn(ar, (int*)((nint)screens + 40));
+                ArchiveRead(ar, (int*)((nint)screens + 36));
+                ArchiveRead(ar, (int*)((nint)screens + 40));
             }
 
             if (g_uVersion > 65u)
             {
-                cbv(ar, (ATL.at*)((nint)screens + 44));
+                ReadString(ar, (ATL.at*)((nint)screens + 44));
             }
 
             if (g_uVersion > 68u)
             {
-                cdn(ar, (ushort*)((nint)screens + 48));
+                ArchiveRead(ar, (ushort*)((nint)screens + 48));
             }
 
             if (g_uVersion > 90u)
             {
-                cdn(ar, (int*)((nint)screens + 52));
-                cdn(ar, (byte*)((nint)screens + 56));
+                ArchiveRead(ar, (int*)((nint)screens + 52));
+                ArchiveRead(ar, (byte*)((nint)screens + 56));
             }
         }
     }
@@ -787,7 +787,7 @@ internal partial class Module1
         *(int*)((nint)screens + 32) = 50;
         *(int*)((nint)screens + 36) = 8;
         *(int*)((nint)screens + 40) = 1;
-        dak((ATL.ax*)((nint)screens + 44));
+        Empty((ATL.ax*)((nint)screens + 44));
         *(short*)((nint)screens + 48) = 10;
         *(int*)((nint)screens + 52) = 0;
         *(sbyte*)((nint)screens + 56) = 5;
@@ -861,7 +861,7 @@ internal partial class Module1
 
     internal unsafe static void SetMapValue(CMapStringToString* map, sbyte* key, sbyte* newValue)
     {
-        dad(ddq(map, key), newValue);
+        StringAssign(ddq(map, key), newValue);
     }
 
     /// <summary>

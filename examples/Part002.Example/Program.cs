@@ -29,11 +29,11 @@ internal static unsafe class Program
     {
         fixed (byte* p = Encoding.ASCII.GetBytes(text + "\0"))
         {
-            Module1.dad((ATL.at*)str, (sbyte*)p);
+            Module1.StringAssign((ATL.at*)str, (sbyte*)p);
         }
     }
 
-    private static string Text(nint str) => "'" + Marshal.PtrToStringAnsi((IntPtr)Module1.dab((ATL.ax*)str), Module1.dac((ATL.ax*)str)) + "'";
+    private static string Text(nint str) => "'" + Marshal.PtrToStringAnsi((IntPtr)Module1.GetString((ATL.ax*)str), Module1.GetLength((ATL.ax*)str)) + "'";
 
     private static string Graph(nint g) => string.Join(" ", *(uint*)(g + 4), Text(g + 8), Text(g + 12), Text(g + 16),
         Text(g + 20), Text(g + 24), *(int*)(g + 28), *(uint*)(g + 32), *(float*)(g + 36), *(float*)(g + 40));

@@ -71,30 +71,29 @@ internal partial class Module1
     }
 
     /// <summary>CArchive::Write.</summary>
-    internal unsafe static void czs(CArchive* ar, void* lpBuf, uint nMax) => ar->Write(lpBuf, nMax);
+    internal unsafe static void Write(CArchive* ar, void* lpBuf, uint nMax) => ar->Write(lpBuf, nMax);
 
-    /// <summary>CArchive::operator&lt;&lt;(DWORD).</summary>
-    internal unsafe static CArchive* dms(CArchive* ar, uint value) => Put(ar, value);
+    /// <summary>CArchive::operator&lt;&lt;: DWORD and UINT both store through the uint overload.</summary>
+    internal unsafe static CArchive* ArchiveWrite(CArchive* ar, int value) => Put(ar, value);
 
-    internal unsafe static CArchive* cdm(CArchive* ar, int value) => Put(ar, value);
+    internal unsafe static CArchive* ArchiveWrite(CArchive* ar, uint value) => Put(ar, value);
 
-    internal unsafe static CArchive* cdm(CArchive* ar, uint value) => Put(ar, value);
+    internal unsafe static CArchive* ArchiveWrite(CArchive* ar, float value) => Put(ar, value);
 
-    internal unsafe static CArchive* cdm(CArchive* ar, float value) => Put(ar, value);
+    internal unsafe static CArchive* ArchiveWrite(CArchive* ar, short value) => Put(ar, value);
 
-    internal unsafe static CArchive* cdm(CArchive* ar, short value) => Put(ar, value);
+    internal unsafe static CArchive* ArchiveWrite(CArchive* ar, byte value) => Put(ar, value);
 
-    internal unsafe static CArchive* cdm(CArchive* ar, byte value) => Put(ar, value);
+    /// <summary>CArchive::operator&gt;&gt;.</summary>
+    internal unsafe static CArchive* ArchiveRead(CArchive* ar, int* value) => Get(ar, value);
 
-    internal unsafe static CArchive* cdn(CArchive* ar, int* value) => Get(ar, value);
+    internal unsafe static CArchive* ArchiveRead(CArchive* ar, uint* value) => Get(ar, value);
 
-    internal unsafe static CArchive* cdn(CArchive* ar, uint* value) => Get(ar, value);
+    internal unsafe static CArchive* ArchiveRead(CArchive* ar, float* value) => Get(ar, value);
 
-    internal unsafe static CArchive* cdn(CArchive* ar, float* value) => Get(ar, value);
+    internal unsafe static CArchive* ArchiveRead(CArchive* ar, ushort* value) => Get(ar, value);
 
-    internal unsafe static CArchive* cdn(CArchive* ar, ushort* value) => Get(ar, value);
-
-    internal unsafe static CArchive* cdn(CArchive* ar, byte* value) => Get(ar, value);
+    internal unsafe static CArchive* ArchiveRead(CArchive* ar, byte* value) => Get(ar, value);
 
     /// <summary>
     /// The MFC string-length prefix: a Unicode string starts with 0xFF 0xFFFE; a length below 255 is one
@@ -122,7 +121,7 @@ internal partial class Module1
     }
 
     /// <summary>operator&gt;&gt;(CArchive&amp;, CString&amp;): reads the prefix above, then the characters.</summary>
-    internal unsafe static CArchive* cbv(CArchive* ar, ATL.at* str)
+    internal unsafe static CArchive* ReadString(CArchive* ar, ATL.at* str)
     {
         byte b;
         ushort w;
@@ -171,7 +170,7 @@ internal partial class Module1
     /// CObArray::Serialize: the element count (a WORD, or 0xFFFF and a DWORD). Storing or loading the
     /// elements themselves needs their runtime classes and Serialize, which are the native program's.
     /// </summary>
-    internal unsafe static void dbb(CObArray* array, CArchive* ar)
+    internal unsafe static void Serialize(CObArray* array, CArchive* ar)
     {
         uint count = (uint)*(int*)((nint)array + 8);
         if ((*(int*)((nint)ar + 24) & CArchive.load) == 0)
@@ -225,13 +224,13 @@ internal partial class Module1
     }
 
     /// <summary>CSimpleStringT::GetLength.</summary>
-    internal unsafe static int dac(ATL.ax* str) => ((byte[])strings[*(int*)str].Target).Length - 1;
+    internal unsafe static int GetLength(ATL.ax* str) => ((byte[])strings[*(int*)str].Target).Length - 1;
 
     /// <summary>CSimpleStringT::GetString.</summary>
-    internal unsafe static sbyte* dab(ATL.ax* str) => (sbyte*)strings[*(int*)str].AddrOfPinnedObject();
+    internal unsafe static sbyte* GetString(ATL.ax* str) => (sbyte*)strings[*(int*)str].AddrOfPinnedObject();
 
     /// <summary>CSimpleStringT::Empty.</summary>
-    internal unsafe static void dak(ATL.ax* str)
+    internal unsafe static void Empty(ATL.ax* str)
     {
         if (*(int*)str != 0)
         {
@@ -240,7 +239,7 @@ internal partial class Module1
     }
 
     /// <summary>CStringT::operator=(LPCSTR).</summary>
-    internal unsafe static ATL.at* dad(ATL.at* str, sbyte* psz)
+    internal unsafe static ATL.at* StringAssign(ATL.at* str, sbyte* psz)
     {
         byte[] text = new byte[lstrlenA(psz)];
         Marshal.Copy((IntPtr)psz, text, 0, text.Length);

@@ -14,11 +14,11 @@ public unsafe class Module1Tests
     {
         fixed (byte* p = Encoding.ASCII.GetBytes(text + "\0"))
         {
-            Module1.dad((ATL.at*)str, (sbyte*)p);
+            Module1.StringAssign((ATL.at*)str, (sbyte*)p);
         }
     }
 
-    private static string Text(nint str) => Marshal.PtrToStringAnsi((IntPtr)Module1.dab((ATL.ax*)str), Module1.dac((ATL.ax*)str));
+    private static string Text(nint str) => Marshal.PtrToStringAnsi((IntPtr)Module1.GetString((ATL.ax*)str), Module1.GetLength((ATL.ax*)str));
 
     private static CLCDScreenArray* NewScreenArray()
     {
