@@ -775,7 +775,7 @@ internal partial class Module1
 
     internal unsafe static void DestroyTypedArray(ez* pThis)
     {
-        dba((CObArray*)pThis);
+        DestroyObArray((CObArray*)pThis);
     }
 
     internal unsafe static int LCDisplayTabAddItem(CTabLCDisplay* pThis)

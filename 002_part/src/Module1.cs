@@ -44,7 +44,7 @@ internal partial class Module1
     internal unsafe static int AddString(CStringArray* array, ATL.at* newElement)
     {
         int index = *(int*)((nint)array + 8);
-        dai(array, index, newElement);
+        SetAtGrow(array, index, newElement);
         return index;
     }
 
@@ -88,12 +88,12 @@ internal partial class Module1
 
     internal unsafe static void DestroyTypedArray(el* array)
     {
-        dba((CObArray*)array);
+        DestroyObArray((CObArray*)array);
     }
 
     internal unsafe static void DestroyTypedArray(em* array)
     {
-        dba((CObArray*)array);
+        DestroyObArray((CObArray*)array);
     }
 
     internal unsafe static CRuntimeClass* GetAlarmDlgRuntimeClass()
@@ -703,22 +703,22 @@ internal partial class Module1
 
     internal unsafe static void DestroyTypedArray(ev* array)
     {
-        dba((CObArray*)array);
+        DestroyObArray((CObArray*)array);
     }
 
     internal unsafe static void DestroyTypedArray(ew* array)
     {
-        dba((CObArray*)array);
+        DestroyObArray((CObArray*)array);
     }
 
     internal unsafe static void DestroyTypedArray(ex* array)
     {
-        dba((CObArray*)array);
+        DestroyObArray((CObArray*)array);
     }
 
     internal unsafe static void DestroyTypedArray(ey* array)
     {
-        dba((CObArray*)array);
+        DestroyObArray((CObArray*)array);
     }
 
     /// <summary>
@@ -780,7 +780,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void ConstructScreenArray(CLCDScreenArray* screens)
     {
-        cgv((er*)screens);
+        ConstructTypedPtrArray((er*)screens);
         *(int*)((nint)screens + 20) = 1;
         *(int*)((nint)screens + 24) = 0;
         *(int*)((nint)screens + 28) = 80;
@@ -810,12 +810,12 @@ internal partial class Module1
 
     internal unsafe static void DestroyTypedList(eu* list)
     {
-        daa((CObList*)list);
+        DestroyObList((CObList*)list);
     }
 
     internal unsafe static void DestroyTypedList(fa* list)
     {
-        daa((CObList*)list);
+        DestroyObList((CObList*)list);
     }
 
     internal unsafe static CLCDPlot** GetPlotAt(ew* array, int nIndex)
@@ -852,16 +852,16 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Removing from index 0 with a count of -1 clears the whole array.
+    /// SetSize to 0 clears the whole array; a grow-by of -1 keeps the current one.
     /// </summary>
     internal unsafe static void RemoveAllStrings(CStringArray* array)
     {
-        dbp(array, 0, -1);
+        SetSize(array, 0, -1);
     }
 
     internal unsafe static void SetMapValue(CMapStringToString* map, sbyte* key, sbyte* newValue)
     {
-        StringAssign(ddq(map, key), newValue);
+        StringAssign(MapStringToStringAt(map, key), newValue);
     }
 
     /// <summary>
@@ -882,7 +882,7 @@ internal partial class Module1
 
     internal unsafe static __POSITION* AddGaugeRange(en* list, CLCDGaugeRange* newElement)
     {
-        return ddp((CObList*)list, (CObject*)newElement);
+        return AddTail((CObList*)list, (CObject*)newElement);
     }
 
     /// <summary>
@@ -891,7 +891,7 @@ internal partial class Module1
     internal unsafe static int AddGauge(ev* array, CLCDGauge* newElement)
     {
         int index = *(int*)((nint)array + 8);
-        day((CObArray*)array, index, (CObject*)newElement);
+        SetAtGrow((CObArray*)array, index, (CObject*)newElement);
         return index;
     }
 
@@ -1164,7 +1164,7 @@ internal partial class Module1
 
     internal unsafe static void RemoveAllBytes(CByteArray* array)
     {
-        dew(array, 0, -1);
+        SetSize(array, 0, -1);
     }
 
     /// <summary>
@@ -1173,7 +1173,7 @@ internal partial class Module1
     internal unsafe static int AddByte(CByteArray* array, byte newElement)
     {
         int index = *(int*)((nint)array + 8);
-        dex(array, index, newElement);
+        SetAtGrow(array, index, newElement);
         return index;
     }
 

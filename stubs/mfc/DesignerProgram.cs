@@ -39,7 +39,7 @@ internal partial class Module1
     internal unsafe static CMainFrame* cnk(CMainFrame* p) => throw Native("CMainFrame::CMainFrame");
 
     /// <summary>CTypedPtrArray&lt;CObArray, CLCDScreen*&gt; constructor: an empty CObArray (vptr, m_pData, m_nSize, m_nMaxSize, m_nGrowBy).</summary>
-    internal unsafe static CObArray* cgv(er* p) => (CObArray*)Zero(p, 20);
+    internal unsafe static CObArray* ConstructTypedPtrArray(er* p) => (CObArray*)Zero(p, 20);
 
     /// <summary>gcroot&lt;TemplateSelector^&gt; get.</summary>
     internal unsafe static TemplateSelector GetTemplateSelector(hu* slot) => (TemplateSelector)((GCHandle)(IntPtr)(*(int*)slot)).Target;

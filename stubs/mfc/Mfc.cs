@@ -35,31 +35,31 @@ internal partial class Module1
     internal unsafe static CRuntimeClass* FrameWndGetThisClass() => throw Native("CFrameWnd::GetThisClass");
 
     /// <summary>CStringArray::SetAtGrow.</summary>
-    internal unsafe static void dai(CStringArray* array, int nIndex, ATL.at* newElement) => throw Native("CStringArray::SetAtGrow");
+    internal unsafe static void SetAtGrow(CStringArray* array, int nIndex, ATL.at* newElement) => throw Native("CStringArray::SetAtGrow");
 
     /// <summary>CStringArray::SetSize.</summary>
-    internal unsafe static void dbp(CStringArray* array, int nNewSize, int nGrowBy) => throw Native("CStringArray::SetSize");
+    internal unsafe static void SetSize(CStringArray* array, int nNewSize, int nGrowBy) => throw Native("CStringArray::SetSize");
 
     /// <summary>CObArray::~CObArray.</summary>
-    internal unsafe static void dba(CObArray* array) => throw Native("CObArray::~CObArray");
+    internal unsafe static void DestroyObArray(CObArray* array) => throw Native("CObArray::~CObArray");
 
     /// <summary>CObArray::SetAtGrow.</summary>
-    internal unsafe static void day(CObArray* array, int nIndex, CObject* newElement) => throw Native("CObArray::SetAtGrow");
+    internal unsafe static void SetAtGrow(CObArray* array, int nIndex, CObject* newElement) => throw Native("CObArray::SetAtGrow");
 
     /// <summary>CObList::~CObList.</summary>
-    internal unsafe static void daa(CObList* list) => throw Native("CObList::~CObList");
+    internal unsafe static void DestroyObList(CObList* list) => throw Native("CObList::~CObList");
 
     /// <summary>CObList::AddTail.</summary>
-    internal unsafe static __POSITION* ddp(CObList* list, CObject* newElement) => throw Native("CObList::AddTail");
+    internal unsafe static __POSITION* AddTail(CObList* list, CObject* newElement) => throw Native("CObList::AddTail");
 
     /// <summary>CByteArray::SetSize.</summary>
-    internal unsafe static void dew(CByteArray* array, int nNewSize, int nGrowBy) => throw Native("CByteArray::SetSize");
+    internal unsafe static void SetSize(CByteArray* array, int nNewSize, int nGrowBy) => throw Native("CByteArray::SetSize");
 
     /// <summary>CByteArray::SetAtGrow.</summary>
-    internal unsafe static void dex(CByteArray* array, int nIndex, byte newElement) => throw Native("CByteArray::SetAtGrow");
+    internal unsafe static void SetAtGrow(CByteArray* array, int nIndex, byte newElement) => throw Native("CByteArray::SetAtGrow");
 
     /// <summary>CMapStringToString::operator[].</summary>
-    internal unsafe static ATL.at* ddq(CMapStringToString* map, sbyte* key) => throw Native("CMapStringToString::operator[]");
+    internal unsafe static ATL.at* MapStringToStringAt(CMapStringToString* map, sbyte* key) => throw Native("CMapStringToString::operator[]");
 
     /// <summary>CWnd::GetDlgItem.</summary>
     internal unsafe static CWnd* GetDlgItem(CWnd* wnd, int nID) => throw Native("CWnd::GetDlgItem");
