@@ -205,7 +205,7 @@ internal partial class Module1
             {
                 *(int*)((nint)ptr + 4) = 0;
                 *(int*)((nint)ptr + 8) = 1;
-                *(int*)ptr = (int)dgv(s);
+                *(int*)ptr = (int)ConvertStringToBSTR(s);
                 value = ptr;
                 constructed = true;
             }
@@ -572,7 +572,7 @@ internal partial class Module1
         {
             hresult = (error & 65535u) | 2147942400u;
         }
-        bxp((int)hresult);
+        AtlThrowImpl((int)hresult);
     }
 
     internal unsafe static void GdiplusFree(void* in_pVoid)
@@ -875,7 +875,7 @@ internal partial class Module1
         }
         else
         {
-            bxp(-2147024362);
+            AtlThrowImpl(-2147024362);
         }
         ATL._ATL_SAFE_ALLOCA_IMPL.au.CAtlSafeAllocBufferNode* ptr =
             (ATL._ATL_SAFE_ALLOCA_IMPL.au.CAtlSafeAllocBufferNode*)malloc(allocationSize);
@@ -971,15 +971,15 @@ internal partial class Module1
     {
         if (ppBuff == null)
         {
-            bxp(-2147024809);
+            AtlThrowImpl(-2147024809);
         }
         if (nLength < 0)
         {
-            bxp(-2147024809);
+            AtlThrowImpl(-2147024809);
         }
         if (pszFixedBuffer == null)
         {
-            bxp(-2147024809);
+            AtlThrowImpl(-2147024809);
         }
         char* current = *ppBuff;
         // If the buffer is already on the heap, it is grown with _recalloc. If the request fits
@@ -991,7 +991,7 @@ internal partial class Module1
                 char* ptr = (char*)_recalloc((void*)current, (uint)nLength, 2u);
                 if (ptr == null)
                 {
-                    bxp(-2147024882);
+                    AtlThrowImpl(-2147024882);
                 }
                 *ppBuff = ptr;
             }
@@ -1012,7 +1012,7 @@ internal partial class Module1
         // A null buffer after any path means an allocation failed, and E_OUTOFMEMORY is thrown.
         if (*ppBuff == null)
         {
-            bxp(-2147024882);
+            AtlThrowImpl(-2147024882);
         }
     }
 

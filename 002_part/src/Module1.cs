@@ -950,9 +950,9 @@ internal partial class Module1
     internal unsafe static int ShiftLightsTabOnInitDialog(CTabLCDShiftLights* tab)
     {
         OnInitDialog((CDialog*)tab);
-        ddy((COXStatic*)((nint)tab + 2476), GetSysColor(5), 1);
-        ddy((COXStatic*)((nint)tab + 2796), GetSysColor(5), 1);
-        deu((CUGCtrl*)((nint)tab + 392), (CWnd*)tab, 1695u);
+        SetBkColor((COXStatic*)((nint)tab + 2476), GetSysColor(5), 1);
+        SetBkColor((COXStatic*)((nint)tab + 2796), GetSysColor(5), 1);
+        AttachGrid((CUGCtrl*)((nint)tab + 392), (CWnd*)tab, 1695u);
         SendMessageA(*(int*)((nint)tab + 304), 1125u, 0u, 65546);
         SendMessageA(*(int*)((nint)tab + 2392), 1125u, 0u, 65546);
         return 1;

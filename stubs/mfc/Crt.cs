@@ -69,7 +69,7 @@ internal partial class Module1
     internal static void _com_issue_error(int hr) => throw new COMException("COM error", hr);
 
     /// <summary>ATL::AtlThrowImpl.</summary>
-    internal static void bxp(int hr) => throw new COMException("ATL error", hr);
+    internal static void AtlThrowImpl(int hr) => throw new COMException("ATL error", hr);
 
     /// <summary>The exception thrown by the stand-ins of what only the native program can do.</summary>
     internal static NotSupportedException Native(string function) =>

@@ -148,8 +148,8 @@ internal partial class Module1
     internal unsafe static void dgw(CColorEdit* edit) => throw Native("CColorEdit::~CColorEdit");
 
     /// <summary>Ultimate Toolbox COXStatic::SetBkColor.</summary>
-    internal unsafe static int ddy(COXStatic* control, uint crColor, int bRedraw) => throw Native("COXStatic::SetBkColor");
+    internal unsafe static int SetBkColor(COXStatic* control, uint crColor, int bRedraw) => throw Native("COXStatic::SetBkColor");
 
     /// <summary>Ultimate Grid CUGCtrl::AttachGrid.</summary>
-    internal unsafe static int deu(CUGCtrl* grid, CWnd* pParent, uint nID) => throw Native("CUGCtrl::AttachGrid");
+    internal unsafe static int AttachGrid(CUGCtrl* grid, CWnd* pParent, uint nID) => throw Native("CUGCtrl::AttachGrid");
 }

@@ -47,7 +47,7 @@ internal partial class Module1
     internal static void SysFreeString(uint bstr) => throw Native("SysFreeString");
 
     /// <summary>_com_util::ConvertStringToBSTR.</summary>
-    internal unsafe static char* dgv(sbyte* s) => throw Native("_com_util::ConvertStringToBSTR");
+    internal unsafe static char* ConvertStringToBSTR(sbyte* s) => throw Native("_com_util::ConvertStringToBSTR");
 
     internal unsafe static void GdipFree(void* p) => throw Native("GdipFree");
 
