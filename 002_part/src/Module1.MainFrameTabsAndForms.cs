@@ -35,7 +35,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetWarningLEDDesignerMessageMap(CLCDWarningLEDDesigner* pThis)
     {
-        return cle();
+        return WarningLEDDesignerGetThisMessageMap();
     }
 
     /// <summary>
@@ -295,7 +295,7 @@ internal partial class Module1
         {
             if (ptr != (CMainFrame*)null)
             {
-                value = cnk(ptr);
+                value = ConstructMainFrame(ptr);
                 constructed = true;
             }
             else
@@ -321,7 +321,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetMainFrameMessageMap(CMainFrame* pThis)
     {
-        return cnj();
+        return MainFrameGetThisMessageMap();
     }
 
     internal unsafe static void DestroyReBar(CReBar* pThis)
@@ -500,12 +500,12 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetGatewayTabRuntimeClass()
     {
-        return deo();
+        return TabDialogGetThisClass();
     }
 
     internal unsafe static void GatewayTabDoDataExchange(CTabGateway* pThis, CDataExchange* pDX)
     {
-        deq((CTabDialog*)pThis, pDX);
+        TabDialogDoDataExchange((CTabDialog*)pThis, pDX);
         // The DDX calls are made in dialog-exchange order. The two edit strings are limited to 8
         // and 7 characters; longer input fails validation on save.
         DDX_Control(pDX, 1376, (CWnd*)((nint)pThis + 156));
@@ -524,7 +524,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetGatewayTabMessageMap(CTabGateway* pThis)
     {
-        return cpx();
+        return GatewayTabGetThisMessageMap();
     }
 
     internal unsafe static void GatewayTabOnModuleChanged(CTabGateway* pThis, ATL.at* sModule)
@@ -728,7 +728,7 @@ internal partial class Module1
 
     internal unsafe static void LCDisplayTabDoDataExchange(CTabLCDisplay* pThis, CDataExchange* pDX)
     {
-        deq((CTabDialog*)pThis, pDX);
+        TabDialogDoDataExchange((CTabDialog*)pThis, pDX);
         DDX_Control(pDX, 1066, (CWnd*)((nint)pThis + 272));
         DDX_Control(pDX, 1163, (CWnd*)((nint)pThis + 156));
         DDX_Control(pDX, 1680, (CWnd*)((nint)pThis + 428));
@@ -759,7 +759,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetLCDisplayTabMessageMap(CTabLCDisplay* pThis)
     {
-        return csk();
+        return LCDisplayTabGetThisMessageMap();
     }
 
     internal unsafe static void LCDisplayTabOnScroll(CTabLCDisplay* pThis, uint nSBCode, uint nPos, CScrollBar* pScrollBar)
@@ -1032,7 +1032,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetTemplateSelectorFormMessageMap(CTemplateSelectorForm* pThis)
     {
-        return cui();
+        return TemplateSelectorFormGetThisMessageMap();
     }
 
     internal unsafe static void TemplateSelectorFormOnCreateClick(CTemplateSelectorForm* pThis, object sender, EventArgs e)

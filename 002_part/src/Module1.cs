@@ -120,7 +120,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetAlarmDlgMessageMap(CLCDAlarmDlg* alarmDlg)
     {
-        return caz();
+        return AlarmDlgGetThisMessageMap();
     }
 
     internal unsafe static void AlarmDlgNotifyChange(CLCDAlarmDlg* alarmDlg)
@@ -298,7 +298,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetDesignerFormMessageMap(CLCDDesignerForm* form)
     {
-        return cck();
+        return DesignerFormGetThisMessageMap();
     }
 
     /// <summary>
@@ -481,7 +481,7 @@ internal partial class Module1
         CLCDGauge* gauge;
         try
         {
-            gauge = memory != null ? cef(memory) : null;
+            gauge = memory != null ? ConstructGauge(memory) : null;
             constructed = true;
         }
         finally
@@ -502,7 +502,7 @@ internal partial class Module1
 
     internal unsafe static void InitGaugeClass()
     {
-        AfxClassInit(cdt());
+        AfxClassInit(GaugeGetThisClass());
     }
 
     internal unsafe static CRuntimeClass* GetSharedItemBaseClass()
@@ -522,7 +522,7 @@ internal partial class Module1
         CLCDPlot* plot;
         try
         {
-            plot = memory != null ? ceo(memory) : null;
+            plot = memory != null ? ConstructPlot(memory) : null;
             constructed = true;
         }
         finally
@@ -543,7 +543,7 @@ internal partial class Module1
 
     internal unsafe static void InitPlotClass()
     {
-        AfxClassInit(cel());
+        AfxClassInit(PlotGetThisClass());
     }
 
     internal unsafe static CObject* CreateGraph()
@@ -553,7 +553,7 @@ internal partial class Module1
         CLCDGraph* graph;
         try
         {
-            graph = memory != null ? cex(memory) : null;
+            graph = memory != null ? ConstructGraph(memory) : null;
             constructed = true;
         }
         finally
@@ -574,7 +574,7 @@ internal partial class Module1
 
     internal unsafe static void InitGraphClass()
     {
-        AfxClassInit(ceu());
+        AfxClassInit(GraphGetThisClass());
     }
 
     /// <summary>
@@ -624,7 +624,7 @@ internal partial class Module1
         CLCDRangeMarker* marker;
         try
         {
-            marker = memory != null ? cfg(memory) : null;
+            marker = memory != null ? ConstructRangeMarker(memory) : null;
             constructed = true;
         }
         finally
@@ -645,7 +645,7 @@ internal partial class Module1
 
     internal unsafe static void InitRangeMarkerClass()
     {
-        AfxClassInit(cfd());
+        AfxClassInit(RangeMarkerGetThisClass());
     }
 
     /// <summary>
@@ -677,7 +677,7 @@ internal partial class Module1
         CLCDScreen* screen;
         try
         {
-            screen = memory != null ? cfp(memory) : null;
+            screen = memory != null ? ConstructScreen(memory) : null;
             constructed = true;
         }
         finally
@@ -698,7 +698,7 @@ internal partial class Module1
 
     internal unsafe static void InitScreenClass()
     {
-        AfxClassInit(cfm());
+        AfxClassInit(ScreenGetThisClass());
     }
 
     internal unsafe static void DestroyTypedArray(ev* array)
@@ -916,7 +916,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* GetShiftLightsTabRuntimeClass()
     {
-        return deo();
+        return TabDialogGetThisClass();
     }
 
     /// <summary>
@@ -925,7 +925,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static void ShiftLightsTabDoDataExchange(CTabLCDShiftLights* tab, CDataExchange* pDX)
     {
-        deq((CTabDialog*)tab, pDX);
+        TabDialogDoDataExchange((CTabDialog*)tab, pDX);
         DDX_Control(pDX, 1739, (CWnd*)((nint)tab + 156));
         DDX_Control(pDX, 1697, (CWnd*)((nint)tab + 272));
         DDX_Control(pDX, 1702, (CWnd*)((nint)tab + 2360));
@@ -938,7 +938,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetShiftLightsTabMessageMap(CTabLCDShiftLights* tab)
     {
-        return cil();
+        return ShiftLightsTabGetThisMessageMap();
     }
 
     /// <summary>
@@ -1030,7 +1030,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetShiftLightTestFormMessageMap(CLCDShiftLightTestForm* form)
     {
-        return cjn();
+        return ShiftLightTestFormGetThisMessageMap();
     }
 
     /// <summary>

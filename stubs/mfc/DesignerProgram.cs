@@ -21,22 +21,22 @@ internal partial class Module1
     internal unsafe static int* __imp_uMsgUpdateMulticar;
 
     /// <summary>CLCDGauge::CLCDGauge.</summary>
-    internal unsafe static CLCDGauge* cef(CLCDGauge* p) => (CLCDGauge*)Zero(p, 328);
+    internal unsafe static CLCDGauge* ConstructGauge(CLCDGauge* p) => (CLCDGauge*)Zero(p, 328);
 
     /// <summary>CLCDPlot::CLCDPlot.</summary>
-    internal unsafe static CLCDPlot* ceo(CLCDPlot* p) => (CLCDPlot*)Zero(p, 100);
+    internal unsafe static CLCDPlot* ConstructPlot(CLCDPlot* p) => (CLCDPlot*)Zero(p, 100);
 
     /// <summary>CLCDGraph::CLCDGraph.</summary>
-    internal unsafe static CLCDGraph* cex(CLCDGraph* p) => (CLCDGraph*)Zero(p, 44);
+    internal unsafe static CLCDGraph* ConstructGraph(CLCDGraph* p) => (CLCDGraph*)Zero(p, 44);
 
     /// <summary>CLCDRangeMarker::CLCDRangeMarker.</summary>
-    internal unsafe static CLCDRangeMarker* cfg(CLCDRangeMarker* p) => (CLCDRangeMarker*)Zero(p, 20);
+    internal unsafe static CLCDRangeMarker* ConstructRangeMarker(CLCDRangeMarker* p) => (CLCDRangeMarker*)Zero(p, 20);
 
     /// <summary>CLCDScreen::CLCDScreen.</summary>
-    internal unsafe static CLCDScreen* cfp(CLCDScreen* p) => (CLCDScreen*)Zero(p, 192);
+    internal unsafe static CLCDScreen* ConstructScreen(CLCDScreen* p) => (CLCDScreen*)Zero(p, 192);
 
     /// <summary>CMainFrame::CMainFrame.</summary>
-    internal unsafe static CMainFrame* cnk(CMainFrame* p) => throw Native("CMainFrame::CMainFrame");
+    internal unsafe static CMainFrame* ConstructMainFrame(CMainFrame* p) => throw Native("CMainFrame::CMainFrame");
 
     /// <summary>CTypedPtrArray&lt;CObArray, CLCDScreen*&gt; constructor: an empty CObArray (vptr, m_pData, m_nSize, m_nMaxSize, m_nGrowBy).</summary>
     internal unsafe static CObArray* ConstructTypedPtrArray(er* p) => (CObArray*)Zero(p, 20);
@@ -69,39 +69,39 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* clt() => throw Native("CWinFormsDialog<WarningLightDesigner>::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* caz() => throw Native("CLCDAlarmDlg::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* AlarmDlgGetThisMessageMap() => throw Native("CLCDAlarmDlg::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* cck() => throw Native("CLCDDesignerForm::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* DesignerFormGetThisMessageMap() => throw Native("CLCDDesignerForm::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* cil() => throw Native("CTabLCDShiftLights::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* ShiftLightsTabGetThisMessageMap() => throw Native("CTabLCDShiftLights::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* cjn() => throw Native("CLCDShiftLightTestForm::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* ShiftLightTestFormGetThisMessageMap() => throw Native("CLCDShiftLightTestForm::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* cle() => throw Native("CLCDWarningLEDDesigner::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* WarningLEDDesignerGetThisMessageMap() => throw Native("CLCDWarningLEDDesigner::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* cnj() => throw Native("CMainFrame::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* MainFrameGetThisMessageMap() => throw Native("CMainFrame::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* cpx() => throw Native("CTabGateway::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* GatewayTabGetThisMessageMap() => throw Native("CTabGateway::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* csk() => throw Native("CTabLCDisplay::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* LCDisplayTabGetThisMessageMap() => throw Native("CTabLCDisplay::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* cui() => throw Native("CTemplateSelectorForm::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* TemplateSelectorFormGetThisMessageMap() => throw Native("CTemplateSelectorForm::GetThisMessageMap");
 
     internal unsafe static CRuntimeClass* dby() => throw Native("CAlarmDlg::GetThisClass");
 
-    internal unsafe static CRuntimeClass* deo() => throw Native("CTabDialog::GetThisClass");
+    internal unsafe static CRuntimeClass* TabDialogGetThisClass() => throw Native("CTabDialog::GetThisClass");
 
-    internal unsafe static CRuntimeClass* cdt() => throw Native("CLCDGauge::GetThisClass");
+    internal unsafe static CRuntimeClass* GaugeGetThisClass() => throw Native("CLCDGauge::GetThisClass");
 
     internal unsafe static CRuntimeClass* ceb() => throw Native("GetThisClass");
 
-    internal unsafe static CRuntimeClass* cel() => throw Native("CLCDPlot::GetThisClass");
+    internal unsafe static CRuntimeClass* PlotGetThisClass() => throw Native("CLCDPlot::GetThisClass");
 
-    internal unsafe static CRuntimeClass* ceu() => throw Native("CLCDGraph::GetThisClass");
+    internal unsafe static CRuntimeClass* GraphGetThisClass() => throw Native("CLCDGraph::GetThisClass");
 
-    internal unsafe static CRuntimeClass* cfd() => throw Native("CLCDRangeMarker::GetThisClass");
+    internal unsafe static CRuntimeClass* RangeMarkerGetThisClass() => throw Native("CLCDRangeMarker::GetThisClass");
 
-    internal unsafe static CRuntimeClass* cfm() => throw Native("CLCDScreen::GetThisClass");
+    internal unsafe static CRuntimeClass* ScreenGetThisClass() => throw Native("CLCDScreen::GetThisClass");
 
     internal unsafe static void dbg(CAlarmDlg* dlg, CDataExchange* pDX) => throw Native("CAlarmDlg::DoDataExchange");
 
@@ -119,7 +119,7 @@ internal partial class Module1
 
     internal unsafe static void cbm(CLCDAlarmDlg* dlg) => throw Native("CLCDAlarmDlg");
 
-    internal unsafe static void deq(CTabDialog* tab, CDataExchange* pDX) => throw Native("CTabDialog::DoDataExchange");
+    internal unsafe static void TabDialogDoDataExchange(CTabDialog* tab, CDataExchange* pDX) => throw Native("CTabDialog::DoDataExchange");
 
     internal unsafe static void djz(CTabDialog* tab, ATL.at* sModule) => throw Native("CTabDialog");
 
