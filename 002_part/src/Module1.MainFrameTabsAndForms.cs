@@ -137,7 +137,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetWarningLEDDesignerBaseMessageMap(Microsoft.VisualC.MFC.fd* pThis)
     {
-        return clt();
+        return WinFormsDialogWarningLightDesignerGetThisMessageMap();
     }
 
     [DebuggerStepThrough]

@@ -438,7 +438,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetDesignerFormBaseMessageMap(Microsoft.VisualC.MFC.fq* form)
     {
-        return cdc();
+        return WinFormsDialogLCDDesignerGetThisMessageMap();
     }
 
     [System.Diagnostics.DebuggerStepThrough]
@@ -1132,7 +1132,7 @@ internal partial class Module1
 
     internal unsafe static AFX_MSGMAP* GetShiftLightTestFormBaseMessageMap(Microsoft.VisualC.MFC.gf* form)
     {
-        return ckc();
+        return WinFormsDialogShiftLightTesterGetThisMessageMap();
     }
 
     [System.Diagnostics.DebuggerStepThrough]

@@ -63,11 +63,11 @@ internal partial class Module1
 
     internal static void SetModified(int bModified) => throw Native("SetModified");
 
-    internal unsafe static AFX_MSGMAP* cdc() => throw Native("CWinFormsDialog<LCDDesigner>::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* WinFormsDialogLCDDesignerGetThisMessageMap() => throw Native("CWinFormsDialog<LCDDesigner>::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* ckc() => throw Native("CWinFormsDialog<ShiftLightTester>::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* WinFormsDialogShiftLightTesterGetThisMessageMap() => throw Native("CWinFormsDialog<ShiftLightTester>::GetThisMessageMap");
 
-    internal unsafe static AFX_MSGMAP* clt() => throw Native("CWinFormsDialog<WarningLightDesigner>::GetThisMessageMap");
+    internal unsafe static AFX_MSGMAP* WinFormsDialogWarningLightDesignerGetThisMessageMap() => throw Native("CWinFormsDialog<WarningLightDesigner>::GetThisMessageMap");
 
     internal unsafe static AFX_MSGMAP* AlarmDlgGetThisMessageMap() => throw Native("CLCDAlarmDlg::GetThisMessageMap");
 
