@@ -22,7 +22,7 @@ internal static unsafe class Program
         Serialization(Path.Combine(Path.GetTempPath(), "Part002.Example.lcd"));
         Console.WriteLine("designer dialog: " + DesignerDialog());
         Console.WriteLine("template selector: " + TemplateSelectorDialog());
-        Console.WriteLine("clb: " + Module1.WarningLEDDesignerToColor(null, 0xFF00FF).Name + "/" + Module1.WarningLEDDesignerToColor(null, 0xFFFF00).Name);
+        Console.WriteLine("WarningLEDDesignerToColor: " + Module1.WarningLEDDesignerToColor(null, 0xFF00FF).Name + "/" + Module1.WarningLEDDesignerToColor(null, 0xFFFF00).Name);
     }
 
     private static void SetText(void* str, string text)
