@@ -306,32 +306,32 @@ namespace ValviDor.Windows.Forms
             if (_data == null)
                 return;
 
-            FieldInfo[] data = _data.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance);
-            object o;
-            int maxWidth = 0;
+            FieldInfo[] fields = _data.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance);
+            object value;
+            int maxLength = 0;
 
             sortOrder.Clear();
-            for (int n = 0; n < data.Length; n++)
+            for (int n = 0; n < fields.Length; n++)
             {
-                if (_data.IsHidden(data[n].Name))
+                if (_data.IsHidden(fields[n].Name))
                 {
-                    cache.Remove(data[n].Name);
+                    cache.Remove(fields[n].Name);
                     continue;
                 }
 
-                sortOrder.Add(data[n].Name);
+                sortOrder.Add(fields[n].Name);
                 // This is the longest name by character count, and GetFontHeight fits the font to
                 // it.
-                if (data[n].Name.Length > maxWidth)
+                if (fields[n].Name.Length > maxLength)
                 {
-                    widestName = data[n].Name;
-                    maxWidth = data[n].Name.Length;
+                    widestName = fields[n].Name;
+                    maxLength = fields[n].Name.Length;
                 }
 
-                o = data[n].GetValue(_data);
+                value = fields[n].GetValue(_data);
                 // FormatString may replace the boxed value through the ref parameter.
-                _data.FormatString(data[n].Name, fmtFlags, ref o);
-                cache[data[n].Name] = o;
+                _data.FormatString(fields[n].Name, fmtFlags, ref value);
+                cache[fields[n].Name] = value;
             }
         }
 
@@ -363,13 +363,13 @@ namespace ValviDor.Windows.Forms
 
             // Rows per pair in the two-pair layout. For example, 5 fields give 3 rows: fields 0 to
             // 2 on the left and 3 to 4 on the right.
-            int auxHeight = (int)Math.Ceiling((float)cache.Count / 2.0f);
+            int rowsPerPair = (int)Math.Ceiling((float)cache.Count / 2.0f);
             int colWidth = rcData.Width / _cols;
-            int colHeight = rcData.Height / cache.Count;
+            int rowHeight = rcData.Height / cache.Count;
 
             // change height of each text line.
             if (_cols == 4)
-                colHeight = rcData.Height / auxHeight;
+                rowHeight = rcData.Height / rowsPerPair;
 
             Rectangle rcText = Rectangle.Empty;
             TextFormatFlags leftFlags = TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter;
@@ -381,23 +381,23 @@ namespace ValviDor.Windows.Forms
             for (int n = 0; n < sortOrder.Count; n++)
             {
                 string key = sortOrder[n];
-                y = n * colHeight;
-                // Fields from auxHeight onward go to the right pair. x is never reset because the
+                y = n * rowHeight;
+                // Fields from rowsPerPair onward go to the right pair. x is never reset because the
                 // order only moves from left to right.
-                if (_cols == 4 && n >= auxHeight)
+                if (_cols == 4 && n >= rowsPerPair)
                 {
                     x = colWidth * 2;
-                    y = (n - auxHeight) * colHeight;
+                    y = (n - rowsPerPair) * rowHeight;
                 }
 
-                rcText = new Rectangle(x, y, colWidth, colHeight);
+                rcText = new Rectangle(x, y, colWidth, rowHeight);
                 rcText.Offset(rcData.Location);
 
                 // Draws a line under each row, spanning both cells of its pair, except beneath the
                 // last row of each pair.
                 if (gridlines == true && 
                     n != cache.Count - 1 &&
-                    (_cols == 2 || n != auxHeight - 1))
+                    (_cols == 2 || n != rowsPerPair - 1))
                 {
                     graphics.DrawLine(gridPen, rcText.Left, rcText.Bottom,
                         rcText.Left + colWidth * 2, rcText.Bottom);
@@ -413,7 +413,7 @@ namespace ValviDor.Windows.Forms
 
                     // Fills the name and value cells of the selected row together.
                     graphics.FillRectangle(SystemBrushes.Highlight,
-                        new Rectangle(rcText.Left, rcText.Top, colWidth * 2, colHeight));
+                        new Rectangle(rcText.Left, rcText.Top, colWidth * 2, rowHeight));
                 }
 
                 TextRenderer.DrawText(graphics, key, base.Font, rcText, txt, bk, leftFlags);
@@ -587,13 +587,13 @@ namespace ValviDor.Windows.Forms
                 fontHeight = GetFontHeight(bounds, g);
 
                 // make two column
-                int auxHeight = (int)Math.Ceiling((float)cache.Count / 2.0f);
-                bounds = new Size(rcData.Width / 4, rcData.Height / auxHeight);
-                float fontHeight2 = GetFontHeight(bounds, g);
-                if (fontHeight2 > fontHeight)
+                int rowsPerPair = (int)Math.Ceiling((float)cache.Count / 2.0f);
+                bounds = new Size(rcData.Width / 4, rcData.Height / rowsPerPair);
+                float twoPairFontHeight = GetFontHeight(bounds, g);
+                if (twoPairFontHeight > fontHeight)
                 {
                     this._cols = 4;
-                    fontHeight = fontHeight2;
+                    fontHeight = twoPairFontHeight;
                 }
             }
             if (fontHeight <= 0.0f)
@@ -766,23 +766,23 @@ namespace ValviDor.Windows.Forms
                 if (cache.Count == 0)
                     return;
 
-                int auxHeight = (int)Math.Ceiling((float)cache.Count / 2.0f);
+                int rowsPerPair = (int)Math.Ceiling((float)cache.Count / 2.0f);
                 // Half the data width, which is where the right pair starts in the four-cell
                 // layout.
                 int colWidth = rcData.Width / 2;
-                int colHeight = rcData.Height / cache.Count;
+                int rowHeight = rcData.Height / cache.Count;
 
                 // change height of each text line.
                 if (_cols == 4)
-                    colHeight = rcData.Height / auxHeight;
+                    rowHeight = rcData.Height / rowsPerPair;
                 // Rows under a pixel high are drawn with no height, so no row is hit.
-                if (colHeight == 0)
+                if (rowHeight == 0)
                     return;
 
                 // determine our item
-                int curIndex = (e.Y - rcData.Y) / colHeight;
+                int curIndex = (e.Y - rcData.Y) / rowHeight;
                 if (_cols == 4 && (e.X - rcData.X) > colWidth)
-                    curIndex += auxHeight;
+                    curIndex += rowsPerPair;
                 // With an odd field count, the bottom cell of the right pair is empty, and a click
                 // there selects the last field.
                 if (curIndex >= cache.Count)
