@@ -143,47 +143,47 @@ namespace ValviDor.Windows.Forms {
             Color forecolor = Enabled ? ForeColor : SystemColors.GrayText;
             // Each character is drawn in its own fixed cell of digitRect width, not as one string,
             // so the painted positions match the hit rectangles built in AutoSizeHeight. Every
-            // branch must advance dirtyRect once per character or later parts shift.
+            // branch must advance cellRect once per character or later parts shift.
             string displayText = String.Format("{0:D2}:{1:D2}:{2:D2}", Hours, Minutes, Seconds);
             int chrIdx = 0;
-            Rectangle dirtyRect = digitRect;
+            Rectangle cellRect = digitRect;
             if (selPart == SelectedPart.Hour) {
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
-                dirtyRect.Offset(dirtyRect.Width, 0);
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
+                cellRect.Offset(cellRect.Width, 0);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
             } else {
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, forecolor, BackColor, fmtFlags);
-                dirtyRect.Offset(dirtyRect.Width, 0);
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, forecolor, BackColor, fmtFlags);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, forecolor, BackColor, fmtFlags);
+                cellRect.Offset(cellRect.Width, 0);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, forecolor, BackColor, fmtFlags);
             }
-            dirtyRect.Offset(dirtyRect.Width, 0);
-            TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, forecolor, BackColor, fmtFlags);
+            cellRect.Offset(cellRect.Width, 0);
+            TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, forecolor, BackColor, fmtFlags);
 
 
             if (selPart == SelectedPart.Minute) {
-                dirtyRect.Offset(dirtyRect.Width, 0);
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
-                dirtyRect.Offset(dirtyRect.Width, 0);
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
+                cellRect.Offset(cellRect.Width, 0);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
+                cellRect.Offset(cellRect.Width, 0);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
             } else {
-                dirtyRect.Offset(dirtyRect.Width, 0);
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, forecolor, BackColor, fmtFlags);
-                dirtyRect.Offset(dirtyRect.Width, 0);
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, forecolor, BackColor, fmtFlags);
+                cellRect.Offset(cellRect.Width, 0);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, forecolor, BackColor, fmtFlags);
+                cellRect.Offset(cellRect.Width, 0);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, forecolor, BackColor, fmtFlags);
             }
             
-            dirtyRect.Offset(dirtyRect.Width, 0);
-            TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, forecolor, BackColor, fmtFlags);
+            cellRect.Offset(cellRect.Width, 0);
+            TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, forecolor, BackColor, fmtFlags);
             if (selPart == SelectedPart.Second) {
-                dirtyRect.Offset(dirtyRect.Width, 0);
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
-                dirtyRect.Offset(dirtyRect.Width, 0);
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
+                cellRect.Offset(cellRect.Width, 0);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
+                cellRect.Offset(cellRect.Width, 0);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, SystemColors.HighlightText, SystemColors.Highlight, fmtFlags);
             } else {
-                dirtyRect.Offset(dirtyRect.Width, 0);
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, forecolor, BackColor, fmtFlags);
-                dirtyRect.Offset(dirtyRect.Width, 0);
-                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, dirtyRect, forecolor, BackColor, fmtFlags);
+                cellRect.Offset(cellRect.Width, 0);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, forecolor, BackColor, fmtFlags);
+                cellRect.Offset(cellRect.Width, 0);
+                TextRenderer.DrawText(e.Graphics, displayText.Substring(chrIdx++, 1), Font, cellRect, forecolor, BackColor, fmtFlags);
             }
         }
 
@@ -330,28 +330,28 @@ namespace ValviDor.Windows.Forms {
                         // e.g. minutes 7 then '3' gives 3. If neither fits, the part is left
                         // unchanged.
                         newTimeSpan = new TimeSpan(Hours * 10 + newDigit, Minutes, Seconds);
-                        TimeSpan ts2 = new TimeSpan(newDigit, Minutes, Seconds);
+                        TimeSpan digitTimeSpan = new TimeSpan(newDigit, Minutes, Seconds);
                         if (newTimeSpan <= _maxTime && newTimeSpan >= _minTime)
                             Hours = (ushort)newTimeSpan.TotalHours;
-                        else if (ts2 <= _maxTime && ts2 >= _minTime)
+                        else if (digitTimeSpan <= _maxTime && digitTimeSpan >= _minTime)
                             Hours = newDigit;
                         break;
                     case SelectedPart.Minute:
                         newTimeSpan = new TimeSpan(Hours, Minutes * 10 + newDigit, Seconds);
-                        ts2 = new TimeSpan(Hours, newDigit, Seconds);
+                        digitTimeSpan = new TimeSpan(Hours, newDigit, Seconds);
                         if (newTimeSpan <= _maxTime && newTimeSpan >= _minTime &&
                             Minutes * 10 + newDigit < 60)
                             Minutes = (ushort)newTimeSpan.Minutes;
-                        else if (ts2 <= _maxTime && ts2 >= _minTime)
+                        else if (digitTimeSpan <= _maxTime && digitTimeSpan >= _minTime)
                             Minutes = newDigit;
                         break;
                     case SelectedPart.Second:
                         newTimeSpan = new TimeSpan(Hours, Minutes, Seconds * 10 + newDigit);
-                        ts2 = new TimeSpan(Hours, Minutes, newDigit);
+                        digitTimeSpan = new TimeSpan(Hours, Minutes, newDigit);
                         if (newTimeSpan <= _maxTime && newTimeSpan >= _minTime &&
                             Seconds * 10 + newDigit < 60)
                             Seconds = (ushort)newTimeSpan.Seconds;
-                        else if (ts2 <= _maxTime && ts2 >= _minTime)
+                        else if (digitTimeSpan <= _maxTime && digitTimeSpan >= _minTime)
                             Seconds = newDigit;
                         break;
                     default:
@@ -430,17 +430,17 @@ namespace ValviDor.Windows.Forms {
             // The spin button is a child window, so it reports its clicks to this control as
             // WM_NOTIFY.
             if (m.Msg == Win32.WM_NOTIFY) {
-                Win32.NMUPDOWN temp = (Win32.NMUPDOWN)Marshal.PtrToStructure(m.LParam, typeof(Win32.NMUPDOWN));
+                Win32.NMUPDOWN upDownNotify = (Win32.NMUPDOWN)Marshal.PtrToStructure(m.LParam, typeof(Win32.NMUPDOWN));
 
-                if (temp.hdr.code == Win32.UDN_DELTAPOS) {
+                if (upDownNotify.hdr.code == Win32.UDN_DELTAPOS) {
                     // Clicking the spin button with nothing selected acts on the seconds.
                     if (selPart == SelectedPart.None)
                         selPart = SelectedPart.Second;
                     // A negative delta is treated as an increase, a positive one as a decrease.
-                    if (temp.iDelta < 0)
-                        SpinUp((ushort)Math.Abs(temp.iDelta));
+                    if (upDownNotify.iDelta < 0)
+                        SpinUp((ushort)Math.Abs(upDownNotify.iDelta));
                     else
-                        SpinDown((ushort)temp.iDelta);
+                        SpinDown((ushort)upDownNotify.iDelta);
                     // Takes focus back so typing continues here after a spin click.
                     Focus();
                 }
