@@ -224,13 +224,13 @@ namespace ValviDor.Windows.Forms
             // end flush with the right and bottom edges. At width 168 the right handles start at
             // 161.
             Rectangle rect = this.ClientRectangle;
-            Rectangle rect2 = rect;
+            Rectangle borderRect = rect;
             // The dotted border, inset by 3, runs through the middle of the 7-pixel handles.
-            rect2.Inflate(-3, -3);
+            borderRect.Inflate(-3, -3);
             rect.Width -= BORDER_SIZE;
             rect.Height -= BORDER_SIZE;
 
-            ControlPaint.DrawBorder(e.Graphics, rect2, Color.Gray, ButtonBorderStyle.Dotted);
+            ControlPaint.DrawBorder(e.Graphics, borderRect, Color.Gray, ButtonBorderStyle.Dotted);
 
             grabRect[0] = new Rectangle(0, 0, BORDER_SIZE, BORDER_SIZE);
             ControlPaint.DrawGrabHandle(e.Graphics, grabRect[0], primary, Enabled);
@@ -265,20 +265,20 @@ namespace ValviDor.Windows.Forms
         /// </summary>
         protected virtual void GetNewRectangleKeepAspectRatio(ref Rectangle newRect, Size offset)
         {
-            int min = newRect.Width;
-            bool up_down = (offset.Width < 0) || (offset.Height < 0);
+            int width = newRect.Width;
+            bool stepDown = (offset.Width < 0) || (offset.Height < 0);
 
-            while (min > 0)
+            while (width > 0)
             {
                 // The float ratio is off by up to one part in 2^24, an error in the remainder that
                 // grows with the width, so the tolerance grows with it.
-                if (Math.Abs(Math.IEEERemainder(min, this.aspectRatio)) <= min * 1e-7)
+                if (Math.Abs(Math.IEEERemainder(width, this.aspectRatio)) <= width * 1e-7)
                 {
-                    newRect.Width = min;
+                    newRect.Width = width;
                     newRect.Height = (int)(newRect.Width / aspectRatio);
                     break;
                 }
-                min = up_down ? min - 1 : min + 1;
+                width = stepDown ? width - 1 : width + 1;
             }
         }
 
