@@ -45,7 +45,7 @@ namespace ValviDor.Windows.Forms
 			Control parent = control.Parent;
 
 			Rectangle newBounds = control.Bounds;
-			newBounds.Inflate(7, 7);
+			newBounds.Inflate(BORDER_SIZE, BORDER_SIZE);
 
 			// The index is read before the child is moved so the frame can take the child's place
 			// in the z-order.
@@ -83,7 +83,7 @@ namespace ValviDor.Windows.Forms
 			parent.Controls.Add(ctrl);
 			parent.Controls.SetChildIndex(ctrl, this.childIndex);
 			Point loc = this.Location;
-			loc.Offset(7, 7);
+			loc.Offset(BORDER_SIZE, BORDER_SIZE);
 			ctrl.Location = loc;
 			ctrl.Visible = true;
 		}
@@ -109,7 +109,7 @@ namespace ValviDor.Windows.Forms
 				if(LimitSize(ref r))
 				{
 					Size = r.Size;
-					r.Inflate(7, 7);
+					r.Inflate(BORDER_SIZE, BORDER_SIZE);
 					Parent.Invalidate(r, true);
 				}
 			}
@@ -125,9 +125,9 @@ namespace ValviDor.Windows.Forms
 				// child coordinates set by control_MouseDown, so only frame-based drag boxes
 				// follow the 7 pixel shift.
 				if(hideFrame == false)
-					newBounds.Inflate(7, 7);
+					newBounds.Inflate(BORDER_SIZE, BORDER_SIZE);
 				else if(dragMode != DragMode.Move)
-					dragBoxFromMouseDown.Offset(-7, -7);
+					dragBoxFromMouseDown.Offset(-BORDER_SIZE, -BORDER_SIZE);
 				Bounds = newBounds;
 			}
 		}
@@ -175,10 +175,10 @@ namespace ValviDor.Windows.Forms
 			// The aspect ratio applies to the child, so the margin is stripped before the base
 			// computes and added back after it.
 			Rectangle ctrlRect = newRect;
-			ctrlRect.Inflate(-7, -7);
+			ctrlRect.Inflate(-BORDER_SIZE, -BORDER_SIZE);
 
 			base.GetNewRectangleKeepAspectRatio (ref ctrlRect, offset);
-			ctrlRect.Inflate(7, 7);
+			ctrlRect.Inflate(BORDER_SIZE, BORDER_SIZE);
 			newRect = ctrlRect;
 
 		}
@@ -191,7 +191,7 @@ namespace ValviDor.Windows.Forms
 				// A hidden frame equals the child, so the clip is shrunk to keep the child as far
 				// from the clip edge as a visible frame would. An empty clip stays empty.
 				if(hideFrame && !r.IsEmpty)
-					r.Inflate(-7, -7);
+					r.Inflate(-BORDER_SIZE, -BORDER_SIZE);
 
 				AutoFit(ref newRect, r);
 			}
@@ -204,9 +204,9 @@ namespace ValviDor.Windows.Forms
 			bool adjusted = false;
 			// The lower limit is 10x10 for the child, which is 24x24 for a visible frame; maxSize
 			// also applies to the child, so 100x50 allows a 114x64 frame.
-			Rectangle lim = new Rectangle (new Point (0, 0), new Size (10, 10));
+			Rectangle lim = new Rectangle (new Point (0, 0), new Size (MIN_WIDTH, MIN_HEIGHT));
 			if(hideFrame == false)
-				lim.Inflate(7, 7);
+				lim.Inflate(BORDER_SIZE, BORDER_SIZE);
 			if(newRect.Width < lim.Width)
 			{
 				newRect.Width = lim.Width;
@@ -223,7 +223,7 @@ namespace ValviDor.Windows.Forms
 
 			lim = new Rectangle(new Point(0, 0), maxSize);
 			if(hideFrame == false)
-				lim.Inflate(7, 7);
+				lim.Inflate(BORDER_SIZE, BORDER_SIZE);
 
 			if(newRect.Width > lim.Width)
 			{
@@ -301,9 +301,9 @@ namespace ValviDor.Windows.Forms
 			Rectangle r = newRect;
 			Rectangle clip = clipRectangle;
 			if(hideFrame)
-				clip.Inflate(-7, -7);
+				clip.Inflate(-BORDER_SIZE, -BORDER_SIZE);
 
-			return (r.Width >= 10 && r.Height >= 10 &&
+			return (r.Width >= MIN_WIDTH && r.Height >= MIN_HEIGHT &&
 				clip.Contains(newRect));
 		}
 
@@ -388,7 +388,7 @@ namespace ValviDor.Windows.Forms
 			if(hideFrame)
 				Controls[0].Bounds = new Rectangle(new Point(0, 0), Size);
 			else
-				Controls[0].Bounds = new Rectangle(new Point(7, 7), new Size(Width-14, Height-14));
+				Controls[0].Bounds = new Rectangle(new Point(BORDER_SIZE, BORDER_SIZE), new Size(Width-2*BORDER_SIZE, Height-2*BORDER_SIZE));
 		}
 
 
