@@ -95,7 +95,7 @@ namespace ValviDor.Windows.Forms
 					//add || move onto next condition
 				}
 				//Allow exponent (caret is not allowed)
-				else if ( (( e.KeyChar == (char)'E' ) || ( e.KeyChar == (char)'e' ))
+				else if ( (( e.KeyChar == 'E' ) || ( e.KeyChar == 'e' ))
 					&& ((typeCode == NumericTextBoxType.Single)
 					|| (typeCode == NumericTextBoxType.Double)
 					|| (typeCode == NumericTextBoxType.Decimal)) )

@@ -298,12 +298,11 @@ namespace ValviDor.Windows.Forms
 		protected override bool ParentContains(Rectangle newRect)
 		{
 
-			Rectangle r = newRect;
 			Rectangle clip = clipRectangle;
 			if(hideFrame)
 				clip.Inflate(-BORDER_SIZE, -BORDER_SIZE);
 
-			return (r.Width >= MIN_WIDTH && r.Height >= MIN_HEIGHT &&
+			return (newRect.Width >= MIN_WIDTH && newRect.Height >= MIN_HEIGHT &&
 				clip.Contains(newRect));
 		}
 
@@ -361,8 +360,7 @@ namespace ValviDor.Windows.Forms
 		
 		protected override Rectangle GetChildRectangle()
 		{
-			Control ctrl = Controls[0];
-			return ctrl.Bounds;
+			return Controls[0].Bounds;
 		}
 
 		public Rectangle GetActualChildRectangle()

@@ -944,7 +944,7 @@ namespace ValviDor.Windows.Forms
             {
                 DrawOutlineChar(graphics, item.Text[c],
                     (ushort)(item.Coordinate.Column + c),
-                    (ushort)(item.Coordinate.Row),
+                    item.Coordinate.Row,
                     offset);
             }
         }
