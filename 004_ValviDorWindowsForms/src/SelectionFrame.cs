@@ -430,7 +430,7 @@ namespace ValviDor.Windows.Forms
 	public class SelectionFrameManager : IDisposable
 	{
 		public bool Locked {get; set;}
-		private SelectionFrame ctrl;
+		private SelectionFrame createdFrame;
 		
 		public enum Alignment
 		{
@@ -655,7 +655,7 @@ namespace ValviDor.Windows.Forms
 					break;
 				}
 			}
-			bool oldAspectRatio = false;
+			bool oldMaintainAspectRatio = false;
 			// Each other frame is moved or resized by the reference value minus its own. For Lefts
 			// with the focused frame at 40 and another at 70, the offset width is -30.
 			foreach(SelectionFrame frame in _frames)
@@ -694,12 +694,12 @@ namespace ValviDor.Windows.Forms
 							align_offset.Height -= frame.Height;
 							break;
 					}
-					oldAspectRatio = frame.MaintainAspectRatio;
+					oldMaintainAspectRatio = frame.MaintainAspectRatio;
 					// The aspect ratio is switched off so it cannot change the other axis during
 					// alignment; the second call with None then applies it again and refreshes.
 					frame.MaintainAspectRatio = false;
 					frame.ResizeChild(mode, align_offset, false, false);
-					frame.MaintainAspectRatio = oldAspectRatio;
+					frame.MaintainAspectRatio = oldMaintainAspectRatio;
 					frame.ResizeChild(GrabFrame.DragMode.None, Size.Empty, true, true);
 				}
 			}
@@ -732,7 +732,7 @@ namespace ValviDor.Windows.Forms
 		/// A resize of one frame is replayed on every other frame so the whole selection moves
 		/// together. FrameResized is raised for each frame, including the sender.
 		/// </summary>
-		private void ctrl_ChildResized(object sender, GrabFrame.ResizeEventArgs e)
+		private void frame_ChildResized(object sender, GrabFrame.ResizeEventArgs e)
 		{
 			foreach(SelectionFrame frame in _frames)
 			{
@@ -750,24 +750,24 @@ namespace ValviDor.Windows.Forms
 			else
 				SetSecondaryStatus();
 
-			ctrl = new SelectionFrame (child);
+			createdFrame = new SelectionFrame (child);
 			// The clip is copied, so later changes to ClipRectangle affect only frames created
 			// after them.
-			ctrl.ClipRectangle = clipRectangle;
+			createdFrame.ClipRectangle = clipRectangle;
 			// A new frame is always primary; with multiple set, the existing frames were demoted
 			// above.
-			ctrl.Primary = true;
+			createdFrame.Primary = true;
 			float aspect = 0;
 			if(_aspects.TryGetValue(child, out aspect))
 			{
-				ctrl.MaintainAspectRatio = true;
-				ctrl.AspectRatio = aspect;
+				createdFrame.MaintainAspectRatio = true;
+				createdFrame.AspectRatio = aspect;
 			}
-			ctrl.ChildResized += new EventHandler<GrabFrame.ResizeEventArgs>(ctrl_ChildResized);
-			_frames.Add(ctrl);
-			OnSelectionFrameCreated(new SelectionFrameEventArgs(ctrl, true));
+			createdFrame.ChildResized += new EventHandler<GrabFrame.ResizeEventArgs>(frame_ChildResized);
+			_frames.Add(createdFrame);
+			OnSelectionFrameCreated(new SelectionFrameEventArgs(createdFrame, true));
 			OnSelectionChanged(new EventArgs());
-			return ctrl;
+			return createdFrame;
 		}
 
 		private void Control_MouseDown(object sender, MouseEventArgs e)
@@ -787,7 +787,7 @@ namespace ValviDor.Windows.Forms
 					// Handlers added while an event is being raised do not run for that same
 					// event, so the new frame would miss this press; it is forwarded here so a
 					// drag can start at once.
-					ctrl.control_MouseDown(sender, e);
+					createdFrame.control_MouseDown(sender, e);
 				} 
 				else
 				{
