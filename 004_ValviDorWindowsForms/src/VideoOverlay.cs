@@ -323,10 +323,10 @@ namespace ValviDor.Windows.Forms
                     itemGroup.Clear();
 
                     // Try and locate Selected item
-                    IOverlayTextItem Item;
-                    if (FindOverlayItem(caret, out Item) || selectedItem != null)
+                    IOverlayTextItem caretItem;
+                    if (FindOverlayItem(caret, out caretItem) || selectedItem != null)
                     {
-                        selectedItem = Item;
+                        selectedItem = caretItem;
                         RaiseSelectionChangedEvent(Point.Empty);
                     }
 
@@ -470,14 +470,14 @@ namespace ValviDor.Windows.Forms
             // gives 7. The item itself is skipped by Equals.
             int colLimit = _gridSettings.Columns;
 
-            foreach (IOverlayTextItem Item in _overlay)
+            foreach (IOverlayTextItem other in _overlay)
             {
-                if (!Item.Equals(item) &&
-                    Item.Coordinate.Row == item.Coordinate.Row &&
-                    Item.Coordinate.Column > item.Coordinate.Column &&
-                    Item.Coordinate.Column < colLimit)
+                if (!other.Equals(item) &&
+                    other.Coordinate.Row == item.Coordinate.Row &&
+                    other.Coordinate.Column > item.Coordinate.Column &&
+                    other.Coordinate.Column < colLimit)
                 {
-                    colLimit = Item.Coordinate.Column;
+                    colLimit = other.Coordinate.Column;
                 }
             }
 
@@ -835,12 +835,12 @@ namespace ValviDor.Windows.Forms
 
         protected virtual void DrawGrid(Graphics graphics)
         {
-            Color aColor = Color.FromArgb((int)_gridSettings.Alpha,
+            Color gridColor = Color.FromArgb((int)_gridSettings.Alpha,
                             _gridSettings.ForeColor);
 
-            using (Pen Pen = new Pen(aColor))
+            using (Pen pen = new Pen(gridColor))
             {
-                using (Pen penD = new Pen(aColor, _gridSettings.DeciBars ? 2 : 1))
+                using (Pen penD = new Pen(gridColor, _gridSettings.DeciBars ? 2 : 1))
                 {
                     Rectangle gridRect = _gridSettings.Rectangle;
                     // Fill the background
@@ -861,7 +861,7 @@ namespace ValviDor.Windows.Forms
                             graphics.DrawLine(penD, x, gridRect.Top + 1,
                                 x, gridRect.Bottom - 1);
                         else
-                            graphics.DrawLine(Pen, x, gridRect.Top + 1,
+                            graphics.DrawLine(pen, x, gridRect.Top + 1,
                                 x, gridRect.Bottom - 1);
                     }
                     // Horizontal lines
@@ -869,7 +869,7 @@ namespace ValviDor.Windows.Forms
                     for (int r = 1; r < _gridSettings.Rows; r++)
                     {
                         y = gridRect.Top + r * _gridSettings.Cell.Height;
-                        graphics.DrawLine(Pen, gridRect.Left, y,
+                        graphics.DrawLine(pen, gridRect.Left, y,
                                 gridRect.Right - 1, y);
                     }
                 }
@@ -1033,29 +1033,29 @@ namespace ValviDor.Windows.Forms
             }
         }
         #region Private methods: FindOverlayItem
-        private bool FindOverlayItem(Point point, out IOverlayTextItem Item)
+        private bool FindOverlayItem(Point point, out IOverlayTextItem foundItem)
         {
             Coordinate coord = _gridSettings.CoordinateFromPoint(point);
             // CoordinateFromPoint clamps into the grid, so a point outside it finds no item.
-            Item = null;
-            return _gridSettings.Rectangle.Contains(point) && FindOverlayItem(coord, out Item);
+            foundItem = null;
+            return _gridSettings.Rectangle.Contains(point) && FindOverlayItem(coord, out foundItem);
         }
 
         /// <summary>
         /// Returns the first item in list order whose span holds the coordinate. Any exception
-        /// during the scan gives false with Item null.
+        /// during the scan gives false with foundItem null.
         /// </summary>
         private bool FindOverlayItem(Coordinate coord,
-            out IOverlayTextItem Item)
+            out IOverlayTextItem foundItem)
         {
-            Item = null;
+            foundItem = null;
             try
             {
                 foreach (IOverlayTextItem item in _overlay)
                 {
                     if (item.Contains(coord))
                     {
-                        Item = item;
+                        foundItem = item;
                         return true;
                     }
                 }
@@ -1389,11 +1389,11 @@ namespace ValviDor.Windows.Forms
                         indexGroup = itemGroup.IndexOf(item);
 
                         // Compute the distance of the mouse to the item
-                        Point pt1 = _gridSettings.PointFromCoordinate(item.Coordinate);
+                        Point itemLocation = _gridSettings.PointFromCoordinate(item.Coordinate);
                         // offsetGroup is the press point's distance from the anchor item's
                         // top-left. MoveItemGroup subtracts it so the item does not jump to the
                         // pointer.
-                        offsetGroup = new Size(e.X-pt1.X, e.Y-pt1.Y);
+                        offsetGroup = new Size(e.X-itemLocation.X, e.Y-itemLocation.Y);
                         // Pressing on a grouped item keeps the group and the current selection as
                         // they are. This makes the following move drag the whole group.
                         return;
@@ -1426,12 +1426,12 @@ namespace ValviDor.Windows.Forms
                     caret = newCaret;
                 }
 
-                IOverlayTextItem Item;
-                if (FindOverlayItem(e.Location, out Item))
+                IOverlayTextItem pressedItem;
+                if (FindOverlayItem(e.Location, out pressedItem))
                 {
-                    if (selectedItem == null || !selectedItem.Equals(Item))
+                    if (selectedItem == null || !selectedItem.Equals(pressedItem))
                     {
-                        selectedItem = Item;
+                        selectedItem = pressedItem;
                         changed = true;
                     }
                 }
@@ -1727,11 +1727,11 @@ namespace ValviDor.Windows.Forms
             if (changed)
             {
                 // Locate overlay item at current cursor position
-                IOverlayTextItem Item;
+                IOverlayTextItem caretItem;
                 // After the caret moves, the item under it becomes the selection, or the selection
                 // is cleared if no item is there.
-                if (FindOverlayItem(caret, out Item))
-                    selectedItem = Item;
+                if (FindOverlayItem(caret, out caretItem))
+                    selectedItem = caretItem;
                 else
                     selectedItem = null;
 
