@@ -35,9 +35,9 @@ namespace ValviDor.Windows.Forms
             if (length > 96)
                 throw new ArgumentOutOfRangeException();
 
-            Color[] arr = new Color[length];
+            Color[] colors = new Color[length];
             if (length == 0)
-                return arr;
+                return colors;
 
             int i = 0;
             for (int l = 160; l < 240; l += 10)
@@ -45,14 +45,14 @@ namespace ValviDor.Windows.Forms
                 for (int h = 0; h < 240; h += 20)
                 {
                     uint rgb = Win32.ColorHLSToRGB((ushort)h, (ushort)l, 240);
-                    arr[i++] = Color.FromArgb(Colors.GetRValue(rgb), Colors.GetGValue(rgb), Colors.GetBValue(rgb));
+                    colors[i++] = Color.FromArgb(Colors.GetRValue(rgb), Colors.GetGValue(rgb), Colors.GetBValue(rgb));
 
                     if (i == length)
-                        return arr;
+                        return colors;
                 }
             }
 
-            return arr;
+            return colors;
         }
     }
     
